@@ -1,0 +1,199 @@
+namespace StmParser
+{
+  using PABCSystem_implementation______;
+  using StmParser;
+  using System;
+  using System.Collections.Generic;
+  using System.IO;
+  using System.Linq;
+  using System.Text;
+
+  public sealed class StmBlock
+  {
+    public bool StartPos;
+    public List<StmBase> Statements;
+    public StmBlock next;
+    public Action<ExecutingContext> Execute;
+    public string fname;
+    public string Label;
+    public Script ParentScript;
+
+    public void Reset()
+    {
+      StartPos = false;
+      Statements = new List<StmBase>();
+      if (string.IsNullOrEmpty(fname)) fname = "";
+      if (string.IsNullOrEmpty(Label)) Label = "";
+    }
+    public IEnumerable<StmBlockRef> GetAllFRefs()
+    {
+      var bl = this;
+
+      do
+      {
+        foreach (var s_ in bl.Statements)
+        {
+          switch (s_)
+          {
+            case ExprStm res:
+              break;
+            case OperStmBase opt:
+              switch (opt)
+              {
+                case Oper_Call o:
+                  yield return o.name;
+                  break;
+                case Oper_Jump o:
+                  yield return o.name;
+                  break;
+
+                default:
+                  yield return null;
+                  break;
+              }
+              break;
+            case DrctStmBase dirt:
+              switch (dirt)
+              {
+                case Drct_UseMuzzle o:
+                  yield return o.name;
+                  break;
+                case Drct_NextRep o:
+                  yield return new UnOptBlRef() { scr = bl.ParentScript, curr_bl = bl, name = o.name, };
+                  break;
+
+                default:
+                  yield return null;
+                  break;
+              }
+              break;
+
+            default:
+              break;
+          }
+        }
+      } while ((bl = bl.next) != null);
+    }
+
+    public IEnumerable<StmBase> EnumrNextStms()
+    {
+      StmBlock curr = this;
+      do
+        foreach (var s in curr.Statements)
+          yield return s;
+      while ((curr = curr.next) != null && curr.Label == "");
+      yield break;
+
+    }
+    public void Seal() => Execute = Delegate.Combine(Statements.SelectMany(GetStmCalcs).Cast<Delegate>().ToArray()) as Action<ExecutingContext>;
+
+    public StmBlock(Script scr)
+    {
+      Reset();
+      this.ParentScript = scr;
+    }
+    public void Save(BinaryWriter bw)
+    {
+      bw.Write(StartPos);
+
+      bw.Write(Statements.Count);
+      foreach (var s in Statements)
+        s.Save(bw);
+
+      if (next == null)
+        bw.Write(-1);
+      else if (next.Label == "")
+      {
+        bw.Write(-2);
+        next.Save(bw);
+      }
+      else
+        next.SaveId(bw);
+    }
+    public void SaveId(BinaryWriter bw)
+    {
+      bw.Write(ParentScript.Blocks.Values.Numerate(0).First(MatchesThisBlock).Item1);
+    }
+
+    public void Load(BinaryReader br, StmBlock[] sbs)
+    {
+      var bl = this;
+      StartPos = br.ReadBoolean();
+
+      var kol = br.ReadInt32();
+      Statements = new List<StmBase>(kol);
+      for (int i = 0; i < kol; i++)
+      {
+        var s = StmBase.Load(br, sbs);
+
+        s.Block = this;
+        s.ParentScript = ParentScript;
+
+        Statements.Add(s);
+      }
+
+      switch (br.ReadInt32())
+      {
+        case -1:
+          break;
+        case -2:
+          next = new StmBlock(ParentScript);
+          next.Load(br, sbs);
+          next.fname = fname;
+          break;
+        case int a:
+          if (a < 0 || a >= sbs.Length)
+            throw new InvalidStmBlIdException(a, sbs.Length);
+          next = sbs[a];
+          break;
+      }
+
+      bl.Seal();
+    }
+
+    public string GetBodyString()
+    {
+      string res = "";
+      res = (StartPos ? "!StartPos //Const\n" : "") + Statements.JoinIntoString("\n");
+
+      return res;
+    }
+
+    public override string ToString()
+    {
+      string res = "";
+      StmBase last;
+
+      var curr = this;
+      StringBuilder sb = new StringBuilder();
+      do
+      {
+        sb.Append(curr.GetBodyString());
+        sb.Append("\n");
+
+        last = curr.Statements[curr.Statements.Count - 1];
+
+        curr = curr.next;
+        if (curr is null)
+          break;
+      } while (curr.Label == "");
+      if (last is ICallOper || !(last is IContextJumpOper))
+        if (next is null)
+          sb.Append("Return //Const");
+        else
+        {
+          sb.Append($"Jump \"{Script.GetRelativePath(ParentScript.main_path, next.fname + next.Label)}\" //Const");
+        }
+
+      res = sb.ToString();
+      return res;
+    }
+
+    protected internal StmBlock() => Reset();
+
+    protected internal IEnumerable<Action<ExecutingContext>> GetStmCalcs(StmBase a) => a.GetCalc();
+
+    protected internal bool MatchesThisBlock(Tuple<int, StmBlock> a) => a.Item2 == this;
+  }
+
+}

@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+using OBJ = System.Object;
+using NUM = System.Double;
+using BOOL = System.Boolean;
+using STR = System.String;
+
+namespace StmParser
+{
+public sealed class OperGetKeyTrigger : OperStmBase
+{
+public InputNValue KeyCode;
+public STR vname;
+
+[DllImport("User32.dll")]
+public static extern Byte GetKeyState(Byte nVirtKey);
+
+public void InitKeyTrigger()
+{
+    if (vname == null) vname = "";
+}
+
+#region SimplePC
+internal void Calc(ExecutingContext ec)
+{
+int kkv = NumToInt(null, KeyCode.res);
+if (kkv < 1 || kkv > 254) throw new InvalidKeyCodeException(ParentScript, kkv);
+BOOL ss = (GetKeyState((Byte)kkv) & 1) == 1;
+ec.SetVar(vname, ss ? 1.0 : 0.0);
+}
+#endregion
+
+#region SimpleVarSvn
+internal void CalcSuppr(ExecutingContext ec)
+{
+int kkv = NumToInt(null, KeyCode.res);
+if (kkv < 1 || kkv > 254) throw new InvalidKeyCodeException(ParentScript, kkv);
+BOOL ss = (ec.Script.SupprIO.ks[kkv] & 1) == 1;
+ec.SetVar(vname, ss ? 1.0 : 0.0);
+}
+#endregion
+
+public OperGetKeyTrigger(StmBlock sb, STR[] par)
+{
+InitKeyTrigger();
+if (par.Length < 3) throw new InsufficientOperParamCount(ParentScript, 3, par);
+
+KeyCode = new DInputNValue(par[1]);
+vname = par[2];
+}
+
+public OperGetKeyTrigger(InputNValue kk, StmBlock bl)
+{
+InitKeyTrigger();
+this.KeyCode = kk;
+this.Block = bl;
+ParentScript = bl.ParentScript;
+}
+
+public StmBase Simplify(InputNValue nkk, HashSet<STR> nvn, HashSet<STR> svn, HashSet<STR> ovn)
+{
+StmBase res;
+if (nkk is SInputNValue)
+{
+int kkv = NumToInt(null,nkk.res);
+if (kkv < 1 || kkv > 254) throw new InvalidKeyCodeException(ParentScript, kkv);
+res = new OperConstGetKeyTrigger((Byte)kkv, vname, Block);
+}
+else
+if (KeyCode == nkk)
+res = this;
+else
+res = new OperGetKeyTrigger(nkk, Block);
+
+nvn.Add(vname); svn.Remove(vname);
+if (ovn != null) ovn.Remove(vname);
+
+return res;
+}
+
+public override StmBase Optimize(HashSet<STR> nvn, HashSet<STR> svn)
+{
+var _this = this;
+return _this.Simplify(KeyCode.Optimize(nvn, svn), nvn, svn, null);
+}
+
+public override StmBase FinalOptimize(HashSet<STR> nvn, HashSet<STR> svn, HashSet<STR> ovn)
+{
+var _this = this;
+return _this.Simplify(KeyCode.FinalOptimize(nvn, svn, ovn), nvn, svn, ovn);
+}
+
+public override ExprParser.OptExprWrapper[] FindVarUsages(STR vn)
+{
+return new ExprParser.OptExprWrapper[] { KeyCode.FindVarUsages(vn) };
+}
+
+public override void Save(System.IO.BinaryWriter bw)
+{
+base.Save(bw);
+bw.Write((Byte)3);
+bw.Write((Byte)3);
+KeyCode.Save(bw);
+bw.Write(vname);
+}
+
+public static OperStmBase Load(System.IO.BinaryReader br)
+{
+var op = new OperGetKeyTrigger();
+op.KeyCode = InputNValue.Load(br);
+op.vname = br.ReadString();
+return op;
+}
+
+public override IEnumerable<Action<ExecutingContext>> GetCalc()
+{
+return new Action<ExecutingContext>[]
+	{
+		KeyCode.GetCalc(),
+		ParentScript.SupprIO != null? CalcSuppr : new Action<ExecutingContext>(Calc)
+	};
+}
+
+public override STR ToString()
+{
+STR s = "";
+s = string.Format("GetKeyTrigger {0} {1}",KeyCode,vname);
+return s;
+}
+
+protected internal OperGetKeyTrigger() 
+{
+InitKeyTrigger();
+}
+}
+
+public sealed partial class OperGetMousePos : OperStmBase
+{
+public STR XVarName,YVarName;
+
+[DllImport("User32.dll")]
+public unsafe static extern void GetCursorPos(MiscData.Point* p);
+
+public void InitMousePos()
+{
+    if (XVarName == null)	XVarName = "";
+    if (YVarName == null)	YVarName = "";
+}
+
+#region SimpleVarSvn
+internal void CalcSuppr(ExecutingContext ec)
+{
+ec.SetVar(XVarName, ec.Script.SupprIO.mX);
+ec.SetVar(YVarName, ec.Script.SupprIO.mY);
+}
+#endregion
+
+public OperGetMousePos(StmBlock sb, STR[] par)
+{
+InitMousePos();
+if (par.Length < 3) throw new InsufficientOperParamCount(ParentScript, 3, par);
+
+XVarName = par[1];
+YVarName = par[2];
+}
+
+public StmBase Simplify(HashSet<STR> nvn, HashSet<STR> svn, HashSet<STR> ovn)
+{
+StmBase res = this;
+nvn.Add(XVarName); svn.Remove(XVarName);
+
+if (ovn != null) ovn.Remove(XVarName);
+
+nvn.Add(YVarName);	svn.Remove(YVarName);
+
+if (ovn != null)	ovn.Remove(YVarName);
+
+
+return res;
+}
+
+public override StmBase Optimize(HashSet<STR> nvn, HashSet<STR> svn)
+{
+var _this = this;
+return _this.Simplify(nvn, svn, null);
+}
+
+public override StmBase FinalOptimize(HashSet<STR> nvn, HashSet<STR> svn, HashSet<STR> ovn)
+{
+var _this = this;
+return _this.Simplify(nvn, svn, ovn);
+}
+
+public override void Save(System.IO.BinaryWriter bw)
+{
+base.Save(bw);
+bw.Write((Byte)3);
+bw.Write((Byte)4);
+bw.Write(XVarName);
+bw.Write(YVarName);
+}
+
+public static OperStmBase Load(System.IO.BinaryReader br)
+{
+var op = new OperGetMousePos();
+op.XVarName = br.ReadString();
+op.YVarName = br.ReadString();
+return op;
+}
+
+public override IEnumerable<Action<ExecutingContext>> GetCalc()
+{
+return new Action<ExecutingContext>[]
+	{
+		ParentScript.SupprIO != null? CalcSuppr : new Action<ExecutingContext>(Calc)
+	};
+}
+
+public override STR ToString()
+{
+STR s = "";
+s = string.Format("GetMousePos {0} {1} //Const",XVarName,YVarName);
+return s;
+}
+
+protected internal OperGetMousePos() 
+{
+InitMousePos();
+}
+}
+}
