@@ -253,22 +253,10 @@ namespace ExprParser
 		
 		public override IEnumerable<Action> GetCalc()
 		{
-			return Calc_iterator();
-
-			IEnumerable<Action> Calc_iterator()
-			{
-				res = 1.0;
-				for (int i = 0; i < Positive.Count; i++)
-				{
-					res *= Positive[i].res;
-					yield return null;
-				}
-				for (int i = 0; i < Negative.Count; i++)
-				{
-					res /= Negative[i].res;
-					yield return null;
-				}
-			}
+			foreach (var op in Positive.Concat(Negative))
+				foreach (var ob in op.GetCalc())
+					yield return ob;
+			yield return Calc;
 		}
 		
 		internal void Calc()
@@ -492,30 +480,10 @@ namespace ExprParser
 		
 		public override IEnumerable<Action> GetCalc()
 		{
-			return Calc_iterator();
-
-			IEnumerable<Action> Calc_iterator()
-			{
-				var
-				  str = Base.res;
-				var
-				  count = Positive.res;
-				if (double.IsNaN(count) || double.IsInfinity(count)) throw new CannotConvertToIntException(this, count);
-				var
-				  num = new System.Numerics.BigInteger(count + 0.5);
-				if (num < 0)
-				throw new CanNotMltNegStringException(this, num);
-				var
-				  strlen = num * str.Length;
-				if (strlen > int.MaxValue)
-				throw new TooBigStringException(this, strlen);
-				var
-				  strb = new System.Text.StringBuilder((int)strlen);
-				for (int i = 1, _to = (int)num; i <= _to; i++)
-					strb.Append(str);
-				res = strb.ToString();
-				yield return null;
-			}
+			foreach (var op in new OptExprBase[]{Base, Positive})
+				foreach (var ob in op.GetCalc())
+					yield return ob;
+			yield return Calc;
 		}
 		
 		internal void Calc()
@@ -568,5 +536,148 @@ namespace ExprParser
 	}
 	#endregion OptSNMltExpr
 	#endregion Mlt
+	
+	#region Plus
+	#region OptNNPlusExpr
+	public sealed class OptNNPlusExpr : OptNExprBase, IOptPlusExpr
+	{
+		public List<OptNExprBase/*!*/> Positive, Negative;
+		
+		#region Constructors
+		
+		public void InitLists()
+		{
+			Positive = new List<OptNExprBase>();
+			Negative = new List<OptNExprBase>();
+		}
+		
+		public OptNNPlusExpr(System.IO.BinaryReader br, double/*!*/[]/*!*/ nv, string/*!*/[]/*!*/ sv, object/*!*/[]/*!*/ ov)
+		{
+			InitLists();
+			var len_Positive = br.ReadInt32();
+			for (int i = 1; i <= len_Positive; i++)
+				Positive.Add((OptNExprBase)Load(br, nv, sv, ov));
+			var len_Negative = br.ReadInt32();
+			for (int i = 1; i <= len_Negative; i++)
+				Negative.Add((OptNExprBase)Load(br, nv, sv, ov));
+		}
+		
+		protected internal OptNNPlusExpr() : base()
+		{
+			InitLists();
+		}
+		
+		#endregion Constructors
+		
+		protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr/*!*/, IOptExpr/*!*/>/*!*/ f)
+		{
+			var t = new NumExprTransformer();
+			t.NumMapper = new NumExprMapper(f);
+			var Positive_2 = Positive.ConvertAll(t.TransformNumPositive);
+			var Negative_2 = Negative.ConvertAll(t.TransformNumNegative);
+			if (!t.need_copy)
+				return this;
+			var res = new OptNNPlusExpr();
+			res.Positive = Positive_2;
+			res.Negative = Negative_2;
+			return res;
+		}
+		
+		public IEnumerable<OptExprBase/*!*/>/*!*/ GetPositive()
+		{
+			return Positive;
+		}
+		
+		public override IOptExpr Optimize()
+		{
+			var new_lists = TransformAllSubExprs(a => a.Optimize()) as OptNNPlusExpr;
+			var new_oe = new OptNNPlusExpr();
+			foreach (var item in new_lists.Positive)
+				if (item is OptNNPlusExpr plus)
+				{
+					new_oe.Positive.AddRange(plus.Positive);
+					new_oe.Negative.AddRange(plus.Negative);
+				}
+				else
+					new_oe.Positive.Add(item);
+			foreach (var item in new_lists.Negative)
+				if (item is OptNNPlusExpr plus)
+				{
+					new_oe.Negative.AddRange(plus.Positive);
+					new_oe.Positive.AddRange(plus.Negative);
+				}
+				else
+					new_oe.Negative.Add(item);
+			var literals = new_oe.Positive.Where(a => a is IOptLiteralExpr).Sum(a => a.res) - new_oe.Negative.Where(a => a is IOptLiteralExpr).Sum(a => a.res);
+			new_oe.Positive.RemoveAll(a => a is IOptLiteralExpr);
+			new_oe.Negative.RemoveAll(a => a is IOptLiteralExpr);
+			if (new_oe.Positive.Count == 0 && new_oe.Negative.Count == 0)
+				return new OptNLiteralExpr(literals);
+			if (literals < 0.0)
+				new_oe.Negative.Add(new OptNLiteralExpr(-literals));
+			else if (literals != 0.0)
+				new_oe.Positive.Add(new OptNLiteralExpr(literals));
+			if (new_oe.Positive.Count == 1 && new_oe.Negative.Count == 0)
+				return new_oe.Positive[0];
+			return new_oe;
+		}
+		
+		public override void ClampLists()
+		{
+			Positive.Capacity = Positive.Count;
+			Negative.Capacity = Negative.Count;
+			ExecuteOnEverySubExpr(a => a.ClampLists());
+		}
+		
+		public override void DeduseVarsTypes(HashSet<string>/*!*/ anvn, HashSet<string>/*!*/ asvn, HashSet<string>/*!*/ aovn, HashSet<string>/*!*/ gnvn, HashSet<string>/*!*/ gsvn, HashSet<string>/*!*/ govn, HashSet<string>/*!*/ lnvn, HashSet<string>/*!*/ lsvn, HashSet<string>/*!*/ lovn, bool CB_N, bool CB_S/*!*/
+		)
+		{
+			if (CB_N == false)
+			throw new ConflictingExprTypesException((Type/*!*/)null, (Type/*!*/)null);
+			ExecuteOnEverySubExpr(new VarTypeDeducer(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn).DeduceSubExpr);
+		}
+		
+		public override bool IsSame(IOptExpr oe)
+		{
+			return oe is OptNNPlusExpr other && other.Positive.Count == Positive.Count && other.Negative.Count == Negative.Count
+				&& other.Positive.Zip(Positive, (x, y) => x.IsSame(y)).All(a => a) && other.Negative.Zip(Negative, (x, y) => x.IsSame(y)).All(a => a);
+		}
+		
+		public override IEnumerable<Action> GetCalc()
+		{
+			foreach (var op in Positive.Concat(Negative))
+				foreach (var ob in op.GetCalc())
+					yield return ob;
+			yield return Calc;
+		}
+		
+		internal void Calc()
+		{
+			res = 0.0;
+			for (int i = 0; i < Positive.Count; i++)
+				res += Positive[i].res;
+			for (int i = 0; i < Negative.Count; i++)
+				res -= Negative[i].res;
+		}
+		
+		public override void Save(System.IO.BinaryWriter bw)
+		{
+			bw.Write((byte)2);
+			bw.Write((byte)1);
+			bw.Write(Positive.Count);
+			foreach (var item in Positive)
+				item.Save(bw);
+			bw.Write(Negative.Count);
+			foreach (var item in Negative)
+				item.Save(bw);
+		}
+		
+		public override string ToString(string[] nvn, string[] svn, string[] ovn)
+		{
+			return "(" + string.Join("+", Positive.Select(a => a.ToString(nvn, svn, ovn))) + string.Concat(Negative.Select(a => "-" + a.ToString(nvn, svn, ovn))) + ")";
+		}
+	}
+	#endregion OptNNPlusExpr
+	#endregion Plus
 	
 }

@@ -25,6 +25,19 @@ namespace ExprParser {
       NormalizeName();
     }
     
+    /// <summary>
+    /// Имена переменных нефиксированного выражения
+    /// </summary>
+    public static List<string> VarNames(IOptExpr e) {
+      var res = new List<string>();
+      if (e is UnOptVarExpr v) {
+        res.Add(v.name);
+      } else {
+        (e as OptExprBase).ExecuteOnEverySubExpr(a => res.AddRange(VarNames(a)));
+      }
+      return res;
+    }
+    
     public override IOptExpr FixVarExprs(double[] n_vars, string[] s_vars, object[] o_vars, string[] n_vars_names, string[] s_vars_names, string[] o_vars_names) {
       if ((n_vars_names).Contains(name)) {
         return new OptNVarExpr{
@@ -285,6 +298,58 @@ namespace ExprParser {
       return res;
     }
   }
+  public sealed class OptNLiteralExpr : OptNExprBase, IOptLiteralExpr {
+    public OptNLiteralExpr(double res) : base() {
+      this.res = res;
+    }
+    
+    public override bool IsSame(IOptExpr oe) {
+      return oe is OptNLiteralExpr other && other.res.Equals(this.res);
+    }
+    
+    public override void Save(System.IO.BinaryWriter bw) {
+      bw.Write((byte)1);
+      bw.Write((byte)1);
+      bw.Write(res);
+    }
+    
+    public override string ToString(string[] n_vars_names, string[] s_vars_names, string[] o_vars_names) {
+      return res.ToString(NumberFormat);
+    }
+  }
+  public sealed class OptSLiteralExpr : OptSExprBase, IOptLiteralExpr {
+    public OptSLiteralExpr(string res) : base() {
+      this.res = res;
+    }
+    
+    public override bool IsSame(IOptExpr oe) {
+      return oe is OptSLiteralExpr other && other.res == this.res;
+    }
+    
+    public override void Save(System.IO.BinaryWriter bw) {
+      bw.Write((byte)1);
+      bw.Write((byte)2);
+      bw.Write(res);
+    }
+    
+    public override string ToString(string[] n_vars_names, string[] s_vars_names, string[] o_vars_names) {
+      return "\"" + res + "\"";
+    }
+  }
+  public sealed class OptNullLiteralExpr : OptOExprBase, IOptLiteralExpr {
+    public override bool IsSame(IOptExpr oe) {
+      return oe is OptNullLiteralExpr;
+    }
+    
+    public override void Save(System.IO.BinaryWriter bw) {
+      bw.Write((byte)1);
+      bw.Write((byte)3);
+    }
+    
+    public override string ToString(string[] n_vars_names, string[] s_vars_names, string[] o_vars_names) {
+      return "null";
+    }
+  }
   public abstract class OptExprWrapper {
     public string[] n_vars_names;
     
@@ -336,6 +401,7 @@ namespace ExprParser {
       t = t.Optimize();
       if (t.IsSame(this.GetMain())) {
         res = this;
+        res.SetMain(t as OptExprBase);
       } else if (t is OptNExprBase) {
         res = new OptNExprWrapper(t as OptNExprBase);
       } else if (t is OptSExprBase) {
@@ -384,6 +450,7 @@ namespace ExprParser {
       t = t.Optimize();
       if (t.IsSame(this.GetMain())) {
         res = this;
+        res.SetMain(t as OptExprBase);
       } else if (t is OptNExprBase) {
         res = new OptNExprWrapper(t as OptNExprBase);
       } else if (t is OptSExprBase) {
@@ -505,10 +572,11 @@ namespace ExprParser {
     public OptExprWrapper ReplaceVar(string vn, OptExprBase oe) {
       OptExprWrapper res;
       var t = this.GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
+      t = t.ReplaceVar(vn, oe);
       var new_n_vars = new HashSet<string>();
       var new_s_vars = new HashSet<string>();
       var new_o_vars = new HashSet<string>();
-      t.DeduseVarsTypes(PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(n_vars_names), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(s_vars_names), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(o_vars_names), new HashSet<string>{
+      t.DeduseVarsTypes(PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(n_vars_names), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(s_vars_names), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(o_vars_names.Concat(UnOptVarExpr.VarNames(oe))), new HashSet<string>{
       },
       new HashSet<string>{
       },
@@ -521,7 +589,6 @@ namespace ExprParser {
       var new_n_vars_names = new_n_vars.ToArray<string>();
       var new_s_vars_names = new_s_vars.ToArray<string>();
       var new_o_vars_names = new_o_vars.ToArray<string>();
-      t = t.ReplaceVar(vn, oe);
       t = t.FixVarExprs(new_n_vars_arr, new_s_vars_arr, new_o_vars_arr, new_n_vars_names, new_s_vars_names, new_o_vars_names);
       t = t.Optimize();
       res = this;

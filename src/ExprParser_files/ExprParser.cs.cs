@@ -126,7 +126,7 @@ HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, boo
     {
         if (!CB_S)
             throw new ConflictingExprTypesException(null, null);
-        ExecuteOnEverySubExpr(a=>a.DeduseVarsTypes(anvn,asvn,aovn,gnvn,gsvn,govn,lnvn,lsvn,lovn,true,false));
+        ExecuteOnEverySubExpr(a=>a.DeduseVarsTypes(anvn,asvn,aovn,gnvn,gsvn,govn,lnvn,lsvn,lovn,false,true));
     }
     public override bool IsSame(IOptExpr oe) => oe is OptSSPlusExpr b && b.Positive.Count == Positive.Count && PABCSystem_implementation______.PABCSystem_implementation______.ZipTuple(b.Positive,Positive).All(a=>a.Item1.IsSame(a.Item2));
     
@@ -289,8 +289,8 @@ public sealed class OptOPlusExpr : OptOExprBase, IOptPlusExpr
         if (_Result.Positive.Concat(_Result.Negative).All(a => a is OptNExprBase || a is OptNullLiteralExpr)) 
         {
             var tmpr = new OptNNPlusExpr();
-            tmpr.Positive = _Result.Positive.ConvertAll(a=>OptExprBase.AsDefinitelyNumExpr(a));
-            tmpr.Negative = _Result.Negative.ConvertAll(a=>OptExprBase.AsDefinitelyNumExpr(a));
+            tmpr.Positive = _Result.Positive.ConvertAll(a=>OptExprBase.AsDefinitelyNumExpr(a, null));
+            tmpr.Negative = _Result.Negative.ConvertAll(a=>OptExprBase.AsDefinitelyNumExpr(a, null));
             return tmpr.Optimize();
         }
         
@@ -380,6 +380,137 @@ public sealed class OptOPlusExpr : OptOExprBase, IOptPlusExpr
                 cpv -= OptExprBase.ObjToNumUnsafe(k.GetRes());
             res = cpv;
         }
+    }
+}
+
+/// <summary>
+/// Произведение выражений
+/// </summary>
+public sealed class OptOMltExpr : OptOExprBase, IOptMltExpr
+{
+    
+    public List<OptExprBase> Positive;
+    public List<OptExprBase> Negative;
+    public OptOMltExpr(BinaryReader br, double[] nv, string[] sv, object[] ov) 
+    {
+        Positive = new List<OptExprBase>();
+        Negative = new List<OptExprBase>();
+        var n = br.ReadInt32();
+        for (var i = 1; i <= n; i++) 
+            Positive.Add(OptExprBase.Load(br,nv,sv,ov));
+        
+        var m = br.ReadInt32();
+        for (var i = 1; i <= m; i++) 
+            Negative.Add(OptExprBase.Load(br,nv,sv,ov));
+    }
+    
+    protected internal OptOMltExpr() 
+    {
+        Positive = new List<OptExprBase>();
+        Negative = new List<OptExprBase>();
+    }
+    
+    protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr,IOptExpr> f) 
+    {
+        var t = new ExprTransformState();
+        t.Transformer = new ExprMapper(f);
+        var Positive = this.Positive.ConvertAll(t.TransformPositive);
+        var Negative = this.Negative.ConvertAll(t.TransformNegative);
+        if (!t.need_copy) 
+            return this;
+        var tmp = new OptOMltExpr();
+        tmp.Positive = Positive;
+        tmp.Negative = Negative;
+        return tmp;
+    }
+    public IEnumerable<OptExprBase> GetPositive() => Positive;
+    public IEnumerable<OptExprBase> GetNegative() => Negative;
+    
+    public override IOptExpr Optimize() 
+    {
+        var _Result = (OptOMltExpr)TransformAllSubExprs(a=>a.Optimize());
+        
+        if (_Result.Negative.Any(a=>a is OptSExprBase)) 
+            throw new CannotDivStringExprException(this, _Result.Negative);
+        if (_Result.Positive.Count(a=>a is OptSExprBase) > 1) 
+            throw new CannotMltALotStringsException(this, _Result.Positive);
+        if (_Result.Positive.Count == 1 && _Result.Negative.Count == 0)
+            return _Result.Positive[0];
+        var nums = _Result.Positive.Where(a=>!(a is OptSExprBase)).ToList();
+        if (!nums.Concat(_Result.Negative).All(a => a is OptNExprBase || a is OptNullLiteralExpr)) 
+            return _Result;
+        var tmpr = new OptNNMltExpr();
+        tmpr.Positive = nums.ConvertAll(a=>OptExprBase.AsDefinitelyNumExpr(a, null));
+        tmpr.Negative = _Result.Negative.ConvertAll(a=>OptExprBase.AsDefinitelyNumExpr(a, null));
+        if (nums.Count == _Result.Positive.Count) 
+            return tmpr.Optimize();
+        var tmps = new OptSNMltExpr();
+        tmps.Base = _Result.Positive.OfType<OptSExprBase>().Single();
+        tmps.Positive = tmpr;
+        return tmps.Optimize();
+    }
+    
+    public override void ClampLists() 
+    {
+        Positive.Capacity = Positive.Count;
+        Negative.Capacity = Negative.Count;
+        ExecuteOnEverySubExpr(a=>a.ClampLists());
+    }
+    public override bool IsSame(IOptExpr oe) 
+    {
+        return oe is OptOMltExpr b && b.Positive.Count == Positive.Count && b.Negative.Count == Negative.Count && PABCSystem_implementation______.PABCSystem_implementation______.ZipTuple(b.Positive,Positive).All(a=>a.Item1.IsSame(a.Item2)) && PABCSystem_implementation______.PABCSystem_implementation______.ZipTuple(b.Negative,Negative).All(a=>a.Item1.IsSame(a.Item2));
+    }
+    
+    public override IEnumerable<Action> GetCalc() 
+    {
+        return Positive.Concat(Negative).SelectMany(a=>a.GetCalc()).Append(Calc);
+    }
+    
+    public override void Save(BinaryWriter bw) 
+    {
+        bw.Write((byte)3);
+        bw.Write((byte)4);
+        bw.Write(Positive.Count);
+        foreach (var e in Positive) 
+            e.Save(bw);
+        bw.Write(Negative.Count);
+        foreach (var e in Negative) 
+            e.Save(bw);
+    }
+    
+    public override string ToString(string[] nvn, string[] svn, string[] ovn) 
+    {
+        return "(" + (Positive.Count != 0 ? Positive.Select(a=>a.ToString(nvn,svn,ovn)).JoinIntoString("*") : "1") + Negative.Select(a=>"/"+a.ToString(nvn,svn,ovn)).JoinIntoString() + ")";
+    }
+    
+    internal void Calc() 
+    {
+        string str = null;
+        var cpv = 1.0;
+        foreach (var k in Positive) 
+            if (k.GetRes() is string s) 
+            {
+                if (str != null) 
+                    throw new CannotMltALotStringsException(this, Positive);
+                str = s;
+            } 
+            else 
+                cpv *= OptExprBase.ObjToNumUnsafe(k.GetRes());
+        foreach (var k in Negative) 
+            if (k.GetRes() is string) 
+                throw new CannotDivStringExprException(this, Negative);
+            else 
+                cpv /= OptExprBase.ObjToNumUnsafe(k.GetRes());
+        if (str == null) 
+        {
+            res = cpv;
+            return;
+        }
+        var rep = new OptSNMltExpr();
+        rep.Base = new OptSLiteralExpr(str);
+        rep.Positive = new OptNLiteralExpr(cpv);
+        rep.Calc();
+        res = rep.res;
     }
 }
 

@@ -487,6 +487,7 @@ namespace ExprParser_implementation______
             base(br, "DeflyNum", nvn, svn, ovn)
         {
             Initialize();
+            ifnot = DefaultIfNot;
         }
         internal void DefaultIfNot()
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using System.IO;
 using ExprParser;
 namespace ExprParser
@@ -10,6 +9,11 @@ namespace ExprParser
     {
 
         protected internal EmptyExprException()
+        {
+            InitializeEmptyExpr();
+        }
+        public EmptyExprException(string text, int pos)
+            : base(text, $"Empty expression at {pos}", new KeyValuePair<string, object>("pos", pos))
         {
             InitializeEmptyExpr();
         }
@@ -25,6 +29,11 @@ namespace ExprParser
     {
 
         protected internal CanNotParseException()
+        {
+            InitializeCanNotParse();
+        }
+        public CanNotParseException(string text, int pos)
+            : base(text, $"Can not parse the operand at {pos}", new KeyValuePair<string, object>("pos", pos))
         {
             InitializeCanNotParse();
         }
@@ -55,6 +64,11 @@ namespace ExprParser
     {
 
         protected internal InvalidVarException()
+        {
+            InitializeInvalidVar();
+        }
+        public InvalidVarException(string name, string why)
+            : base(name, why)
         {
             InitializeInvalidVar();
         }
@@ -100,6 +114,11 @@ namespace ExprParser
         {
             InitializeUnknownFunctionName();
         }
+        public UnknownFunctionNameException(FuncExpr Sender, string name)
+            : base(Sender, $"Unknown function {name}", new KeyValuePair<string, object>("name", name))
+        {
+            InitializeUnknownFunctionName();
+        }
         static UnknownFunctionNameException()
         {
         }
@@ -112,6 +131,11 @@ namespace ExprParser
     {
 
         protected internal InvalidFuncParamCountException()
+        {
+            InitializeInvalidFuncParamCount();
+        }
+        public InvalidFuncParamCountException(object Sender, string name, int expected, int count)
+            : base(Sender, $"Function {name} takes {expected} parameters, not {count}", new KeyValuePair<string, object>("name", name), new KeyValuePair<string, object>("expected", expected), new KeyValuePair<string, object>("count", count))
         {
             InitializeInvalidFuncParamCount();
         }
@@ -130,6 +154,11 @@ namespace ExprParser
         {
             InitializeInvalidFuncParamTypes();
         }
+        public InvalidFuncParamTypesException(object Sender, string name, int index, Type expected, Type type)
+            : base(Sender, $"Parameter {index} of function {name} must be {expected}, not {type}", new KeyValuePair<string, object>("name", name), new KeyValuePair<string, object>("index", index), new KeyValuePair<string, object>("expected", expected), new KeyValuePair<string, object>("type", type))
+        {
+            InitializeInvalidFuncParamTypes();
+        }
         static InvalidFuncParamTypesException()
         {
         }
@@ -142,6 +171,11 @@ namespace ExprParser
     {
 
         protected internal CannotSubStringExprException()
+        {
+            InitializeCannotSubString();
+        }
+        public CannotSubStringExprException(object Sender, List<OptExprBase> Negative)
+            : base(Sender, "Can not subtract from a string", new KeyValuePair<string, object>("Negative", Negative))
         {
             InitializeCannotSubString();
         }
@@ -160,6 +194,11 @@ namespace ExprParser
         {
             InitializeCannotDivString();
         }
+        public CannotDivStringExprException(object Sender, List<OptExprBase> Negative)
+            : base(Sender, "Can not divide by a string", new KeyValuePair<string, object>("Negative", Negative))
+        {
+            InitializeCannotDivString();
+        }
         static CannotDivStringExprException()
         {
         }
@@ -172,6 +211,11 @@ namespace ExprParser
     {
 
         protected internal CannotMltALotStringsException()
+        {
+            InitializeCannotMltALotStrings();
+        }
+        public CannotMltALotStringsException(object Sender, object strings)
+            : base(Sender, "Can not multiply a string by a string", new KeyValuePair<string, object>("strings", strings))
         {
             InitializeCannotMltALotStrings();
         }
@@ -190,6 +234,11 @@ namespace ExprParser
         {
             InitializeCannotPowString();
         }
+        public CannotPowStringException(object Sender)
+            : base(Sender, "Can not raise a string to a power or a number to a string")
+        {
+            InitializeCannotPowString();
+        }
         static CannotPowStringException()
         {
         }
@@ -202,6 +251,11 @@ namespace ExprParser
     {
 
         protected internal TooBigStringException()
+        {
+            InitializeTooBigString();
+        }
+        public TooBigStringException(object Sender, System.Numerics.BigInteger length)
+            : base(Sender, $"The string would be {length} characters long", new KeyValuePair<string, object>("length", length))
         {
             InitializeTooBigString();
         }
@@ -220,6 +274,11 @@ namespace ExprParser
         {
             InitializeCanNotMltNegString();
         }
+        public CanNotMltNegStringException(object Sender, System.Numerics.BigInteger count)
+            : base(Sender, $"Can not repeat a string {count} times", new KeyValuePair<string, object>("count", count))
+        {
+            InitializeCanNotMltNegString();
+        }
         static CanNotMltNegStringException()
         {
         }
@@ -232,6 +291,11 @@ namespace ExprParser
     {
 
         protected internal ExpectedNumValueException()
+        {
+            InitializeExpectedNumValue();
+        }
+        public ExpectedNumValueException(object Sender)
+            : base(Sender, "Expected a number")
         {
             InitializeExpectedNumValue();
         }
@@ -250,6 +314,16 @@ namespace ExprParser
         {
             InitializeCannotConvertToInt();
         }
+        public CannotConvertToIntException(object Sender, double value)
+            : base(Sender, $"Can not convert {value} to an integer", new KeyValuePair<string, object>("value", value))
+        {
+            InitializeCannotConvertToInt();
+        }
+        public CannotConvertToIntException(object Sender, System.Numerics.BigInteger value)
+            : base(Sender, $"Can not convert {value} to an integer", new KeyValuePair<string, object>("value", value))
+        {
+            InitializeCannotConvertToInt();
+        }
         static CannotConvertToIntException()
         {
         }
@@ -262,6 +336,11 @@ namespace ExprParser
     {
 
         protected internal CutOutOfRangeException()
+        {
+            InitializeCutOutOfRange();
+        }
+        public CutOutOfRangeException(object Sender, string str, System.Numerics.BigInteger from, System.Numerics.BigInteger to)
+            : base(Sender, $"Cut {from}..{to} is out of the string \"{str}\"", new KeyValuePair<string, object>("str", str), new KeyValuePair<string, object>("from", from), new KeyValuePair<string, object>("to", to))
         {
             InitializeCutOutOfRange();
         }
@@ -301,6 +380,11 @@ namespace ExprParser
         {
             InitializeInvalidExprT();
         }
+        public InvalidExprTException(byte expr_t, byte sub_t)
+            : base($"Invalid expression type {expr_t}.{sub_t}", new KeyValuePair<string, object>("expr_t", expr_t), new KeyValuePair<string, object>("sub_t", sub_t))
+        {
+            InitializeInvalidExprT();
+        }
         static InvalidExprTException()
         {
         }
@@ -313,6 +397,11 @@ namespace ExprParser
     {
 
         protected internal InvalidFuncTException()
+        {
+            InitializeInvalidFuncT();
+        }
+        public InvalidFuncTException(byte sub_t)
+            : base($"Invalid function type {sub_t}", new KeyValuePair<string, object>("sub_t", sub_t))
         {
             InitializeInvalidFuncT();
         }
