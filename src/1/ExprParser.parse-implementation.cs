@@ -51,7 +51,7 @@ namespace ExprParser_implementation______
         }
         else if ("([\"".Contains(s[i - 1]))
           i = s.FindNext(i + 1, s[i - 1] == '(' ? ')' : s[i - 1] == '[' ? ']' : '"');
-      res.Add(s.Substring(Math.Min(start, s.Length)));
+      res.Add(s.Substring(start));
       return res.ToArray();
     }
 
