@@ -42,15 +42,13 @@ namespace ExprParser_implementation______
     {
       var res = new List<string>();
       var start = 0;
-      for (var i = 1; i <= s.Length && res.Count + 1 != count; i++)
+      for (var i = s.FindNext(1, delim[0]); i <= s.Length && res.Count + 1 != count; i = s.FindNext(i + 1, delim[0]))
         if (string.CompareOrdinal(s, i - 1, delim, 0, delim.Length) == 0)
         {
           res.Add(s.Substring(start, i - 1 - start));
           start = i - 1 + delim.Length;
           i = start;
         }
-        else if ("([\"".Contains(s[i - 1]))
-          i = s.FindNext(i + 1, s[i - 1] == '(' ? ')' : s[i - 1] == '[' ? ']' : '"');
       res.Add(s.Substring(start));
       return res.ToArray();
     }
