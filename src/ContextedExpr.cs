@@ -1,8 +1,6 @@
-using System.Windows.Forms;
 using PABCSystem;
 using PABCSystem_implementation______;
 using System.Runtime.CompilerServices;
-using SimpleInput;
 using ExprParser;
 
 namespace StmParser

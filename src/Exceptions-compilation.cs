@@ -31,6 +31,7 @@ namespace StmParser
     public class UndefinedDirectiveNameException : FileCompilingException
     {
         protected internal UndefinedDirectiveNameException() { }
+        public UndefinedDirectiveNameException(StmBlock sb, string text) : base(sb, $"undefined directive {text}", new KeyValuePair<string, object>("text", text)) { }
     }
 
     /// <summary>
@@ -39,6 +40,7 @@ namespace StmParser
     public class UndefinedOperNameException : FileCompilingException
     {
         protected internal UndefinedOperNameException() { }
+        public UndefinedOperNameException(StmBlock sb, string name) : base(sb, $"undefined operation {name}", new KeyValuePair<string, object>("name", name)) { }
     }
 
     /// <summary>
@@ -47,6 +49,7 @@ namespace StmParser
     public class RefFileNotFound : FileCompilingException
     {
         protected internal RefFileNotFound() { }
+        public RefFileNotFound(object Sender, string fname) : base(Sender, $"file {fname} not found", new KeyValuePair<string, object>("fname", fname)) { }
     }
 
     /// <summary>
@@ -63,6 +66,7 @@ namespace StmParser
     public class RecursionTooBig : FileCompilingException
     {
         protected internal RecursionTooBig() { }
+        public RecursionTooBig(Script scr, int max_recursion) : base(scr, $"recursion deeper than {max_recursion}", new KeyValuePair<string, object>("max_recursion", max_recursion)) { }
     }
 
     /// <summary>
@@ -71,6 +75,7 @@ namespace StmParser
     public class InsufficientOperParamCount : FileCompilingException
     {
         protected internal InsufficientOperParamCount() { }
+        public InsufficientOperParamCount(Script scr, int count, string[] par) : base(scr, $"{par[0]} needs {count} parameters, got {par.Length}", new KeyValuePair<string, object>("count", count), new KeyValuePair<string, object>("par", par)) { }
     }
 
     /// <summary>
@@ -79,6 +84,7 @@ namespace StmParser
     public class InvalidSleepLengthException : FileCompilingException
     {
         protected internal InvalidSleepLengthException() { }
+        public InvalidSleepLengthException(Script scr, int l) : base(scr, $"invalid sleep length {l}", new KeyValuePair<string, object>("l", l)) { }
     }
 
     /// <summary>
@@ -87,6 +93,7 @@ namespace StmParser
     public class InvalidKeyCodeException : FileCompilingException
     {
         protected internal InvalidKeyCodeException() { }
+        public InvalidKeyCodeException(Script scr, int kk) : base(scr, $"invalid key code {kk}", new KeyValuePair<string, object>("kk", kk)) { }
     }
 
     /// <summary>
@@ -95,6 +102,7 @@ namespace StmParser
     public class InvalidMouseKeyCodeException : FileCompilingException
     {
         protected internal InvalidMouseKeyCodeException() { }
+        public InvalidMouseKeyCodeException(Script scr, int kk) : base(scr, $"invalid mouse button code {kk}", new KeyValuePair<string, object>("kk", kk)) { }
     }
 
     /// <summary>
@@ -103,6 +111,7 @@ namespace StmParser
     public class InvalidCompNameException : FileCompilingException
     {
         protected internal InvalidCompNameException() { }
+        public InvalidCompNameException(Script scr, string name) : base(scr, $"invalid comparison {name}", new KeyValuePair<string, object>("name", name)) { }
     }   
     
     /// <summary>
@@ -111,6 +120,7 @@ namespace StmParser
     public class InvalidUseStartPosException : FileCompilingException
     {
         protected internal InvalidUseStartPosException() { }
+        public InvalidUseStartPosException(Script scr) : base(scr, "!StartPos must be the first line of a labeled block") { }
     }   
     
     /// <summary>
@@ -119,6 +129,7 @@ namespace StmParser
     public class DrctFRefNotConstException : FileCompilingException
     {
         protected internal DrctFRefNotConstException() { }
+        public DrctFRefNotConstException(string text, ExprParser.OptExprBase oe) : base(null, $"!FRef needs a constant, got {text}", new KeyValuePair<string, object>("oe", oe)) { }
     }
     
     /// <summary>
@@ -127,6 +138,7 @@ namespace StmParser
     public class DuplicateLabelNameException : FileCompilingException
     {
         protected internal DuplicateLabelNameException() { }
+        public DuplicateLabelNameException(object Sender, string name) : base(Sender, $"duplicate label {name}", new KeyValuePair<string, object>("name", name)) { }
     }
     
     /// <summary>
@@ -135,6 +147,7 @@ namespace StmParser
     public class EntryPointNotFoundException : FileCompilingException
     {
         protected internal EntryPointNotFoundException() { }
+        public EntryPointNotFoundException(object Sender) : base(Sender, "entry point not found") { }
     }   
     
     /// <summary>
@@ -143,6 +156,7 @@ namespace StmParser
     public class CanOnlyStartFromStartPosException : FileCompilingException
     {
         protected internal CanOnlyStartFromStartPosException() { }
+        public CanOnlyStartFromStartPosException(object Sender) : base(Sender, "the script can only start from a !StartPos block") { }
     }
     
     /// <summary>
@@ -151,5 +165,30 @@ namespace StmParser
     public class LabelNotFoundException : FileCompilingException
     {
         protected internal LabelNotFoundException() { }
+        public LabelNotFoundException(object Sender, string name) : base(Sender, $"label {name} not found", new KeyValuePair<string, object>("name", name)) { }
+    }
+
+    /// <summary>
+    /// Значение не может быть приведено к нужному типу
+    /// </summary>
+    public class CannotBeConvertedException : FileCompilingException
+    {
+        public CannotBeConvertedException(ScriptFileNamePos snf, object obj, string to) : base(snf, $"{obj} cannot be converted to {to}", new KeyValuePair<string, object>("obj", obj)) { }
+    }
+
+    /// <summary>
+    /// Файл скрипта не может быть прочитан
+    /// </summary>
+    public class ScriptFileCannotBeReadException : FileCompilingException
+    {
+        public ScriptFileCannotBeReadException(IScript scr, string fname, Exception ex) : base(scr, $"file {fname} cannot be read: {ex.Message}", new KeyValuePair<string, object>("ex", ex)) { }
+    }
+
+    /// <summary>
+    /// Конструкция не того типа, который нужен
+    /// </summary>
+    public class InvalidStmTypeException : FileCompilingException
+    {
+        public InvalidStmTypeException(Script scr, string name, StmBase stm, Type t) : base(scr, $"{name} {stm} is not of type {t}", new KeyValuePair<string, object>("stm", stm)) { }
     }
 }

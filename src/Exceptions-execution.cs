@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using PABCSystem;
 using PABCSystem_implementation______;
 using ExprParser;
@@ -18,6 +19,7 @@ namespace StmParser
     public class InvalidStmBlIdException : ExprParser.LoadException
     {
         protected internal InvalidStmBlIdException() { }
+        public InvalidStmBlIdException(int id, int count) : base($"invalid block id {id} of {count}", new KeyValuePair<string, object>("id", id), new KeyValuePair<string, object>("count", count)) { }
     }
 
     /// <summary>
@@ -26,6 +28,7 @@ namespace StmParser
     public class InvalidComprTException : ExprParser.LoadException
     {
         protected internal InvalidComprTException() { }
+        public InvalidComprTException(byte t) : base($"invalid comparison type {t}", new KeyValuePair<string, object>("t", t)) { }
     }
 
     /// <summary>
@@ -34,6 +37,7 @@ namespace StmParser
     public class InvalidInpTException : ExprParser.LoadException
     {
         protected internal InvalidInpTException() { }
+        public InvalidInpTException(byte t) : base($"invalid input value type {t}", new KeyValuePair<string, object>("t", t)) { }
     }
 
     /// <summary>
@@ -42,6 +46,7 @@ namespace StmParser
     public class InvalidBlRefTException : ExprParser.LoadException
     {
         protected internal InvalidBlRefTException() { }
+        public InvalidBlRefTException(byte t) : base($"invalid block reference type {t}", new KeyValuePair<string, object>("t", t)) { }
     }
 
     /// <summary>
@@ -50,6 +55,7 @@ namespace StmParser
     public class InvalidStmTException : ExprParser.LoadException
     {
         protected internal InvalidStmTException() { }
+        public InvalidStmTException(byte t) : base($"invalid statement type {t}", new KeyValuePair<string, object>("t", t)) { }
     }
 
     /// <summary>
@@ -58,6 +64,7 @@ namespace StmParser
     public class InvalidOperTException : ExprParser.LoadException
     {
         protected internal InvalidOperTException() { }
+        public InvalidOperTException(byte t1, byte t2) : base($"invalid operation type {t1}.{t2}", new KeyValuePair<string, object>("t1", t1), new KeyValuePair<string, object>("t2", t2)) { }
     }
 
     /// <summary>
@@ -66,5 +73,6 @@ namespace StmParser
     public class InvalidDrctTException : ExprParser.LoadException
     {
         protected internal InvalidDrctTException() { }
+        public InvalidDrctTException(byte t1, byte t2) : base($"invalid directive type {t1}.{t2}", new KeyValuePair<string, object>("t1", t1), new KeyValuePair<string, object>("t2", t2)) { }
     }
 }

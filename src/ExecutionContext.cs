@@ -74,7 +74,7 @@ namespace StmParser
                 return Pop(ref curr);
             }
             next = curr.next;
-            curr.Execute(this);
+            curr.Execute?.Invoke(this);
             curr = next;
             return true;
         }

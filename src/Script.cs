@@ -1,8 +1,6 @@
-using System.Windows.Forms;
 using PABCSystem;
 using PABCSystem_implementation______;
 using System.Runtime.CompilerServices;
-using SimpleInput;
 using ExprParser;
 
 namespace StmParser
@@ -33,8 +31,8 @@ namespace StmParser
     /// </summary>
     public sealed class SuppressedIOData
     {
-        public int MouseX;
-        public int MouseY;
-        public byte[] KeyStates = new byte[256];
+        public double mX;
+        public double mY;
+        public byte[] ks = new byte[256];
     }
 }

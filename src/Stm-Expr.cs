@@ -4,7 +4,6 @@ using PABCSystem;
 using PABCSystem_implementation______;
 using System.Runtime.CompilerServices;
 using System.IO;
-using SimpleInput;
 using ExprParser;
 using ExprParser_implementation______;
 

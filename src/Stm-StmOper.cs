@@ -1,10 +1,8 @@
 using System;
-using System.Windows.Forms;
 using PABCSystem;
 using PABCSystem_implementation______;
 using System.Runtime.CompilerServices;
 using System.IO;
-using SimpleInput;
 using ExprParser;
 
 namespace StmParser

@@ -11,7 +11,7 @@ using ExprParser_implementation______;
 
 namespace StmParser
 {
-	public sealed class Script
+	public sealed class Script : IScript
 	{
 		public string read_start_lbl_name;
 		internal string main_path;
@@ -20,6 +20,7 @@ namespace StmParser
 		public OutputSink Output;
 		public SuspendedCallback susp_called;
 		public StopCallback stoped;
+		public Action<string, string> ScriptRead;
 
 		public Dictionary<string, StmBlock> Blocks;
 		public HashSet<string> LoadedFiles;
@@ -132,7 +133,7 @@ namespace StmParser
 		internal static string CombinePaths(string p1, string p2)
 		{
 			string res = "";
-			while (p2.StartsWith(@"..\"))
+			while (p2.StartsWith(".." + Path.DirectorySeparatorChar))
 			{
 				p1 = System.IO.Path.GetDirectoryName(p1);
 				p2 = p2.Remove(0, 3);
@@ -144,17 +145,17 @@ namespace StmParser
 		{
 			string res = "";
 			var sb = new StringBuilder();
-			var v1 = p1.Split('\\');
-			var v2 = p2.Split('\\');
+			var v1 = p1.Split(Path.DirectorySeparatorChar);
+			var v2 = p2.Split(Path.DirectorySeparatorChar);
 			var i = v1.ZipTuple(v2)
 				.TakeWhile(t => t.Item1 == t.Item2)
 				.Count();
 			for (int k = 1; k <= v1.Length - i; k++)
-				sb.Append(@"..\");
+				sb.Append(".." + Path.DirectorySeparatorChar);
 			foreach (var s in v2.Skip(i))
 			{
 				sb.Append(s);
-				sb.Append(@"\");
+				sb.Append(Path.DirectorySeparatorChar);
 			}
 			sb.Length--;
 			res = sb.ToString();
@@ -174,7 +175,7 @@ namespace StmParser
 				main_path = read_start_lbl_name.Remove(read_start_lbl_name.IndexOf('#'));
 			}
 			else main_path = read_start_lbl_name;
-			main_path = (main_path).Remove(main_path.LastIndexOf('\\'));
+			main_path = (main_path).Remove(main_path.LastIndexOf(Path.DirectorySeparatorChar));
 			ReadFile(null, read_start_lbl_name);
 			Optimize();
 		}
@@ -264,14 +265,18 @@ namespace StmParser
 					foreach (var es in all_exts)
 					{
 						var all_uses = new List<Tuple<StmBase, OptExprWrapper>>();
+						var repl = es.Expression.GetMain().UnFixVarExprs(es.Expression.n_vars_names, es.Expression.s_vars_names, es.Expression.o_vars_names) as OptExprBase;
+						var deps = UnOptVarExpr.VarNames(repl).ToList();
+						var reassigned = false;
 						foreach (var stm in smb.Statements.SkipWhile(sb => sb != es).Skip(1))
 						{
 							all_uses.AddRange(stm.FindVarUsages(es.vname)
 								.Where(oets => !(oets == null)).Select(x => Tuple.Create(stm, x)));
-							if (stm is ExprStm first_ch && optIndependentOfLocalState == true && first_ch.vname == es.vname)
+							reassigned = WritesVar(stm, es.vname);
+							if (reassigned && optIndependentOfLocalState == true || deps.Any(d => WritesVar(stm, d)))
 								break;
 						}
-						bool visit = false;
+						bool visit = !reassigned;
 						if (smb.next != null)
 						{
 							var next_used_1 = new HashSet<StmBase>();
@@ -294,8 +299,7 @@ namespace StmParser
 								}
 							}
 						}
-						var repl = es.Expression.GetMain();
-						if (repl is IOptSimpleExpr || all_uses.Count < 2)
+						if ((repl is IOptSimpleExpr || all_uses.Count < 2) && (reassigned || !deps.Contains(es.vname)))
 						{
 							foreach (var u in all_uses)
 								u.Item2.ReplaceVar(es.vname, repl);
@@ -327,6 +331,24 @@ namespace StmParser
 				this.LoadedFiles = null;
 			foreach (var p in Blocks.Values)
 				p.Seal();
+		}
+
+		/// <summary>
+		/// Записывает ли оператор значение переменной
+		/// </summary>
+		internal static bool WritesVar(StmBase stm, string vn)
+		{
+			switch (stm)
+			{
+				case ExprStm s: return s.vname == vn;
+				case OperRandom s: return s.vname == vn;
+				case OperGetKey s: return s.vname == vn;
+				case OperConstGetKey s: return s.vname == vn;
+				case OperGetKeyTrigger s: return s.vname == vn;
+				case OperConstGetKeyTrigger s: return s.vname == vn;
+				case OperGetMousePos s: return s.XVarName == vn || s.YVarName == vn;
+				default: return false;
+			}
 		}
 
 		public void Execute()
@@ -366,7 +388,7 @@ namespace StmParser
 			sw.Write("!PreComp=");
 			sw.Flush();
 			var bw = new BinaryWriter(str);
-			var to_write = read_start_lbl_name.Substring(read_start_lbl_name.LastIndexOf('\\') + 1);
+			var to_write = read_start_lbl_name.Substring(read_start_lbl_name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			bw.Write(!to_write.Contains("#") ? to_write : to_write.Remove(to_write.IndexOf('#')));
 			var a = Blocks.Select(p => { var p1 = p.Key.Split(new char[] { '#' }, 2); return Tuple.Create(p1, p.Value); })
 				.GroupBy(p1 => p1.Item1[0], p2 => Tuple.Create(p2.Item1[1], p2.Item2)).ToList();
@@ -388,7 +410,7 @@ namespace StmParser
 		{
 			var start_pos = br.ReadString();
 			var sfpx = main_path;
-			var real_name = sfpx.Split('\\').Last();
+			var real_name = sfpx.Split(Path.DirectorySeparatorChar).Last();
 			main_path = System.IO.Path.GetDirectoryName(main_path);
 			for (int j = 1, m = br.ReadInt32(); j <= m; j++)
 			{

@@ -298,7 +298,7 @@ namespace ExprParser {
       return res;
     }
   }
-  public sealed class OptNLiteralExpr : OptNExprBase, IOptLiteralExpr {
+  public sealed class OptNLiteralExpr : OptNExprBase, IOptLiteralExpr, IOptSimpleExpr {
     public OptNLiteralExpr(double res) : base() {
       this.res = res;
     }
@@ -317,7 +317,7 @@ namespace ExprParser {
       return res.ToString(NumberFormat);
     }
   }
-  public sealed class OptSLiteralExpr : OptSExprBase, IOptLiteralExpr {
+  public sealed class OptSLiteralExpr : OptSExprBase, IOptLiteralExpr, IOptSimpleExpr {
     public OptSLiteralExpr(string res) : base() {
       this.res = res;
     }
@@ -336,7 +336,7 @@ namespace ExprParser {
       return "\"" + res + "\"";
     }
   }
-  public sealed class OptNullLiteralExpr : OptOExprBase, IOptLiteralExpr {
+  public sealed class OptNullLiteralExpr : OptOExprBase, IOptLiteralExpr, IOptSimpleExpr {
     public override bool IsSame(IOptExpr oe) {
       return oe is OptNullLiteralExpr;
     }

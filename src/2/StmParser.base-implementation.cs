@@ -8,7 +8,7 @@ namespace StmParser
   using System.IO;
   using System.Linq;
 
-  public abstract class StmBase
+  public abstract partial class StmBase
   {
     internal static NumberFormatInfo NumFormat = new NumberFormatInfo();
     internal static List<Type> SupportedTypes = new List<Type>();

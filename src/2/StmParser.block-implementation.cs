@@ -32,47 +32,21 @@ namespace StmParser
       do
       {
         foreach (var s_ in bl.Statements)
-        {
-          switch (s_)
-          {
-            case ExprStm res:
-              break;
-            case OperStmBase opt:
-              switch (opt)
-              {
-                case Oper_Call o:
-                  yield return o.name;
-                  break;
-                case Oper_Jump o:
-                  yield return o.name;
-                  break;
+          if (s_ is IFileRefStm fr)
+            foreach (var r in fr.GetRefs())
+              yield return r;
+      } while ((bl = bl.next) != null && bl.Label == "");
+    }
 
-                default:
-                  yield return null;
-                  break;
-              }
-              break;
-            case DrctStmBase dirt:
-              switch (dirt)
-              {
-                case Drct_UseMuzzle o:
-                  yield return o.name;
-                  break;
-                case Drct_NextRep o:
-                  yield return new UnOptBlRef() { scr = bl.ParentScript, curr_bl = bl, name = o.name, };
-                  break;
+    public StmBlockRef CreateRef(StmBase stm) => new StaticStmBlockRef(this);
 
-                default:
-                  yield return null;
-                  break;
-              }
-              break;
+    public void RemoveStm(StmBase stm) => Statements.Remove(stm);
 
-            default:
-              break;
-          }
-        }
-      } while ((bl = bl.next) != null);
+    public void AddStm(StmBase stm)
+    {
+      Statements.Add(stm);
+      stm.Block = this;
+      stm.ParentScript = ParentScript;
     }
 
     public IEnumerable<StmBase> EnumrNextStms()
@@ -171,7 +145,7 @@ namespace StmParser
         sb.Append(curr.GetBodyString());
         sb.Append("\n");
 
-        last = curr.Statements[curr.Statements.Count - 1];
+        last = curr.Statements.LastOrDefault();
 
         curr = curr.next;
         if (curr is null)

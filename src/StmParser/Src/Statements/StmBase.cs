@@ -14,23 +14,9 @@ namespace StmParser
 	/// <summary>
 	/// Базовый объект всех конструкций
 	/// </summary>
-	public abstract class StmBase
+	public abstract partial class StmBase
 	{
-		/// <summary>
-		/// Родительский блок
-		/// </summary>
-		public StmBlock Block;
 		
-		/// <summary>
-		/// Обёртка выражения для оптимизации
-		/// </summary>
-		/// <param name="a">Обёрнутое выражение</param>
-		/// <returns>Обёртка</returns>
-		[Obsolete("It is used by optimizer and must only be called if really it has no other options")]
-		public OptExprWrapper CreateOptWrapper(OptExprBase a)
-		{
-			return OptExprWrapper.FromExpr(null,a);
-		}
 		
 		/// <summary>
 		/// Функция, предоставляющая возможность конструкции создать блок, который хранит её
@@ -51,55 +37,6 @@ namespace StmParser
 		}
 		
 		/// <summary>
-		/// Функция неокончательной оптимизации
-		/// </summary>
-		/// <param name="nvn">Полное множество всех имён числовых переменных</param>
-		/// <param name="svn">Полное множество всех имён строковых переменных</param>
-		/// <returns>Оптимизированный оператор</returns>
-		public abstract StmBase Optimize(HashSet<string> nvn,HashSet<string> svn);
-		
-		/// <summary>
-		/// Функция окончательной оптимизации. Использует дополнительную функцию, которая вызывает функцию тождества
-		/// </summary>
-		/// <param name="nvn">Полное множество всех имён числовых переменных</param>
-		/// <param name="svn">Полное множество всех имён строковых переменных</param>
-		/// <param name="ovn">Множество имён переменных, которые ДОЛЖНЫ использоваться в новом операторе</param>
-		/// <returns>Оптимизированный оператор</returns>
-		public abstract StmBase FinalOptimize(HashSet<string> nvn,HashSet<string> svn,HashSet<string> ovn);
-
-		/// <summary>
-		/// Окончательная оптимизация через доп. функцию
-		/// </summary>
-		/// <param name="n">Новый объект</param>
-		/// <param name="nvn">Имена числовых переменных</param>
-		/// <param name="svn">Имена строковых переменных</param>
-		/// <param name="ovn">Имена обязательных переменных</param>
-		/// <returns>Новый объект, либо старый, если изменений нет</returns>
-		public StmBase FinalOptimizeContainer(StmBase n,HashSet<string> nvn,HashSet<string> svn,HashSet<string> ovn)
-		{
-			var t=this;
-			var a=n;
-			t.NewIfMustBeUsed(ref a,nvn,svn,true,ovn);
-			if (a==null) return this;
-			return n;
-		}
-		/// <summary>
-		/// Функция поиска использования переменной
-		/// </summary>
-		/// <param name="vn">Имя переменной</param>
-		/// <returns>Выражения с указанной перменной</returns>
-		public abstract OptExprWrapper[] FindVarUsages(string vn);
-		
-		/// <summary>
-		/// Функция, возвращающая последний оператор блока
-		/// </summary>
-		/// <returns>Последний оператор родительского блока</returns>
-		public virtual IOperStm GetLastBlockOper()
-		{
-			return Block.GetLastBlockOper();
-		}
-		
-		/// <summary>
 		/// Перемещает оператор в другой блок
 		/// </summary>
 		/// <param name="nbl">Новый родительский блок</param>
@@ -113,75 +50,6 @@ namespace StmParser
 			}
 			return GetBlockRef();
 		}
-		
-		/// <summary>
-		/// Отлаживает и возвращает новый оператор, если блок заканчивается переменной, которая должна использоваться
-		/// </summary>
-		/// <param name="vn">Имя переменной</param>
-		/// <param name="nvn">Множество всех имён числовых переменных</param>
-		/// <param name="svn">Множество всех имён строковых переменных</param>
-		/// <param name="oper">Происходит сдвиг или нет. Если true, тогда last будет присвоен сам себе, если же нет - last будет присвоен строке с кинутым объектом, если объект не получится привести к строке, то будет брошено исключение</param>
-		/// <param name="last">Если oper==true, тогда имеет тип StmBase, иначе string</param>
-		/// <returns>Новый оператор, либо null, если ничего не изменилось</returns>
-		public StmBase NewIfVarBlockEndsWith(string vn,HashSet<string> nvn,HashSet<string> svn,bool oper,object last)
-		{
-			var o=GetLastBlockOper().GetOperForOptimize() ?? Block;
-			if (o is DrctBlock)
-				return new OperAssign(Block,new string[]{"asg","",vn,((DrctBlock)o).vname}).FinalOptimize(nvn,svn);
-			if (oper)
-				return new OperAssign(Block,new string[]{"asg","",vn,(string)last}).FinalOptimize(nvn,svn,new HashSet<string>{((IOperStm)last).GetVarWriteInOper()});
-			else return new OperAssign(Block,new string[]{"asg","",vn,ObjToStr(last)}).FinalOptimize(nvn,svn);
-		}
-
-		/// <summary>
-		/// Использует новый блок, если переменные ДОЛЖНЫ использоваться и блок заканчивается на поименованную переменную. Иначе использует тождество
-		/// </summary>
-		/// <param name="n">Блок, который нуждается в оптимизации</param>
-		/// <param name="nvn">Полное множество всех имён числовых переменных</param>
-		/// <param name="svn">Полное множество всех имён строковых переменных</param>
-		/// <param name="oper">Нужно ли делать проверку на тип блока (переменная или нет)</param>
-		/// <param name="ovn">Множество имён переменных, которые ДОЛЖНЫ использоваться в новом операторе</param>
-		public void NewIfMustBeUsed(ref StmBase n,HashSet<string> nvn,HashSet<string> svn,bool oper,HashSet<string> ovn)
-		{
-			if (ovn!=null)
-			{
-				foreach (var vn in ovn)
-					n=NewIfMustBeUsed(n,nvn,svn,oper,vn);
-			}
-		}
-
-		/// <summary>
-		/// Использует новый блок, если переменные ДОЛЖНЫ использоваться и блок заканчивается на поименованную переменную. Иначе использует тождество
-		/// </summary>
-		/// <param name="n">Блок с переменными, который нуждается в оптимизации</param>
-		/// <param name="nvn">Полное множество всех имён числовых переменных</param>
-		/// <param name="svn">Полное множество всех имён строковых переменных</param>
-		/// <param name="oper">Нужно ли делать проверку на тип блока (переменная или нет)</param>
-		/// <param name="vn">Имя переменной</param>
-		/// <returns>Тождество или новый блок, NULL - если делать совсем ничего не нужно</returns>
-		public StmBase NewIfMustBeUsed(StmBase n,HashSet<string> nvn,HashSet<string> svn,bool oper,string vn)
-		{
-			var tmp=n.FinalOptimize(nvn,svn,new HashSet<string>{vn});
-			n=(!GetLastBlockOper().OptsCompatibleVarUsage(vn))?((oper)?NewIfVarBlockEndsWith(vn,nvn,svn,true,n):NewIfVarBlockEndsWith(vn,nvn,svn,false,n)):tmp;
-		return n;
-		}
-		
-		/// <summary>
-		/// Функция сохранения в двоичный поток
-		/// </summary>
-		/// <param name="bw">Двоичный поток для записи</param>
-		public abstract void Save(BinaryWriter bw);
-		
-		/// <summary>
-		/// Функция получения функций исполнения
-		/// </summary>
-		/// <returns>Функции исполнения</returns>
-		public abstract IEnumerable<Action<ExecutingContext>> GetCalc();
-		
-		/// <summary>
-		/// Указатель на интерпретатор параметров
-		/// </summary>
-		public IScript ParentScript;
 		
 		/// <summary>
 		/// Варианты операторов ДИЗЪЮНКЦИЯ
@@ -336,14 +204,14 @@ namespace StmParser
 			else if (Path.IsPathRooted(fn)) return Tuple.Create(true,fn);
 			else
 			{
-				var di=new DirectoryInfo(t.curr_path);
+				var di=new DirectoryInfo(t.MainPath);
 				while ((di!=null)&&!File.Exists(fn1=di.FullName+Path.DirectorySeparatorChar+fn)) di=di.Parent;
 				if (!File.Exists(fn1))
-					if (dir) fn_ex=Path.GetDirectoryName(t.curr_path)+Path.DirectorySeparatorChar+fn;
+					if (dir) fn_ex=Path.GetDirectoryName(t.MainPath)+Path.DirectorySeparatorChar+fn;
 					else fn_ex=Path.GetDirectoryName(new FileInfo(AppDomain.CurrentDomain.FriendlyName).DirectoryName)+Path.DirectorySeparatorChar+fn;
 				else return Tuple.Create(true,fn1);
 				if (!File.Exists(fn_ex))
-					if (dir) return Tuple.Create(false,Path.GetDirectoryName(t.curr_path)); else return Tuple.Create(false,fn_ex);
+					if (dir) return Tuple.Create(false,Path.GetDirectoryName(t.MainPath)); else return Tuple.Create(false,fn_ex);
 				else return Tuple.Create(true,fn_ex);
 			}
 		}
@@ -420,17 +288,6 @@ namespace StmParser
 			}
 		}
 		
-		/// <summary>
-		/// Функция преобразования целого double в int
-		/// </summary>
-		/// <param name="snf">Позиция и имя файла с исходным текстом . Может быть null</param>
-		/// <param name="num">Число</param>
-		/// <returns>Возвращённое целое</returns>
-		public static int NumToInt(ScriptFileNamePos snf,double num)
-		{
-			if (num%1!=0) throw new CannotBeConvertedException(snf,num,"Целочисленное значение");
-			return (int)num;
-		}
 
 		/// <summary>
 		/// Функция преобразования целочисленной формы DoubleVInt в DoubleV
@@ -473,20 +330,6 @@ namespace StmParser
 			throw new CannotBeConvertedException(snf,a,"Числовое значение");
 		}
 		
-		/// <summary>
-		/// Функция приведения объекта к строке
-		/// </summary>
-		/// <param name="o">Объект для приведения</param>
-		/// <returns>Строковое значение</returns>
-		public static string ObjToStr(object o)
-		{
-			if (o is String) return (String)o;
-			else if (o is double) return NumToNumS(null,(double)o);
-			else if (o is int) return ((int)o).ToString(System.Globalization.CultureInfo.InvariantCulture);
-			else if (o is object[]) return "["+((object[])o).ConvertToString().JoinIntoString()+"]";
-			else if (o == null) return "[]";
-			else return o.ToString();
-		}
 		
 		/// <summary>
 		/// Функция приведения объекта к строке

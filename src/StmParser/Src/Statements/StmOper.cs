@@ -73,8 +73,8 @@ namespace StmParser
 				break;
 				default:throw new InvalidCompNameException(sb.ParentScript,par[2]);
 			}
-			LeftExpr=OptExprWrapper.FromExpr(Expr.FromString(par[1]));
-			RightExpr=OptExprWrapper.FromExpr(Expr.FromString(par[3]));
+			LeftExpr=OptExprWrapper.FromExpr(Expr.FromString(par[1]),null);
+			RightExpr=OptExprWrapper.FromExpr(Expr.FromString(par[3]),null);
 			CalledBlock1=new DynamicStmBlockRef(new DInputSValue(par[4]));
 			CalledBlock2=new DynamicStmBlockRef(new DInputSValue(par[5]));
 		}
@@ -168,7 +168,7 @@ namespace StmParser
 		{
 			var t=this;
 			return t.Simplify(LeftExpr.FinalOptimize(nvn,svn,ovn),RightExpr.FinalOptimize(nvn,svn,ovn),CalledBlock1.FinalOptimize(Block,nvn,svn,ovn),CalledBlock2.FinalOptimize(Block,nvn,svn,ovn),
-			                  a=>t.FinalOptimizeContainer(a,nvn,svn,ovn));
+			                  new CallFinalOptimizeContext(nvn,svn,ovn).FinalOptimizeCallStmt);
 		}
 		
 		/// <summary>
@@ -978,7 +978,7 @@ namespace StmParser
 			string dir="";
 			foreach (var fn in FileNames)
 			{
-				ParentScript.ReadFile(null,dir=fn);
+				ParentScript.ReadFile(null,dir=Script.CombinePaths(Path.GetDirectoryName(Block.fname),fn));
 			}
 		}
 		
@@ -988,7 +988,7 @@ namespace StmParser
 		/// <returns>Перечисляемая коллекция всех ссылок на блоки</returns>
 		public IEnumerable<StmBlockRef> GetRefs()
 		{
-			return FileNames.Select(a=>((StmBlockRef)new DynamicStmBlockRef(new SInputSValue(a))).Optimize(Block));
+			return FileNames.Select(a=>new DynamicStmBlockRef(new SInputSValue(a)).Optimize(Block));
 		}
 		
 		/// <summary>
@@ -998,7 +998,7 @@ namespace StmParser
 		public DrctFRef(string[] par)
 		{
 			FileNames=PABCSystem_implementation______.PABCSystem_implementation______.ConvertAll(par,a=>{string result="";
-			                   	var t=OptExprWrapper.FromExpr(Expr.FromString(a)).GetMain();
+			                   	var t=OptExprWrapper.FromExpr(Expr.FromString(a),null).GetMain();
 			                   	t=t.Optimize() as OptExprBase;
 			                   	if (!(t is IOptLiteralExpr)) throw new DrctFRefNotConstException(a,t);
 			                   	result=ObjToStr(t.GetRes());
