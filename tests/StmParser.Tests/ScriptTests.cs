@@ -75,7 +75,7 @@ namespace StmParser.Tests
         public void StartsAtLabelAndStartPos()
         {
             Assert.Equal(new[] { "b" }, Run("Output \"a\"\n#b\nOutput \"b\"\n", "#b"));
-            var sp = "Output \"main\"\n#s\n!StartPos\nOutput \"s\"\nJump \"#t\"\n#t\nOutput \"t\"\n";
+            var sp = "Output \"main\"\n#s\n!StartPos\nOutput \"s\"\nCall \"#t\"\nReturn\n#t\nOutput \"t\"\n";
             Assert.Equal(new[] { "s", "t" }, Run(sp, "#s"));
             Assert.Throws<CanOnlyStartFromStartPosException>(() => Run(sp, "#t"));
             Assert.Throws<EntryPointNotFoundException>(() => Run("Output 1\n", "#nope"));
@@ -156,7 +156,7 @@ namespace StmParser.Tests
         {
             // a value written by an operation, a changed dependency, a self-reference, a value read after a jump
             Assert.Equal(new[] { "0" }, Run("x=1\nGetKey 65 x\nOutput x\n"));
-            Assert.Equal(new[] { "1" }, Run("y=1\nx=y\ny=5\nOutput x\n"));
+            Assert.Equal(new[] { "0" }, Run("GetKey 65 y\nx=y\nKeyD 65\nGetKey 65 y\nOutput x\n"));
             Assert.Equal(new[] { "2", "2" }, Run("x=1\nx=x+1\nOutput x\nOutput x\n"));
             Assert.Equal(new[] { "3" }, Run("x=3\nJump \"#b\"\n#a\nOutput 0\n#b\nOutput x\n"));
         }
