@@ -1,12 +1,13 @@
 namespace StmParser
 {
 	/// <summary>
-	/// Кнопки мыши (виртуальные коды 1, 2, 4, 5, 6) и их флаги для mouse_event
+	/// Проверка кодов клавиш (1..254) и кнопок мыши (виртуальные коды 1, 2, 4, 5, 6), флаги mouse_event и изменение эмулируемых состояний
 	/// </summary>
 	public static class MouseKeys
 	{
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void mouse_event(uint dwFlags, uint dx, uint dy, uint dwData, System.UIntPtr dwExtraInfo);
+		public static byte CheckKey(Script scr, double k) { var ikk = StmBase.NumToInt(null, k); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(scr, ikk); return (byte)ikk; }
 		public static byte Check(Script scr, double b) { var ib = StmBase.NumToInt(null, b); if (ib != 1 && ib != 2 && ib != 4 && ib != 5 && ib != 6) throw new InvalidMouseKeyCodeException(scr, ib); return (byte)ib; }
 		public static void Send(byte b, bool down) { uint f = b == 1 ? 0x02u : b == 2 ? 0x08u : b == 4 ? 0x20u : 0x80u; mouse_event(down ? f : f * 2, 0, 0, b == 5 ? 1u : b == 6 ? 2u : 0u, System.UIntPtr.Zero); }
 		public static void Down(byte[] ks, byte k) { ks[k] = (byte)(0x80 | (1 & ~ks[k])); }
@@ -18,13 +19,12 @@ namespace StmParser
 		public InputNValue KeyValue, Down;
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
-		internal byte GetKey() { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); return (byte)ikk; }
-		internal void Calc(ExecutingContext ec) { keybd_event(GetKey(), 0x00, Down.res != 0 ? 0u : 2u, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { if (Down.res != 0) MouseKeys.Down(ec.Script.SupprIO.ks, GetKey()); else MouseKeys.Up(ec.Script.SupprIO.ks, GetKey()); }
+		internal void Calc(ExecutingContext ec) { keybd_event(MouseKeys.CheckKey(ParentScript, KeyValue.res), 0x00, Down.res != 0 ? 0u : 2u, 0); }
+		internal void CalcSuppr(ExecutingContext ec) { var k = MouseKeys.CheckKey(ParentScript, KeyValue.res); if (Down.res != 0) MouseKeys.Down(ec.Script.SupprIO.ks, k); else MouseKeys.Up(ec.Script.SupprIO.ks, k); }
 		public OperKey(StmBlock sb, string[] par) { if (par.Length < 3) throw new InsufficientOperParamCount(sb.ParentScript, 3, par); KeyValue = new DInputNValue(par[1]); Down = new DInputNValue(par[2]); }
 		public OperKey(InputNValue kk, InputNValue d, StmBlock bl) { this.KeyValue = kk; this.Down = d; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperKey() { }
-		public StmBase Simplify(InputNValue nkk, InputNValue nd) { if (nkk is SInputNValue && nd is SInputNValue) { var t = new OperKey(nkk, nd, Block); return nd.res != 0 ? (StmBase)new OperConstKeyDown(t.GetKey(), Block) : new OperConstKeyUp(t.GetKey(), Block); } else if (KeyValue == nkk && Down == nd) return this; else return new OperKey(nkk, nd, Block); }
+		public StmBase Simplify(InputNValue nkk, InputNValue nd) { if (nkk is SInputNValue && nd is SInputNValue) { var k = MouseKeys.CheckKey(ParentScript, nkk.res); return nd.res != 0 ? (StmBase)new OperConstKeyDown(k, Block) : new OperConstKeyUp(k, Block); } else if (KeyValue == nkk && Down == nd) return this; else return new OperKey(nkk, nd, Block); }
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { return this.Simplify(KeyValue.Optimize(nvn, svn), Down.Optimize(nvn, svn)); }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn), Down.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn), Down.FindVarUsages(vn) }; }
@@ -202,13 +202,12 @@ namespace StmParser
 	{
 		public InputNValue KeyCode;
 		public string vname = "";
-		internal byte GetKey() { var ikk = StmBase.NumToInt(null, KeyCode.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); return (byte)ikk; }
-		internal void Calc(ExecutingContext ec) { ec.SetVar(vname, (OperGetKeyTrigger.GetKeyState(GetKey()) & 0x80) != 0 ? 1.0 : 0.0); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.SetVar(vname, (ec.Script.SupprIO.ks[GetKey()] & 0x80) != 0 ? 1.0 : 0.0); }
+		internal void Calc(ExecutingContext ec) { ec.SetVar(vname, (OperGetKeyTrigger.GetKeyState(MouseKeys.CheckKey(ParentScript, KeyCode.res)) & 0x80) != 0 ? 1.0 : 0.0); }
+		internal void CalcSuppr(ExecutingContext ec) { ec.SetVar(vname, (ec.Script.SupprIO.ks[MouseKeys.CheckKey(ParentScript, KeyCode.res)] & 0x80) != 0 ? 1.0 : 0.0); }
 		public OperGetKey(StmBlock sb, string[] par) { if (par.Length < 3) throw new InsufficientOperParamCount(sb.ParentScript, 3, par); KeyCode = new DInputNValue(par[1]); vname = par[2]; }
 		public OperGetKey(InputNValue kk, string vname, StmBlock bl) { this.KeyCode = kk; this.vname = vname; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperGetKey() { }
-		public StmBase Simplify(InputNValue nkk, System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { StmBase res; if (nkk is SInputNValue) res = new OperConstGetKey(new OperGetKey(nkk, vname, Block).GetKey(), vname, Block); else if (KeyCode == nkk) res = this; else res = new OperGetKey(nkk, vname, Block); nvn.Add(vname); svn.Remove(vname); if (ovn != null) ovn.Remove(vname); return res; }
+		public StmBase Simplify(InputNValue nkk, System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { StmBase res; if (nkk is SInputNValue) res = new OperConstGetKey(MouseKeys.CheckKey(ParentScript, nkk.res), vname, Block); else if (KeyCode == nkk) res = this; else res = new OperGetKey(nkk, vname, Block); nvn.Add(vname); svn.Remove(vname); if (ovn != null) ovn.Remove(vname); return res; }
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { return this.Simplify(KeyCode.Optimize(nvn, svn), nvn, svn, null); }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyCode.FinalOptimize(nvn, svn, ovn), nvn, svn, ovn); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyCode.FindVarUsages(vn) }; }
