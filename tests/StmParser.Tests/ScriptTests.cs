@@ -21,7 +21,7 @@ namespace StmParser.Tests
         }
 
         /// <summary>others holds pairs: relative file name, text.</summary>
-        static string Write(string main, params string[] others)
+        internal static string Write(string main, params string[] others)
         {
             var dir = Directory.CreateTempSubdirectory("stm").FullName;
             for (int i = 0; i < others.Length; i += 2)
