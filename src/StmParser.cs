@@ -252,7 +252,7 @@ namespace StmParser
 						to_do.Add(true_bl.next);
 					}
 				}
-				if (!visited.Any(smb => smb.GetAllFRefs().Any(sb => sb is DynamicStmBlockRef)))
+				if (start_pos_def && !visited.Any(smb => smb.GetAllFRefs().Any(sb => sb is DynamicStmBlockRef)))
 				{
 					foreach (var ss in Blocks.ToList())
 						if (!visited.Contains(ss.Value)) Blocks.Remove(ss.Key);
@@ -375,7 +375,7 @@ namespace StmParser
 				{
 					var stag = true;
 					var list = Blocks.Values.SelectMany(sb => sb.GetAllFRefs())
-						.Cast<DynamicStmBlockRef>().Where(x => !(x == null)).Select(x => x.Source).ToList();
+						.OfType<DynamicStmBlockRef>().Where(x => !(x == null)).Select(x => x.Source).ToList();
 					foreach (var r in list)
 					{
 						var rx = r.Optimize(new HashSet<string>(), new HashSet<string>());
@@ -392,6 +392,7 @@ namespace StmParser
 			bw.Write(!to_write.Contains("#") ? to_write : to_write.Remove(to_write.IndexOf('#')));
 			var a = Blocks.Select(p => { var p1 = p.Key.Split(new char[] { '#' }, 2); return Tuple.Create(p1, p.Value); })
 				.GroupBy(p1 => p1.Item1[0], p2 => Tuple.Create(p2.Item1[1], p2.Item2)).ToList();
+			bw.Write(Blocks.Count);
 			bw.Write(a.Count);
 			foreach (var p in a)
 			{
@@ -412,19 +413,21 @@ namespace StmParser
 			var sfpx = main_path;
 			var real_name = sfpx.Split(Path.DirectorySeparatorChar).Last();
 			main_path = System.IO.Path.GetDirectoryName(main_path);
-			for (int j = 1, m = br.ReadInt32(); j <= m; j++)
+			var all = new StmBlock[br.ReadInt32()];
+			for (int k = 0; k < all.Length; k++)
+				all[k] = new StmBlock(this);
+			for (int j = 1, m = br.ReadInt32(), first = 0; j <= m; j++)
 			{
 				var fn = br.ReadString();
 				if (fn == start_pos) fn = real_name;
 				fn = CombinePaths(main_path, fn);
-				var sbx = new StmBlock[br.ReadInt32()];
-				for (int k = 0; k < sbx.Length; k++)
-					sbx[k] = new StmBlock(this);
+				var sbx = all.Skip(first).Take(br.ReadInt32()).ToArray();
+				first += sbx.Length;
 				for (int i = 0; i < sbx.Length; i++)
 				{
 					sbx[i].fname = fn;
 					sbx[i].Label = "#" + br.ReadString();
-					sbx[i].Load(br, sbx);
+					sbx[i].Load(br, all);
 				}
 				for (int l = 0; l < sbx.Length; l++)
 				{

@@ -86,13 +86,14 @@ namespace StmParser
     }
     public void SaveId(BinaryWriter bw)
     {
-      bw.Write(ParentScript.Blocks.Values.Numerate(0).First(MatchesThisBlock).Item1);
+      bw.Write(ParentScript.Blocks.Values.GroupBy(b => b.fname).SelectMany(g => g).Numerate(0).First(MatchesThisBlock).Item1);
     }
 
     public void Load(BinaryReader br, StmBlock[] sbs)
     {
       var bl = this;
       StartPos = br.ReadBoolean();
+      ParentScript.start_pos_def |= StartPos;
 
       var kol = br.ReadInt32();
       Statements = new List<StmBase>(kol);
@@ -112,8 +113,8 @@ namespace StmParser
           break;
         case -2:
           next = new StmBlock(ParentScript);
-          next.Load(br, sbs);
           next.fname = fname;
+          next.Load(br, sbs);
           break;
         case int a:
           if (a < 0 || a >= sbs.Length)
@@ -152,11 +153,11 @@ namespace StmParser
           break;
       } while (curr.Label == "");
       if (last is ICallOper || !(last is IContextJumpOper))
-        if (next is null)
+        if (curr is null)
           sb.Append("Return //Const");
         else
         {
-          sb.Append($"Jump \"{Script.GetRelativePath(ParentScript.main_path, next.fname + next.Label)}\" //Const");
+          sb.Append($"Jump \"{Script.GetRelativePath(ParentScript.main_path, curr.fname + curr.Label)}\" //Const");
         }
 
       res = sb.ToString();

@@ -92,7 +92,7 @@ namespace StmParser
 		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.ks[KeyCode] = (byte)(0x80 | (1 & ~ec.Script.SupprIO.ks[KeyCode])); }
 		public OperConstKeyDown(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyDown() { }
-		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)OperNum.ConstKeyDown); bw.Write(KeyCode); }
+		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyDown); bw.Write(KeyCode); }
 		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstKeyDown(); oo.KeyCode = br.ReadByte(); return oo; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyDown {KeyCode} //Const"; return res; }
@@ -106,7 +106,7 @@ namespace StmParser
 		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.ks[KeyCode] = (byte)~(0x80 | ~ec.Script.SupprIO.ks[KeyCode]); }
 		public OperConstKeyUp(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyUp() { }
-		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)OperNum.ConstKeyUp); bw.Write(KeyCode); }
+		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyUp); bw.Write(KeyCode); }
 		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstKeyUp(); oo.KeyCode = br.ReadByte(); return oo; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyUp {KeyCode} //Const"; return res; }
@@ -120,7 +120,7 @@ namespace StmParser
 		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.ks[KeyCode] = (byte)(1 & ~ec.Script.SupprIO.ks[KeyCode]); }
 		public OperConstKeyPress(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyPress() { }
-		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)OperNum.ConstKeyPress); bw.Write(KeyCode); }
+		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyPress); bw.Write(KeyCode); }
 		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstKeyPress(); oo.KeyCode = br.ReadByte(); return oo; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyPress {KeyCode} //Const"; return res; }
@@ -139,7 +139,7 @@ namespace StmParser
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { return this.Simplify(KeyValue.Optimize(nvn, svn)); }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
-		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)OperNum.KeyDown); KeyValue.Save(bw); }
+		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.KeyDown); KeyValue.Save(bw); }
 		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperKeyDown(); oo.KeyValue = InputNValue.Load(br); return oo; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyDown {KeyValue}"; return res; }
@@ -158,7 +158,7 @@ namespace StmParser
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { return this.Simplify(KeyValue.Optimize(nvn, svn)); }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
-		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)OperNum.KeyUp); KeyValue.Save(bw); }
+		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.KeyUp); KeyValue.Save(bw); }
 		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperKeyUp(); oo.KeyValue = InputNValue.Load(br); return oo; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyUp {KeyValue}"; return res; }
@@ -177,7 +177,7 @@ namespace StmParser
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { return this.Simplify(KeyValue.Optimize(nvn, svn)); }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
-		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)OperNum.KeyPress); KeyValue.Save(bw); }
+		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.KeyPress); KeyValue.Save(bw); }
 		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperKeyPress(); oo.KeyValue = InputNValue.Load(br); return oo; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyPress {KeyValue}"; return res; }
