@@ -86,7 +86,7 @@ namespace StmParser
     }
     public void SaveId(BinaryWriter bw)
     {
-      bw.Write(ParentScript.Blocks.Values.GroupBy(b => b.fname).SelectMany(g => g).Numerate(0).First(MatchesThisBlock).Item1);
+      bw.Write(ParentScript.Blocks.Values.Numerate(0).First(MatchesThisBlock).Item1);
     }
 
     public void Load(BinaryReader br, StmBlock[] sbs)

@@ -32,7 +32,7 @@ namespace StmParser.Tests
         public void SavedScriptRunsAsTheSource()
         {
             // runtime values (GetMousePos) keep the plain forms; constants give the Const forms
-            var text = "MousePos 65 1\nGetMousePos k d\nKey k d\nKeyD k+1\nKeyU k+1\nKeyP k+2\nKeyD 70\nKeyU 70\nKeyP 71\nKey 72 1\n"
+            var text = "!StartPos\nMousePos 65 1\nGetMousePos k d\nKey k d\nKeyD k+1\nKeyU k+1\nKeyP k+2\nKeyD 70\nKeyU 70\nKeyP 71\nKey 72 1\n"
                 + "GetKey k a\nGetKey 70 b\nGetKeyTrigger k+2 t\nGetKeyTrigger 71 t2\nOutput a+\" \"+b+\" \"+t+\" \"+t2\n"
                 + "Mouse d 1\nMouseD d+1\nMouseU d+1\nMouseP d+3\nMouseD 6\nMouseU 6\nMouseP 5\nGetKey d a\nGetKeyTrigger d+3 t\nGetKeyTrigger 5 t2\nOutput a+\" \"+t+\" \"+t2\n"
                 + "MousePos k*2 d+1\nGetMousePos x y\nOutput x+\",\"+y\nSleep d\nSleep 1\nRandom r\nOutput k\n"
@@ -45,22 +45,23 @@ namespace StmParser.Tests
             var pre = SaveAndLoad(sc);
             Assert.Equal(sc.ToString(), pre.ToString());
             Assert.Equal(expected, Run(pre));
+            Assert.Throws<CanOnlyStartFromStartPosException>(() => pre.Execute(pre.read_start_lbl_name + "#j4"));
         }
 
         [Fact]
         public void Listing()
         {
-            var text = "x=2\nOutput \"x=\"+x\nCall \"#f\"\nOutput y\nJumpIf y = 3 \"#e\" \"#f\"\n#f\ny=x+1\nReturn\n#e\nReturn\n";
+            var text = "x=2\nOutput \"x=\"+x\nCall \"#f\"\nOutput y\nJumpIf y = 3 \"#e\" \"#f\"\n#f\ny=x+1\nReturn\n#e\nReturn\n#g\nCall \"#e\"\nOutput 1\n#h\nOutput 2\n";
             var sc = new Script(ScriptTests.Write(text), new ExecParams { SupprIO = true });
             var expected = " (file main.stm)\n#\nx=2 //Const\nOutput \"x=2\" //Const\nCall \"main.stm#f\" //Const\nOutput Str(y)\nJumpIf y equ 3 \"main.stm#e\" \"main.stm#f\"\n\n"
-                + "#f\ny=(x+1)\nReturn //Const\n#e\n\nReturn //Const\n";
+                + "#f\ny=(x+1)\nReturn //Const\n#e\n\nReturn //Const\n#g\nCall \"main.stm#e\" //Const\nOutput \"1\" //Const\nJump \"main.stm#h\" //Const\n#h\nOutput \"2\" //Const\nReturn //Const\n";
             Assert.Equal(expected, sc.ToString());
         }
 
         [Fact]
         public void TwoFilesSavedAndLoaded()
         {
-            var main = "Output \"not a start\"\n#s\n!StartPos\n!FRef=\"sub/other.stm\"\nCall \"sub/other.stm#hello\"\nJump \"#tail\"\n#mid\nOutput \"mid\"\nReturn\n"
+            var main = "Output \"not a start\"\n#s\n!FRef=\"sub/other.stm\"\nCall \"sub/other.stm#hello\"\nJump \"#tail\"\n#mid\nOutput \"mid\"\nReturn\n"
                 + "#tail\nCall \"sub/other.stm#back\"\nOutput \"done\"\n";
             var other = "#hello\nOutput \"hello\"\nReturn\n#back\nOutput \"back\"\nCall \"../main.stm#mid\"\nOutput \"other again\"\n";
             var sc = new Script(ScriptTests.Write(main, "sub/other.stm", other) + "#s", new ExecParams { SupprIO = true });
@@ -69,7 +70,6 @@ namespace StmParser.Tests
             var pre = SaveAndLoad(sc, "#s");
             Assert.Equal(sc.ToString(), pre.ToString());
             Assert.Equal(expected, Run(pre));
-            Assert.Throws<CanOnlyStartFromStartPosException>(() => pre.Execute(pre.MainFilePath + "/main.stm#tail"));
         }
 
         [Theory]
