@@ -277,7 +277,7 @@ namespace StmParser
 								break;
 						}
 						bool visit = !reassigned;
-						if (smb.next != null)
+						if (smb.next != null && !reassigned)
 						{
 							var next_used_1 = new HashSet<StmBase>();
 							foreach (var nstm in smb.next.EnumrNextStms())
@@ -308,7 +308,7 @@ namespace StmParser
 							if (all_uses.Count > 0 || !visit)
 								TryOpt = true;
 						}
-						else
+						else if (all_uses.Count > 0)
 						{
 							var pos = all_uses[0];
 							var pos_l = pos.Item1.Block.Statements;
@@ -318,7 +318,6 @@ namespace StmParser
 							{
 								pos_l.Remove(es);
 								pos_l.Insert(i - 1, es);
-								TryOpt = true;
 							}
 						}
 					}

@@ -9,7 +9,7 @@ namespace StmParser.Tests
     /// <summary>Script.Save, the precompiled form read back by new Script, and the listing Script.ToString.</summary>
     public class PrecompileTests
     {
-        static List<string> Run(Script sc, List<string> res = null)
+        internal static List<string> Run(Script sc, List<string> res = null)
         {
             res ??= new List<string>();
             sc.Output = res.Add;
@@ -19,7 +19,7 @@ namespace StmParser.Tests
         }
 
         /// <summary>Saves the script as main.stm in a new folder (the sources stay behind) and loads it from there.</summary>
-        static Script SaveAndLoad(Script sc, string start = "")
+        internal static Script SaveAndLoad(Script sc, string start = "")
         {
             var path = Path.Combine(Directory.CreateTempSubdirectory("pre").FullName, "main.stm");
             using (var fs = File.Create(path))

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace StmParser.Tests
@@ -159,6 +161,19 @@ namespace StmParser.Tests
             Assert.Equal(new[] { "0" }, Run("GetKey 65 y\nx=y\nKeyD 65\nGetKey 65 y\nOutput x\n"));
             Assert.Equal(new[] { "2", "2" }, Run("x=1\nx=x+1\nOutput x\nOutput x\n"));
             Assert.Equal(new[] { "3" }, Run("x=3\nJump \"#b\"\n#a\nOutput 0\n#b\nOutput x\n"));
+            // a value with no use after it in its block, a self-update assigned again, two values first used by the same statement; the precompiled form prints the same
+            void Both(string text, params double[] expected)
+            {
+                var sc = new Script(Write(text), new ExecParams { SupprIO = true });
+                foreach (var s in new[] { sc, PrecompileTests.SaveAndLoad(sc) })
+                    Assert.Equal(expected, PrecompileTests.Run(s).Select(v => Math.Round(double.Parse(v, CultureInfo.InvariantCulture), 9)));
+            }
+            Both("i=0\n#l\ni=i+1\nJumpIf i < 3 \"#l\" \"#e\"\n#e\nOutput i\n", 3);
+            Both("n=3\nf=1\n#l\nf=f*n\nn=n-1\nJumpIf n > 0 \"#l\" \"#e\"\n#e\nOutput f\n", 6);
+            Both("x=1\nCallIf x = 1 \"#a\" \"#b\"\nOutput x\nReturn\n#a\nx=x+10\nReturn\n#b\nReturn\n", 11);
+            Both("i=i+1\ni=i*2\n#b\nOutput i\n", 2);
+            Both("i=i+1\nOutput i\ni=7\nJump \"#b\"\n#x\nOutput 99\n#b\nOutput i\n", 1, 7);
+            Both("Random a\nx=a+1\ny=a+2\nOutput y-x\nOutput (x+y)-(a+a)\n", 1, 3);
         }
 
         [Fact]
