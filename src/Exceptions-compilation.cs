@@ -20,7 +20,9 @@ namespace StmParser
         public Dictionary<string, object> ExtraInfo = new Dictionary<string, object>();
         public FileCompilingException(object Sender, string text, params KeyValuePair<string, object>[] d) : base($"Precompiling error in block {Sender}: "+text)
         {
-            Source = Source;
+            this.Sender = Sender as StmBlock;
+            foreach (var kvp in d)
+                ExtraInfo.Add(kvp.Key, kvp.Value);
         }
         protected internal FileCompilingException() { }
     }

@@ -90,6 +90,8 @@ namespace StmParser
                 (a1.StartLine >= a2.StartLine - 1 && a1.StartLine <= a2.EndLine + 1)
                 ||
                 (a1.EndLine >= a2.StartLine - 1 && a1.EndLine <= a2.EndLine + 1)
+                ||
+                (a2.StartLine >= a1.StartLine - 1 && a2.StartLine <= a1.EndLine + 1)
                 );
             if (f)
             {
@@ -124,7 +126,7 @@ namespace StmParser
         public static FileContextArea Combine(string debug_name, params FileContextArea[] a)
         {
             FileContextArea res;
-            var aas = a.SelectMany(SimpleFileContextArea.GetAllSimpleAreas).ToList();
+            var aas = a.SelectMany(SimpleFileContextArea.GetAllSimpleAreas).Select(x => new SimpleFileContextArea(x.fname, x.StartLine, x.EndLine, x.Block, x.left, x.ExprContext)).ToList();
             aas.ForEach(x=>x.debug_name="");
             while (MergeOnePass(aas)) ;
             //Теперь выход если остался один элемент списка - возвращаем его же. Или возвращаем ComplexContextArea

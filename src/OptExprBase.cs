@@ -428,7 +428,7 @@ namespace ExprParser
 				  strb = new System.Text.StringBuilder((int)strlen);
 				for (int
 				  i = (1),
-				  __to = (int)c;
+				  __to = strlen == 0 ? 0 : (int)c;
 				  i <= __to;
 				 i += 1)
 				strb.Append(b);
@@ -503,7 +503,7 @@ namespace ExprParser
 			throw new TooBigStringException(this, strlen);
 			var
 			  strb = new System.Text.StringBuilder((int)strlen);
-			for (int i = 1, _to = (int)num; i <= _to; i++)
+			for (int i = 1, _to = strlen == 0 ? 0 : (int)num; i <= _to; i++)
 				strb.Append(str);
 			res = strb.ToString();
 		}

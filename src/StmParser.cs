@@ -68,7 +68,7 @@ namespace StmParser
 				if (new string(buf) == pre_comp_marker)
 				{
 					fs.Position = buf.Length;
-					var br = new BinaryReader(fs);
+					using var br = new BinaryReader(fs);
 					Load(full_fname, br);
 				}
 				else

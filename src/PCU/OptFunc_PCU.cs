@@ -375,7 +375,7 @@ namespace ExprParser_implementation______
 
         internal static void LoadKeys(string fname)
         {
-            var f = new StreamReader(PABCSystem.PABCSystem.GetResourceStream(fname));
+            using var f = new StreamReader(PABCSystem.PABCSystem.GetResourceStream(fname));
             string s;
             while (true)
             {

@@ -75,7 +75,7 @@ namespace ExprParser
 		public override IOptExpr Optimize()
 		{
 			var this_fun = this.TransformAllSubExprs(OptimizeParam) as OptNFuncExpr;
-			this.CheckParams();
+			this_fun.CheckParams();
 			if (this_fun.par.All(IsLiteralParam))
 			{
 				foreach (var a in this_fun.GetCalc())
@@ -114,7 +114,7 @@ namespace ExprParser
 		{
 			bool res;
 			var e = oe as OptNFuncExpr;
-			if (e == null)
+			if (e == null || e.GetType() != this.GetType())
 			res = false;
 			else if (e.par.Length == this.par.Length)
 			res = e.par.Zip(this.par, Tuple.Create).All(IsSameParam);

@@ -102,6 +102,7 @@ namespace ExprParser
 			return pow;
 			if (pow.Positive[0] is OptNLiteralExpr literal_pow2)
 			{
+				literal_pow2 = new OptNLiteralExpr(literal_pow2.res);
 				var ret = new OptNPowExpr();
 				ret.Positive.Add(literal_pow2);
 				foreach (var a in pow.Positive.Skip(1))

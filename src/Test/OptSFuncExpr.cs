@@ -88,7 +88,7 @@ namespace ExprParser
 		public override IOptExpr Optimize()
 		{
 			var this_fun = this.TransformAllSubExprs(OptimizeParam) as OptSFuncExpr;
-			this.CheckParams();
+			this_fun.CheckParams();
 			if (this_fun.par.All(IsLiteralParam))
 			{
 				foreach (var a in this_fun.GetCalc())
@@ -127,7 +127,7 @@ namespace ExprParser
 		{
 			bool res;
 			var e = oe as OptSFuncExpr;
-			if (e == null)
+			if (e == null || e.GetType() != this.GetType())
 			res = false;
 			else if (e.par.Length == this.par.Length)
 			res = e.par.Zip(this.par, Tuple.Create).All(IsSameParam);

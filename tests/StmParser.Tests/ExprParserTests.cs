@@ -50,6 +50,7 @@ namespace StmParser.Tests
             Assert.Equal("((s+%Str)*(x+%Num))", Final("s*x").ToString());
             Assert.IsType<OptNExprWrapper>(Final("x*y-2+1"));
             Assert.IsType<OptSExprWrapper>(Final("s*x"));
+            Assert.False(Parse("length(s)").GetMain().IsSame(Parse("num(s)").GetMain()));
             // unknown names become null in the final form
             Assert.Equal("\"a\"", Final("q+\"a\"").ToString());
         }

@@ -56,6 +56,9 @@ namespace StmParser.Tests
             var expected = " (file main.stm)\n#\nx=2 //Const\nOutput \"x=2\" //Const\nCall \"main.stm#f\" //Const\nOutput Str(y)\nJumpIf y equ 3 \"main.stm#e\" \"main.stm#f\"\n\n"
                 + "#f\ny=(x+1)\nReturn //Const\n#e\n\nReturn //Const\n#g\nCall \"main.stm#e\" //Const\nOutput \"1\" //Const\nJump \"main.stm#h\" //Const\n#h\nOutput \"2\" //Const\nReturn //Const\n";
             Assert.Equal(expected, sc.ToString());
+            // a value that only the condition of JumpIf or CallIf reads is put into it
+            foreach (var op in new[] { "JumpIf", "CallIf" })
+                Assert.DoesNotContain(op, new Script(ScriptTests.Write($"x=5\n{op} x = 5 \"#a\" \"#b\"\n#a\nReturn\n#b\nReturn\n"), new ExecParams { SupprIO = true }).ToString());
         }
 
         [Fact]

@@ -183,6 +183,8 @@ namespace StmParser.Tests
             Assert.Equal(1.5, StmBase.ObjToNumV(null, "1.5"));
             Assert.Throws<CannotBeConvertedException>(() => StmBase.ObjToNumV(null, "1a"));
             Assert.Throws<CannotBeConvertedException>(() => StmBase.ObjToNumV(null, "1.2.3"));
+            Assert.Throws<CannotBeConvertedException>(() => StmBase.ObjToNumV(null, "12[3]"));
+            Assert.Throws<CannotBeConvertedException>(() => StmBase.ObjToNumV(null, ""));
             Assert.Equal(7, StmBase.ObjToInt(null, 7.0));
             Assert.Equal("2", StmBase.NumToNumS(null, 2.0));
             Assert.Equal("2.5", StmBase.NumToNumS(null, 2.5));
@@ -215,6 +217,8 @@ namespace StmParser.Tests
             Assert.Equal(Tuple.Create(true, data), StmBase.GetFullFileName(sc, "data.txt", false));
             Assert.Equal(Tuple.Create(true, "/abs.txt"), StmBase.GetFullFileName(sc, "/abs.txt", false));
             Assert.False(StmBase.GetFullFileName(sc, "none.txt", true).Item1);
+            // not found near the script: looked for beside the program
+            Assert.Equal(Tuple.Create(true, Path.Combine(AppContext.BaseDirectory, "StmParser.Tests.dll")), StmBase.GetFullFileName(sc, "StmParser.Tests.dll", false));
             Assert.False(StmBase.GetFullFileName(null, "data.txt", false).Item1);
             Assert.Equal("text", StmBase.ReadFile(sc, "data.txt"));
             Assert.Equal(new[] { "data.txt:text" }, read);
@@ -232,6 +236,8 @@ namespace StmParser.Tests
             var far = new SimpleFileContextArea("f", 9, 9, null);
             var m = Assert.IsType<SimpleFileContextArea>(ComplexFileContextArea.Combine(a, b));
             Assert.Equal((1, 6, "a+b"), (m.StartLine, m.EndLine, m.debug_name));
+            var inside = Assert.IsType<SimpleFileContextArea>(ComplexFileContextArea.Combine(new SimpleFileContextArea("f", 1, 10, null), new SimpleFileContextArea("f", 4, 5, null)));
+            Assert.Equal((1, 10), (inside.StartLine, inside.EndLine));
             var c = Assert.IsType<ComplexFileContextArea>(ComplexFileContextArea.Combine("x", a, other, far, b));
             Assert.Equal(3, c.SubAreas.Count);
             Assert.Equal("x", c.debug_name);

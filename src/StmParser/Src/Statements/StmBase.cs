@@ -134,7 +134,7 @@ namespace StmParser
 		/// <returns>Это число или нет</returns>
 		public static bool IsNum(ScriptFileNamePos snf,object obj)
 		{
-			return obj is double;
+			return obj is double || obj is int;
 		}
 		
 		/// <summary>
@@ -208,7 +208,7 @@ namespace StmParser
 				while ((di!=null)&&!File.Exists(fn1=di.FullName+Path.DirectorySeparatorChar+fn)) di=di.Parent;
 				if (!File.Exists(fn1))
 					if (dir) fn_ex=Path.GetDirectoryName(t.MainPath)+Path.DirectorySeparatorChar+fn;
-					else fn_ex=Path.GetDirectoryName(new FileInfo(AppDomain.CurrentDomain.FriendlyName).DirectoryName)+Path.DirectorySeparatorChar+fn;
+					else fn_ex=Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory)+Path.DirectorySeparatorChar+fn;
 				else return Tuple.Create(true,fn1);
 				if (!File.Exists(fn_ex))
 					if (dir) return Tuple.Create(false,Path.GetDirectoryName(t.MainPath)); else return Tuple.Create(false,fn_ex);
@@ -278,7 +278,7 @@ namespace StmParser
 			string tmp=ObjToStr(snf,obj);
 			int i1=0,i2=tmp.LastIndexOf('[');
 			if (i2==-1) i2=tmp.Length;
-			if (!tmp.Substring(i1,i2-i1).ToCharArray().All(a=>((a>='0')&&(a<='9'))||(a=='.')||(a=='-')||(a=='+')))
+			if (!tmp.Substring(i1,i2-i1).ToCharArray().All(a=>((a>='0')&&(a<='9'))||(a=='.')||(a=='-')||(a=='+'))||!Double.TryParse(tmp,System.Globalization.NumberStyles.Float,System.Globalization.CultureInfo.InvariantCulture,out _))
 				throw new CannotBeConvertedException(snf,obj,"Числовое значение");
 			switch (tmp.Count(a=>a=='.'))
 			{
@@ -311,7 +311,7 @@ namespace StmParser
 		/// <returns>Возвращённое целое</returns>
 		public static string NumToNumS(ScriptFileNamePos snf,double num)
 		{
-			if (num%1!=0) return num.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			if (!SUtils.IsToleranceValue(num%1)) return num.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			if (SUtils.IsToleranceValue(num%1)) return NumToInt(snf,num).ToString(System.Globalization.CultureInfo.InvariantCulture);
 			return ((int)num).ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}

@@ -178,7 +178,7 @@ namespace StmParser
 		/// <returns>Выражения с указанной перменной</returns>
 		public override OptExprWrapper[] FindVarUsages(string vn)
 		{
-			return new OptExprWrapper[]{CalledBlock1.FindVarUsages(vn),CalledBlock2.FindVarUsages(vn)};
+			return new OptExprWrapper[]{LeftExpr.DoesUseVar(vn)?LeftExpr:null,RightExpr.DoesUseVar(vn)?RightExpr:null,CalledBlock1.FindVarUsages(vn),CalledBlock2.FindVarUsages(vn)};
 		}
 		
 		/// <summary>

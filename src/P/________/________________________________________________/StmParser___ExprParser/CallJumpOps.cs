@@ -301,7 +301,7 @@ return i.Simplify(LeftExpr.FinalOptimize(fcts.NumericVarNames, fcts.StringVarNam
 
 public override ExprParser.OptExprWrapper[] FindVarUsages(String vn)
 {
-return new ExprParser.OptExprWrapper[] { CalledBlock1.FindVarUsages(vn), CalledBlock2.FindVarUsages(vn) };
+return new ExprParser.OptExprWrapper[] { LeftExpr.DoesUseVar(vn) ? LeftExpr : null, RightExpr.DoesUseVar(vn) ? RightExpr : null, CalledBlock1.FindVarUsages(vn), CalledBlock2.FindVarUsages(vn) };
 }
 
 public override void Save(System.IO.BinaryWriter bw)
