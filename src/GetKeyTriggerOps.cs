@@ -37,7 +37,7 @@ internal void CalcSuppr(ExecutingContext ec)
 {
 int kkv = NumToInt(null, KeyCode.res);
 if (kkv < 1 || kkv > 254) throw new InvalidKeyCodeException(ParentScript, kkv);
-BOOL ss = (ec.Script.SupprIO.ks[kkv] & 1) == 1;
+BOOL ss = (ec.Script.SupprIO.KeyStates[kkv] & 1) == 1;
 ec.SetVar(vname, ss ? 1.0 : 0.0);
 }
 #endregion
@@ -152,8 +152,8 @@ public void InitMousePos()
 #region SimpleVarSvn
 internal void CalcSuppr(ExecutingContext ec)
 {
-ec.SetVar(XVarName, ec.Script.SupprIO.mX);
-ec.SetVar(YVarName, ec.Script.SupprIO.mY);
+ec.SetVar(XVarName, ec.Script.SupprIO.MouseX);
+ec.SetVar(YVarName, ec.Script.SupprIO.MouseY);
 }
 #endregion
 

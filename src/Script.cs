@@ -31,8 +31,8 @@ namespace StmParser
     /// </summary>
     public sealed class SuppressedIOData
     {
-        public double mX;
-        public double mY;
-        public byte[] ks = new byte[256];
+        public double MouseX;
+        public double MouseY;
+        public byte[] KeyStates = new byte[256];
     }
 }

@@ -112,7 +112,7 @@ namespace StmParser
 		[Obsolete("Wild GOTO STATEMENT! REALLY!! :)")]
 		public static void Exit()
 		{
-			PABCSystem_implementation______.PABCSystem_implementation______.ael();
+			PABCSystem.PABCSystem.Halt();
 		}
 		
 		/// <summary>
@@ -143,11 +143,11 @@ namespace StmParser
 		/// <param name="snf">Позиция и имя файла с исходным текстом . Может быть null</param>
 		/// <param name="obj">Объект для приведения</param>
 		/// <returns>Выходное значение</returns>
-		public static object[] ObjToColekt(ScriptFileNamePos snf,object obj)
+		public static object[] ObjToCollection(ScriptFileNamePos snf,object obj)
 		{
 			object[] result;
 			string str=ObjToStr(snf,obj).Trim();
-			if (str.ET(0)!='[') throw new CannotBeConvertedException(snf,obj,"Массив");
+			if (!str.StartsWith('[')) throw new CannotBeConvertedException(snf,obj,"Массив");
 			result=SUtils.GetOperParams(str);
 			return result;
 		}
@@ -159,7 +159,7 @@ namespace StmParser
 		/// <param name="oarr">Объект для приведения</param>
 		/// <param name="l">Необходимый размер</param>
 		/// <returns>Выходное значение</returns>
-		public static object[] NormalizeColektLength(ScriptFileNamePos snf,object[] oarr,int l)
+		public static object[] NormalizeCollectionLength(ScriptFileNamePos snf,object[] oarr,int l)
 		{
 			object[] result;
 			int il=oarr.Length;

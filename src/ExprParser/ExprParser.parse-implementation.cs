@@ -156,38 +156,38 @@ namespace ExprParser_implementation______
 
   public sealed class LengthCalcEnumerator : CalcEnumeratorBase
   {
-    public OptFunc_Length uj;
-    protected override IEnumerable<Action> Steps() => uj.inhgc().Append(uj.Calc);
+    public OptFunc_Length func;
+    protected override IEnumerable<Action> Steps() => func.GetParamCalcs().Append(func.Calc);
   }
 
   public sealed class NumCalcEnumerator : CalcEnumeratorBase
   {
-    public OptFunc_Num ua;
-    protected override IEnumerable<Action> Steps() => ua.inhgc().Append(ua.Calc);
+    public OptFunc_Num func;
+    protected override IEnumerable<Action> Steps() => func.GetParamCalcs().Append(func.Calc);
   }
 
   public sealed class KeyCodeCalcEnumerator : CalcEnumeratorBase
   {
-    public OptFunc_KeyCode tr;
-    protected override IEnumerable<Action> Steps() => tr.inhgc().Append(tr.Calc);
+    public OptFunc_KeyCode func;
+    protected override IEnumerable<Action> Steps() => func.GetParamCalcs().Append(func.Calc);
   }
 
   public sealed class DeflyNumCalcEnumerator : CalcEnumeratorBase
   {
-    public OptFunc_DeflyNum ti;
-    protected override IEnumerable<Action> Steps() => ti.inhgc().Append(ti.Calc);
+    public OptFunc_DeflyNum func;
+    protected override IEnumerable<Action> Steps() => func.GetParamCalcs().Append(func.Calc);
   }
 
   public sealed class StrCalcEnumerator : CalcEnumeratorBase
   {
-    public OptFunc_Str sz;
-    protected override IEnumerable<Action> Steps() => sz.inhgc().Append(sz.Calc);
+    public OptFunc_Str func;
+    protected override IEnumerable<Action> Steps() => func.GetParamCalcs().Append(func.Calc);
   }
 
   public sealed class CutStrCalcEnumerator : CalcEnumeratorBase
   {
-    public OptFunc_CutStr sk;
-    protected override IEnumerable<Action> Steps() => sk.inhgc().Append(sk.Calc);
+    public OptFunc_CutStr func;
+    protected override IEnumerable<Action> Steps() => func.GetParamCalcs().Append(func.Calc);
   }
 }
 
@@ -202,7 +202,7 @@ namespace ExprParser
   /// </summary>
   public sealed class CalcSequence : ExprParser_implementation______.CalcEnumeratorBase
   {
-    public OptNPowExpr oc;
-    protected override IEnumerable<Action> Steps() => oc.Positive.SelectMany(a => a.GetCalc()).Append(oc.Calc);
+    public OptNPowExpr pow;
+    protected override IEnumerable<Action> Steps() => pow.Positive.SelectMany(a => a.GetCalc()).Append(pow.Calc);
   }
 }

@@ -224,7 +224,7 @@ namespace ExprParser_implementation______
         public override IEnumerable<Action> GetCalc()
         {
             LengthCalcEnumerator v = new LengthCalcEnumerator();
-            v.uj = this;
+            v.func = this;
             return v;
         }
         public override void Save(BinaryWriter bw)
@@ -248,7 +248,7 @@ namespace ExprParser_implementation______
         {
             return (new OptFunc_Length(par));
         }
-        public System.Collections.Generic.IEnumerable<System.Action> inhgc()
+        public System.Collections.Generic.IEnumerable<System.Action> GetParamCalcs()
         {
             return base.GetCalc();
         }
@@ -291,7 +291,7 @@ namespace ExprParser_implementation______
         public override IEnumerable<Action> GetCalc()
         {
             NumCalcEnumerator v = new NumCalcEnumerator();
-            v.ua = this;
+            v.func = this;
             return v;
         }
         public OptFunc_Num(OptExprBase[] par)
@@ -349,7 +349,7 @@ namespace ExprParser_implementation______
         {
             return (new OptFunc_Num(par));
         }
-        public System.Collections.Generic.IEnumerable<System.Action> inhgc()
+        public System.Collections.Generic.IEnumerable<System.Action> GetParamCalcs()
         {
             return base.GetCalc();
         }
@@ -407,7 +407,7 @@ namespace ExprParser_implementation______
         public override IEnumerable<Action> GetCalc()
         {
             KeyCodeCalcEnumerator v = new KeyCodeCalcEnumerator();
-            v.tr = this;
+            v.func = this;
             return v;
         }
         public override void Save(BinaryWriter bw)
@@ -431,7 +431,7 @@ namespace ExprParser_implementation______
         {
             return (new OptFunc_KeyCode(par));
         }
-        public System.Collections.Generic.IEnumerable<System.Action> inhgc()
+        public System.Collections.Generic.IEnumerable<System.Action> GetParamCalcs()
         {
             return base.GetCalc();
         }
@@ -533,7 +533,7 @@ namespace ExprParser_implementation______
         public override IEnumerable<Action> GetCalc()
         {
             DeflyNumCalcEnumerator v = new DeflyNumCalcEnumerator();
-            v.ti = this;
+            v.func = this;
             return v;
         }
         public override void Save(BinaryWriter bw)
@@ -550,7 +550,7 @@ namespace ExprParser_implementation______
         {
             return (new OptFunc_DeflyNum(par, null));
         }
-        public System.Collections.Generic.IEnumerable<System.Action> inhgc()
+        public System.Collections.Generic.IEnumerable<System.Action> GetParamCalcs()
         {
             return base.GetCalc();
         }
@@ -615,7 +615,7 @@ namespace ExprParser_implementation______
         public override IEnumerable<Action> GetCalc()
         {
             StrCalcEnumerator v = new StrCalcEnumerator();
-            v.sz = this;
+            v.func = this;
             return v;
         }
         public override void Save(BinaryWriter bw)
@@ -632,7 +632,7 @@ namespace ExprParser_implementation______
         {
             return (new OptFunc_Str(par));
         }
-        public System.Collections.Generic.IEnumerable<System.Action> inhgc()
+        public System.Collections.Generic.IEnumerable<System.Action> GetParamCalcs()
         {
             return base.GetCalc();
         }
@@ -676,7 +676,7 @@ namespace ExprParser_implementation______
         public override IEnumerable<Action> GetCalc()
         {
             CutStrCalcEnumerator v = new CutStrCalcEnumerator();
-            v.sk = this;
+            v.func = this;
             return v;
         }
         public override void Save(BinaryWriter bw)
@@ -693,7 +693,7 @@ namespace ExprParser_implementation______
         {
             return (new OptFunc_CutStr(par));
         }
-        public System.Collections.Generic.IEnumerable<System.Action> inhgc()
+        public System.Collections.Generic.IEnumerable<System.Action> GetParamCalcs()
         {
             return base.GetCalc();
         }
@@ -709,9 +709,9 @@ namespace ExprParser_implementation______
             var bi2 = new System.Numerics.BigInteger(d2 + 0.5);
             if (bi2 < bi1) PABCSystem.PABCSystem.Swap<System.Numerics.BigInteger>(ref bi1, ref bi2);
             res = OptExprBase.ObjToStr(par[0].GetRes());
-            if (PABCSystem.PABCSystem.ael(bi1, 0) || PABCSystem.PABCSystem.ael(bi2, 0))
+            if (bi1 < 0 || bi2 < 0)
                 throw new CutOutOfRangeException(this, res, bi1, bi2);
-            if (PABCSystem.PABCSystem.aem(bi1, res.Length) || PABCSystem.PABCSystem.aem(bi2, res.Length))
+            if (bi1 >= res.Length || bi2 >= res.Length)
                 throw new CutOutOfRangeException(this, res, bi1, bi2);
             int i1 = (int)bi1, i2 = (int)bi2;
             res = res.Substring(i1, i2 - i1 + 1);

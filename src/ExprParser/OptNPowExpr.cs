@@ -170,7 +170,7 @@ namespace ExprParser
 		public override System.Collections.Generic.IEnumerable<System.Action> GetCalc()
 		{
 			var calc = new CalcSequence();
-			calc.oc = this;
+			calc.pow = this;
 			return calc;
 		}
 		

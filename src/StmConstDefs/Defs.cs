@@ -89,7 +89,7 @@ namespace StmParser
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
 		internal void Calc(ExecutingContext ec) { keybd_event(KeyCode, 0x00, 0, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.ks[KeyCode] = (byte)(0x80 | (1 & ~ec.Script.SupprIO.ks[KeyCode])); }
+		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.KeyStates[KeyCode] = (byte)(0x80 | (1 & ~ec.Script.SupprIO.KeyStates[KeyCode])); }
 		public OperConstKeyDown(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyDown() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyDown); bw.Write(KeyCode); }
@@ -103,7 +103,7 @@ namespace StmParser
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
 		internal void Calc(ExecutingContext ec) { keybd_event(KeyCode, 0x00, 2, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.ks[KeyCode] = (byte)~(0x80 | ~ec.Script.SupprIO.ks[KeyCode]); }
+		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.KeyStates[KeyCode] = (byte)~(0x80 | ~ec.Script.SupprIO.KeyStates[KeyCode]); }
 		public OperConstKeyUp(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyUp() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyUp); bw.Write(KeyCode); }
@@ -117,7 +117,7 @@ namespace StmParser
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
 		internal void Calc(ExecutingContext ec) { keybd_event(KeyCode, 0x00, 0, 0); keybd_event(KeyCode, 0x00, 2, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.ks[KeyCode] = (byte)(1 & ~ec.Script.SupprIO.ks[KeyCode]); }
+		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.KeyStates[KeyCode] = (byte)(1 & ~ec.Script.SupprIO.KeyStates[KeyCode]); }
 		public OperConstKeyPress(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyPress() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyPress); bw.Write(KeyCode); }
@@ -131,7 +131,7 @@ namespace StmParser
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
 		internal void Calc(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); keybd_event((byte)ikk, 0x00, 0, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.ks[ikk] = (byte)(0x80 | (1 & ~ec.Script.SupprIO.ks[ikk])); }
+		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.KeyStates[ikk] = (byte)(0x80 | (1 & ~ec.Script.SupprIO.KeyStates[ikk])); }
 		public OperKeyDown(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperKeyDown(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperKeyDown() { }
@@ -150,7 +150,7 @@ namespace StmParser
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
 		internal void Calc(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); keybd_event((byte)ikk, 0x00, 2, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.ks[ikk] = (byte)~(0x80 | ~ec.Script.SupprIO.ks[ikk]); }
+		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.KeyStates[ikk] = (byte)~(0x80 | ~ec.Script.SupprIO.KeyStates[ikk]); }
 		public OperKeyUp(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperKeyUp(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperKeyUp() { }
@@ -169,7 +169,7 @@ namespace StmParser
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
 		internal void Calc(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); keybd_event((byte)ikk, 0x00, 0, 0); keybd_event((byte)ikk, 0x00, 2, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.ks[ikk] = (byte)(1 & ~ec.Script.SupprIO.ks[ikk]); }
+		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.KeyStates[ikk] = (byte)(1 & ~ec.Script.SupprIO.KeyStates[ikk]); }
 		public OperKeyPress(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperKeyPress(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperKeyPress() { }

@@ -20,7 +20,7 @@ namespace StmParser
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
 		internal void Calc(ExecutingContext ec) { keybd_event(MouseKeys.CheckKey(ParentScript, KeyValue.res), 0x00, Down.res != 0 ? 0u : 2u, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { var k = MouseKeys.CheckKey(ParentScript, KeyValue.res); if (Down.res != 0) MouseKeys.Down(ec.Script.SupprIO.ks, k); else MouseKeys.Up(ec.Script.SupprIO.ks, k); }
+		internal void CalcSuppr(ExecutingContext ec) { var k = MouseKeys.CheckKey(ParentScript, KeyValue.res); if (Down.res != 0) MouseKeys.Down(ec.Script.SupprIO.KeyStates, k); else MouseKeys.Up(ec.Script.SupprIO.KeyStates, k); }
 		public OperKey(StmBlock sb, string[] par) { if (par.Length < 3) throw new InsufficientOperParamCount(sb.ParentScript, 3, par); KeyValue = new DInputNValue(par[1]); Down = new DInputNValue(par[2]); }
 		public OperKey(InputNValue kk, InputNValue d, StmBlock bl) { this.KeyValue = kk; this.Down = d; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperKey() { }
@@ -37,7 +37,7 @@ namespace StmParser
 	{
 		public InputNValue KeyValue, Down;
 		internal void Calc(ExecutingContext ec) { MouseKeys.Send(MouseKeys.Check(ParentScript, KeyValue.res), Down.res != 0); }
-		internal void CalcSuppr(ExecutingContext ec) { var b = MouseKeys.Check(ParentScript, KeyValue.res); if (Down.res != 0) MouseKeys.Down(ec.Script.SupprIO.ks, b); else MouseKeys.Up(ec.Script.SupprIO.ks, b); }
+		internal void CalcSuppr(ExecutingContext ec) { var b = MouseKeys.Check(ParentScript, KeyValue.res); if (Down.res != 0) MouseKeys.Down(ec.Script.SupprIO.KeyStates, b); else MouseKeys.Up(ec.Script.SupprIO.KeyStates, b); }
 		public OperMouse(StmBlock sb, string[] par) { if (par.Length < 3) throw new InsufficientOperParamCount(sb.ParentScript, 3, par); KeyValue = new DInputNValue(par[1]); Down = new DInputNValue(par[2]); }
 		public OperMouse(InputNValue kk, InputNValue d, StmBlock bl) { this.KeyValue = kk; this.Down = d; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperMouse() { }
@@ -54,7 +54,7 @@ namespace StmParser
 	{
 		public byte KeyCode;
 		internal void Calc(ExecutingContext ec) { MouseKeys.Send(KeyCode, true); }
-		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Down(ec.Script.SupprIO.ks, KeyCode); }
+		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Down(ec.Script.SupprIO.KeyStates, KeyCode); }
 		public OperConstMouseDown(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstMouseDown() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)0x82); bw.Write(KeyCode); }
@@ -66,7 +66,7 @@ namespace StmParser
 	{
 		public byte KeyCode;
 		internal void Calc(ExecutingContext ec) { MouseKeys.Send(KeyCode, false); }
-		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Up(ec.Script.SupprIO.ks, KeyCode); }
+		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Up(ec.Script.SupprIO.KeyStates, KeyCode); }
 		public OperConstMouseUp(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstMouseUp() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)0x83); bw.Write(KeyCode); }
@@ -78,7 +78,7 @@ namespace StmParser
 	{
 		public byte KeyCode;
 		internal void Calc(ExecutingContext ec) { MouseKeys.Send(KeyCode, true); MouseKeys.Send(KeyCode, false); }
-		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Press(ec.Script.SupprIO.ks, KeyCode); }
+		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Press(ec.Script.SupprIO.KeyStates, KeyCode); }
 		public OperConstMousePress(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstMousePress() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)0x84); bw.Write(KeyCode); }
@@ -90,7 +90,7 @@ namespace StmParser
 	{
 		public InputNValue KeyValue;
 		internal void Calc(ExecutingContext ec) { MouseKeys.Send(MouseKeys.Check(ParentScript, KeyValue.res), true); }
-		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Down(ec.Script.SupprIO.ks, MouseKeys.Check(ParentScript, KeyValue.res)); }
+		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Down(ec.Script.SupprIO.KeyStates, MouseKeys.Check(ParentScript, KeyValue.res)); }
 		public OperMouseDown(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(sb.ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperMouseDown(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperMouseDown() { }
@@ -107,7 +107,7 @@ namespace StmParser
 	{
 		public InputNValue KeyValue;
 		internal void Calc(ExecutingContext ec) { MouseKeys.Send(MouseKeys.Check(ParentScript, KeyValue.res), false); }
-		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Up(ec.Script.SupprIO.ks, MouseKeys.Check(ParentScript, KeyValue.res)); }
+		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Up(ec.Script.SupprIO.KeyStates, MouseKeys.Check(ParentScript, KeyValue.res)); }
 		public OperMouseUp(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(sb.ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperMouseUp(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperMouseUp() { }
@@ -124,7 +124,7 @@ namespace StmParser
 	{
 		public InputNValue KeyValue;
 		internal void Calc(ExecutingContext ec) { var b = MouseKeys.Check(ParentScript, KeyValue.res); MouseKeys.Send(b, true); MouseKeys.Send(b, false); }
-		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Press(ec.Script.SupprIO.ks, MouseKeys.Check(ParentScript, KeyValue.res)); }
+		internal void CalcSuppr(ExecutingContext ec) { MouseKeys.Press(ec.Script.SupprIO.KeyStates, MouseKeys.Check(ParentScript, KeyValue.res)); }
 		public OperMousePress(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(sb.ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperMousePress(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperMousePress() { }
@@ -143,7 +143,7 @@ namespace StmParser
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern bool SetCursorPos(int X, int Y);
 		internal void Calc(ExecutingContext ec) { SetCursorPos(X, Y); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.mX = X; ec.Script.SupprIO.mY = Y; }
+		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.MouseX = X; ec.Script.SupprIO.MouseY = Y; }
 		public OperConstMousePos(int x, int y, StmBlock bl) { this.X = x; this.Y = y; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstMousePos() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)3); bw.Write((byte)0x81); bw.Write(X); bw.Write(Y); }
@@ -155,7 +155,7 @@ namespace StmParser
 	{
 		public InputNValue X, Y;
 		internal void Calc(ExecutingContext ec) { OperConstMousePos.SetCursorPos(StmBase.NumToInt(null, X.res), StmBase.NumToInt(null, Y.res)); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.mX = StmBase.NumToInt(null, X.res); ec.Script.SupprIO.mY = StmBase.NumToInt(null, Y.res); }
+		internal void CalcSuppr(ExecutingContext ec) { ec.Script.SupprIO.MouseX = StmBase.NumToInt(null, X.res); ec.Script.SupprIO.MouseY = StmBase.NumToInt(null, Y.res); }
 		public OperMousePos(StmBlock sb, string[] par) { if (par.Length < 3) throw new InsufficientOperParamCount(sb.ParentScript, 3, par); X = new DInputNValue(par[1]); Y = new DInputNValue(par[2]); }
 		public OperMousePos(InputNValue x, InputNValue y, StmBlock bl) { this.X = x; this.Y = y; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperMousePos() { }
@@ -173,7 +173,7 @@ namespace StmParser
 		public byte KeyCode;
 		public string vname = "";
 		internal void Calc(ExecutingContext ec) { ec.SetVar(vname, (OperGetKeyTrigger.GetKeyState(KeyCode) & 0x80) != 0 ? 1.0 : 0.0); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.SetVar(vname, (ec.Script.SupprIO.ks[KeyCode] & 0x80) != 0 ? 1.0 : 0.0); }
+		internal void CalcSuppr(ExecutingContext ec) { ec.SetVar(vname, (ec.Script.SupprIO.KeyStates[KeyCode] & 0x80) != 0 ? 1.0 : 0.0); }
 		public OperConstGetKey(byte kk, string vname, StmBlock bl) { this.KeyCode = kk; this.vname = vname; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstGetKey() { }
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { nvn.Add(vname); svn.Remove(vname); return this; }
@@ -188,7 +188,7 @@ namespace StmParser
 		public byte KeyCode;
 		public string vname = "";
 		internal void Calc(ExecutingContext ec) { ec.SetVar(vname, (OperGetKeyTrigger.GetKeyState(KeyCode) & 1) == 1 ? 1.0 : 0.0); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.SetVar(vname, (ec.Script.SupprIO.ks[KeyCode] & 1) == 1 ? 1.0 : 0.0); }
+		internal void CalcSuppr(ExecutingContext ec) { ec.SetVar(vname, (ec.Script.SupprIO.KeyStates[KeyCode] & 1) == 1 ? 1.0 : 0.0); }
 		public OperConstGetKeyTrigger(byte kk, string vname, StmBlock bl) { this.KeyCode = kk; this.vname = vname; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstGetKeyTrigger() { }
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { nvn.Add(vname); svn.Remove(vname); return this; }
@@ -203,7 +203,7 @@ namespace StmParser
 		public InputNValue KeyCode;
 		public string vname = "";
 		internal void Calc(ExecutingContext ec) { ec.SetVar(vname, (OperGetKeyTrigger.GetKeyState(MouseKeys.CheckKey(ParentScript, KeyCode.res)) & 0x80) != 0 ? 1.0 : 0.0); }
-		internal void CalcSuppr(ExecutingContext ec) { ec.SetVar(vname, (ec.Script.SupprIO.ks[MouseKeys.CheckKey(ParentScript, KeyCode.res)] & 0x80) != 0 ? 1.0 : 0.0); }
+		internal void CalcSuppr(ExecutingContext ec) { ec.SetVar(vname, (ec.Script.SupprIO.KeyStates[MouseKeys.CheckKey(ParentScript, KeyCode.res)] & 0x80) != 0 ? 1.0 : 0.0); }
 		public OperGetKey(StmBlock sb, string[] par) { if (par.Length < 3) throw new InsufficientOperParamCount(sb.ParentScript, 3, par); KeyCode = new DInputNValue(par[1]); vname = par[2]; }
 		public OperGetKey(InputNValue kk, string vname, StmBlock bl) { this.KeyCode = kk; this.vname = vname; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperGetKey() { }

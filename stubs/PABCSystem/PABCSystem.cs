@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Numerics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -49,15 +48,6 @@ namespace PABCSystem
 		}
 
 		public static void Swap<T>(ref T a, ref T b) => (a, b) = (b, a);
-
-		/// <summary>a &lt; b</summary>
-		public static bool ael(BigInteger a, int b) => a < b;
-
-		/// <summary>a &gt;= b</summary>
-		public static bool aem(BigInteger a, int b) => a >= b;
-
-		/// <summary>Символ строки с индексом i (с нуля); '\0' за её пределами</summary>
-		public static char ET(this string s, int i) => i >= 0 && i < s.Length ? s[i] : '\0';
 	}
 }
 
@@ -94,8 +84,5 @@ namespace PABCSystem_implementation______
 		public static HashSet<T> ToHashSet<T>(IEnumerable<T> a) => new HashSet<T>(a);
 
 		public static void Deconstruct<T>(T x, ref T res) => res = x;
-
-		/// <summary>Завершает программу</summary>
-		public static void ael() => Environment.Exit(0);
 	}
 }

@@ -196,14 +196,14 @@ namespace StmParser.Tests
         [Fact]
         public void StmBaseCollections()
         {
-            var c = StmBase.ObjToColekt(null, " [1, [2,3], a]");
+            var c = StmBase.ObjToCollection(null, " [1, [2,3], a]");
             Assert.Equal(3, c.Length);
             Assert.Equal("1", c[0]);
             Assert.Equal(new object[] { "2", "3" }, (object[])c[1]);
-            Assert.Empty(StmBase.ObjToColekt(null, "[]"));
-            Assert.Throws<CannotBeConvertedException>(() => StmBase.ObjToColekt(null, "1,2"));
-            Assert.Equal(new object[] { "1" }, StmBase.NormalizeColektLength(null, c, 1));
-            Assert.Equal(new object[] { "1", c[1], "a", null }, StmBase.NormalizeColektLength(null, c, 4));
+            Assert.Empty(StmBase.ObjToCollection(null, "[]"));
+            Assert.Throws<CannotBeConvertedException>(() => StmBase.ObjToCollection(null, "1,2"));
+            Assert.Equal(new object[] { "1" }, StmBase.NormalizeCollectionLength(null, c, 1));
+            Assert.Equal(new object[] { "1", c[1], "a", null }, StmBase.NormalizeCollectionLength(null, c, 4));
         }
 
         [Fact]
