@@ -424,13 +424,13 @@ namespace ExprParser
         {
             InitializeExpr();
         }
-        public static Expr FromString(string text, int i1, int i2)
+        public static Expr FromString(string text, int start, int end)
         {
-            var counter = new ExprParser_implementation______.IndexCounter(i1);
+            var counter = new ExprParser_implementation______.IndexCounter(start);
             var builder = new ExprParser_implementation______.CoordBuilder();
             builder.Counter = counter;
             builder.Coords = new List<ExprParser_implementation______.ExprCoord>();
-            if (builder.Counter.Index > i2)
+            if (builder.Counter.Index > end)
                 throw new EmptyExprException(text, builder.Counter.Index);
             var first = text[builder.Counter.Index - 1];
             switch (first)
@@ -465,9 +465,9 @@ namespace ExprParser
                     break;
             }
             var add_action = new Action<ExprParser_implementation______.ArithOp>(builder.AdvanceTo);
-            while (builder.Counter.Index != i2 + 1)
+            while (builder.Counter.Index != end + 1)
             {
-                if (builder.Counter.Index > i2 + 1)
+                if (builder.Counter.Index > end + 1)
                     throw new ReadingOutOfRangeException(text, builder.Counter.Index);
                 switch (text[builder.Counter.Index - 1])
                 {
@@ -500,7 +500,7 @@ namespace ExprParser
                         break;
                 }
             }
-            builder.curr.End = i2;
+            builder.curr.End = end;
             var rr = builder.curr;
             builder.Coords.Add(rr);
             if (builder.Coords.Count > 1)
@@ -677,9 +677,9 @@ namespace ExprParser
             if (string.IsNullOrEmpty(name))
                 name = "";
         }
-        protected internal Expr ParseArgument(string l)
+        protected internal Expr ParseArgument(string arg)
         {
-            return Expr.FromString(l);
+            return Expr.FromString(arg);
         }
         internal FuncExpr(string name, string[] par)
         {
@@ -878,9 +878,9 @@ namespace ExprParser
             s = string.Format("{0}(.ToString not found)", this.GetType());
             return s;
         }
-        public IOptExpr OptimizeSubExpr(IOptExpr l)
+        public IOptExpr OptimizeSubExpr(IOptExpr e)
         {
-            return l.Optimize();
+            return e.Optimize();
         }
         public virtual IOptExpr Optimize()
         {
@@ -912,9 +912,9 @@ namespace ExprParser
             var fixer = new FinalVarFixer(sn, ss, so, nn, ns, no);
             return TransformAllSubExprs(new Func<IOptExpr, IOptExpr>(fixer.FinalFixSubExpr));
         }
-        public void ClampListsSubExpr(IOptExpr l)
+        public void ClampListsSubExpr(IOptExpr e)
         {
-            l.ClampLists();
+            e.ClampLists();
         }
         public virtual void ClampLists()
         {

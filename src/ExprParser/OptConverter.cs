@@ -118,8 +118,8 @@ namespace ExprParser_implementation______
         res = new OptNLiteralExpr(double.PositiveInfinity);
       else
       {
-        var res2 = new UnOptVarExpr(e.name);
-        res = res2;
+        var var_expr = new UnOptVarExpr(e.name);
+        res = var_expr;
 
         if (e.name.Contains("["))
           for (var start = e.name.FindNext(1, '['); ;)
@@ -133,22 +133,22 @@ namespace ExprParser_implementation______
 
             if (indx.Contains(".."))
             {
-              var is_split = indx.SmartSplit("..", -1);
+              var bounds = indx.SmartSplit("..", -1);
 
-              if (is_split.Length != 2)
+              if (bounds.Length != 2)
                 throw new InvalidVarException(e.name, "Invalid use of string cuting");
 
-              res2.name = res2.name.Remove(start - 1);
-              res = new OptFunc_CutStr(new OptExprBase[] { res2, GetOptExpr(Expr.FromString(is_split[0])) as OptExprBase, GetOptExpr(Expr.FromString(is_split[1])) as OptExprBase });
+              var_expr.name = var_expr.name.Remove(start - 1);
+              res = new OptFunc_CutStr(new OptExprBase[] { var_expr, GetOptExpr(Expr.FromString(bounds[0])) as OptExprBase, GetOptExpr(Expr.FromString(bounds[1])) as OptExprBase });
             }
 
             break;
           }
 
-        if (res2.name.Length == 0)
+        if (var_expr.name.Length == 0)
           throw new InvalidVarException(e.name, "Var name can't be empty");
 
-        var_names.Add(res2.name);
+        var_names.Add(var_expr.name);
       }
 
       return res;

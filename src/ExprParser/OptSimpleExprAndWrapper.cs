@@ -377,18 +377,18 @@ namespace ExprParser {
     
     public OptExprWrapper Optimize(HashSet<string> nvn, HashSet<string> svn) {
       OptExprWrapper res;
-      var g = new ExprParser_implementation______.ScopeLookup(svn, nvn);
+      var scope = new ExprParser_implementation______.ScopeLookup(svn, nvn);
       var t = this.GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
-      if ((n_vars_names).Any(g.ContainsStringVar)) {
+      if ((n_vars_names).Any(scope.ContainsStringVar)) {
         throw new ConflictingExprTypesException(typeof(double), typeof(string));
       }
-      if ((s_vars_names).Any(g.ContainsNumVar)) {
+      if ((s_vars_names).Any(scope.ContainsNumVar)) {
         throw new ConflictingExprTypesException(typeof(string), typeof(double));
       }
       var temp_n_vars_names = new HashSet<string>();
       var temp_s_vars_names = new HashSet<string>();
       var temp_o_vars_names = new HashSet<string>();
-      t.DeduseVarsTypes(PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(n_vars_names), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(s_vars_names), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(o_vars_names), g.NumVarNames, g.StringVarNames, new HashSet<string>{
+      t.DeduseVarsTypes(PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(n_vars_names), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(s_vars_names), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(o_vars_names), scope.NumVarNames, scope.StringVarNames, new HashSet<string>{
       },
       temp_n_vars_names, temp_s_vars_names, temp_o_vars_names, true, true);
       var temp_n_vars = PABCSystem.PABCSystem.ArrFill<double>(temp_n_vars_names.Count, 0);
@@ -422,24 +422,24 @@ namespace ExprParser {
     
     public OptExprWrapper FinalOptimize(HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn) {
       OptExprWrapper res;
-      var g = new ExprParser_implementation______.FullScopeLookup(svn, ovn, nvn);
+      var scope = new ExprParser_implementation______.FullScopeLookup(svn, ovn, nvn);
       var t = this.GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
-      if ((n_vars_names).Any(g.ContainsStringVar)) {
+      if ((n_vars_names).Any(scope.ContainsStringVar)) {
         throw new ConflictingExprTypesException(typeof(double), typeof(string));
       }
-      if ((n_vars_names).Any(g.ContainsObjVar)) {
+      if ((n_vars_names).Any(scope.ContainsObjVar)) {
         throw new ConflictingExprTypesException(typeof(double), typeof(object));
       }
-      if ((s_vars_names).Any(g.ContainsNumVar)) {
+      if ((s_vars_names).Any(scope.ContainsNumVar)) {
         throw new ConflictingExprTypesException(typeof(string), typeof(double));
       }
-      if ((s_vars_names).Any(g.IsObjVar)) {
+      if ((s_vars_names).Any(scope.IsObjVar)) {
         throw new ConflictingExprTypesException(typeof(string), typeof(object));
       }
       var temp_n_vars_names = new HashSet<string>();
       var temp_s_vars_names = new HashSet<string>();
       var temp_o_vars_names = new HashSet<string>();
-      t.DeduseVarsTypes(PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(g.NumVarNames), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(g.StringVarNames), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(g.ObjVarNames), g.NumVarNames, g.StringVarNames, g.ObjVarNames, temp_n_vars_names, temp_s_vars_names, temp_o_vars_names, true, true);
+      t.DeduseVarsTypes(PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(scope.NumVarNames), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(scope.StringVarNames), PABCSystem_implementation______.PABCSystem_implementation______.ToHashSet<string>(scope.ObjVarNames), scope.NumVarNames, scope.StringVarNames, scope.ObjVarNames, temp_n_vars_names, temp_s_vars_names, temp_o_vars_names, true, true);
       var temp_n_vars = PABCSystem.PABCSystem.ArrFill<double>(temp_n_vars_names.Count, 0);
       var temp_s_vars = PABCSystem.PABCSystem.ArrFill<string>(temp_s_vars_names.Count, "");
       var temp_o_vars = PABCSystem.PABCSystem.ArrFill<object>(temp_o_vars_names.Count, null);
@@ -510,13 +510,13 @@ namespace ExprParser {
       var n_vars = PABCSystem.PABCSystem.ArrFill<double>((n_vars_names).Length, 0);
       var s_vars = PABCSystem.PABCSystem.ArrFill<string>((s_vars_names).Length, "");
       var o_vars = PABCSystem.PABCSystem.ArrFill<object>((o_vars_names).Length, null);
-      var i_r = OptExprBase.Load(br, n_vars, s_vars, o_vars);
-      if (i_r is OptNExprBase) {
-        res = new OptNExprWrapper(i_r as OptNExprBase);
-      } else if (i_r is OptSExprBase) {
-        res = new OptSExprWrapper(i_r as OptSExprBase);
+      var main = OptExprBase.Load(br, n_vars, s_vars, o_vars);
+      if (main is OptNExprBase) {
+        res = new OptNExprWrapper(main as OptNExprBase);
+      } else if (main is OptSExprBase) {
+        res = new OptSExprWrapper(main as OptSExprBase);
       } else {
-        res = new OptOExprWrapper(i_r as OptOExprBase);
+        res = new OptOExprWrapper(main as OptOExprBase);
       }
       res.n_vars_names = n_vars_names;
       res.s_vars_names = s_vars_names;
@@ -524,7 +524,7 @@ namespace ExprParser {
       res.n_vars = n_vars;
       res.s_vars = s_vars;
       res.o_vars = o_vars;
-      res.MainCalcProc = ((Action)Delegate.Combine(i_r.GetCalc().Cast<Delegate>().ToArray<Delegate>())) == null ? null : new CalcAction(((Action)Delegate.Combine(i_r.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
+      res.MainCalcProc = ((Action)Delegate.Combine(main.GetCalc().Cast<Delegate>().ToArray<Delegate>())) == null ? null : new CalcAction(((Action)Delegate.Combine(main.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
       return res;
     }
     
