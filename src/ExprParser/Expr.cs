@@ -426,9 +426,8 @@ namespace ExprParser
         }
         public static Expr FromString(string text, int start, int end)
         {
-            var counter = new ExprParser_implementation______.IndexCounter(start);
             var builder = new ExprParser_implementation______.CoordBuilder();
-            builder.Counter = counter;
+            builder.Counter = new ExprParser_implementation______.IndexCounter(start);
             builder.Coords = new List<ExprParser_implementation______.ExprCoord>();
             if (builder.Counter.Index > end)
                 throw new EmptyExprException(text, builder.Counter.Index);
@@ -464,7 +463,6 @@ namespace ExprParser
                         throw new InvalidCharException(text, builder.Counter.Index);
                     break;
             }
-            var add_action = new Action<ExprParser_implementation______.ArithOp>(builder.AdvanceTo);
             while (builder.Counter.Index != end + 1)
             {
                 if (builder.Counter.Index > end + 1)
@@ -481,19 +479,19 @@ namespace ExprParser
                         builder.Counter.Index = ExprParser_implementation______.ExprParser_implementation______.FindNext(text, builder.Counter.Index + 1, ']') + 1;
                         break;
                     case '+':
-                        add_action(ExprParser_implementation______.ArithOp.plus);
+                        builder.AdvanceTo(ExprParser_implementation______.ArithOp.plus);
                         break;
                     case '-':
-                        add_action(ExprParser_implementation______.ArithOp.minus);
+                        builder.AdvanceTo(ExprParser_implementation______.ArithOp.minus);
                         break;
                     case '*':
-                        add_action(ExprParser_implementation______.ArithOp.mlt);
+                        builder.AdvanceTo(ExprParser_implementation______.ArithOp.mlt);
                         break;
                     case '/':
-                        add_action(ExprParser_implementation______.ArithOp.divide);
+                        builder.AdvanceTo(ExprParser_implementation______.ArithOp.divide);
                         break;
                     case '^':
-                        add_action(ExprParser_implementation______.ArithOp.pow);
+                        builder.AdvanceTo(ExprParser_implementation______.ArithOp.pow);
                         break;
                     default:
                         builder.Counter.Index = builder.Counter.Index + 1;
@@ -501,22 +499,19 @@ namespace ExprParser
                 }
             }
             builder.curr.End = end;
-            var rr = builder.curr;
-            builder.Coords.Add(rr);
+            builder.Coords.Add(builder.curr);
             if (builder.Coords.Count > 1)
                 return ExprParser_implementation______.ExprParser_implementation______.ParseOrderedOps(text, builder.Coords);
             else if (builder.Coords[0].Op == ExprParser_implementation______.ArithOp.minus)
             {
                 var negated = new PlusExpr();
-                var rr2 = builder.Coords[0];
                 negated.Negative.Add(
-                            ExprParser_implementation______.ExprParser_implementation______.GetSimpleExpr(text, rr2));
+                            ExprParser_implementation______.ExprParser_implementation______.GetSimpleExpr(text, builder.Coords[0]));
                 return negated;
             }
             else
             {
-                var rr3 = builder.Coords[0];
-                return ExprParser_implementation______.ExprParser_implementation______.GetSimpleExpr(text, rr3);
+                return ExprParser_implementation______.ExprParser_implementation______.GetSimpleExpr(text, builder.Coords[0]);
             }
         }
         public static Expr FromString(string text)

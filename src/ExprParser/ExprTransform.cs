@@ -38,7 +38,7 @@ namespace ExprParser
 		{
 			var
 			  expr = Transformer.Transform(a) as OptExprBase;
-			if ((object)a != (object)expr)
+			if (a != expr)
 			need_copy = true;
 			return expr;
 		}
@@ -46,7 +46,7 @@ namespace ExprParser
 		{
 			var
 			  expr = Transformer.Transform(a) as OptExprBase;
-			if ((object)a != (object)expr)
+			if (a != expr)
 			need_copy = true;
 			return expr;
 		}

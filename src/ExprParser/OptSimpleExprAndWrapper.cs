@@ -18,7 +18,6 @@ namespace ExprParser {
     public UnOptVarExpr(string name) : base() {
       NormalizeName();
       this.name = name;
-      return;
     }
     
     protected internal UnOptVarExpr() : base() {
@@ -39,12 +38,12 @@ namespace ExprParser {
     }
     
     public override IOptExpr FixVarExprs(double[] n_vars, string[] s_vars, object[] o_vars, string[] n_vars_names, string[] s_vars_names, string[] o_vars_names) {
-      if ((n_vars_names).Contains(name)) {
+      if (n_vars_names.Contains(name)) {
         return new OptNVarExpr{
           source = n_vars,
           id = PABCSystem_implementation______.PABCSystem_implementation______.IndexOf<string>(n_vars_names, name)
         };
-      } else if ((s_vars_names).Contains(name)) {
+      } else if (s_vars_names.Contains(name)) {
         return new OptSVarExpr{
           source = s_vars,
           id = PABCSystem_implementation______.PABCSystem_implementation______.IndexOf<string>(s_vars_names, name)
@@ -58,17 +57,17 @@ namespace ExprParser {
     }
     
     public override IOptExpr FinalFixVarExprs(double[] n_vars, string[] s_vars, object[] o_vars, string[] n_vars_names, string[] s_vars_names, string[] o_vars_names) {
-      if ((n_vars_names).Contains(name)) {
+      if (n_vars_names.Contains(name)) {
         return new OptNVarExpr{
           source = n_vars,
           id = PABCSystem_implementation______.PABCSystem_implementation______.IndexOf<string>(n_vars_names, name)
         };
-      } else if ((s_vars_names).Contains(name)) {
+      } else if (s_vars_names.Contains(name)) {
         return new OptSVarExpr{
           source = s_vars,
           id = PABCSystem_implementation______.PABCSystem_implementation______.IndexOf<string>(s_vars_names, name)
         };
-      } else if ((o_vars_names).Contains(name)) {
+      } else if (o_vars_names.Contains(name)) {
         return new OptOVarExpr{
           source = o_vars,
           id = PABCSystem_implementation______.PABCSystem_implementation______.IndexOf<string>(o_vars_names, name)
@@ -86,8 +85,6 @@ namespace ExprParser {
     }
     
     public override void DeduseVarsTypes(HashSet<string> anvn, HashSet<string> asvn, HashSet<string> aovn, HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn, HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, bool CB_S) {
-      bool SkipCheck;
-      SkipCheck = (false);
       if (anvn.Contains(name) || aovn.Contains(name) && !CB_S) {
         if (!CB_N) {
           throw new ConflictingExprTypesException(null, null);
@@ -95,7 +92,7 @@ namespace ExprParser {
         lovn.Remove(name);
         lnvn.Add(name);
         if (!CB_S) {
-          if (asvn.Contains(name) || SkipCheck || gsvn.Contains(name) || SkipCheck || lsvn.Contains(name)) {
+          if (asvn.Contains(name) || gsvn.Contains(name) || lsvn.Contains(name)) {
             throw new ConflictingExprTypesException(null, null);
           }
           if (govn.Remove(name)) {
@@ -109,7 +106,7 @@ namespace ExprParser {
         lovn.Remove(name);
         lsvn.Add(name);
         if (!CB_N) {
-          if (anvn.Contains(name) || SkipCheck || gnvn.Contains(name) || SkipCheck || lnvn.Contains(name)) {
+          if (anvn.Contains(name) || gnvn.Contains(name) || lnvn.Contains(name)) {
             throw new ConflictingExprTypesException(null, null);
           }
           if (govn.Remove(name)) {
@@ -122,12 +119,9 @@ namespace ExprParser {
     }
     
     public override bool IsSame(IOptExpr oe) {
-      bool res;
-      res = (true);
       if (oe is UnOptVarExpr) {
-        res = (true);
-        var other = (oe as UnOptVarExpr);
-        return res && (other.name == this.name);
+        var other = oe as UnOptVarExpr;
+        return other.name == this.name;
       }
       return false;
     }
@@ -151,7 +145,6 @@ namespace ExprParser {
     public OptNVarExpr(System.IO.BinaryReader br, double[] nv) : base() {
       source = nv;
       id = br.ReadInt32();
-      return;
     }
     
     protected internal OptNVarExpr() : base() {
@@ -162,12 +155,9 @@ namespace ExprParser {
     }
     
     public override bool IsSame(IOptExpr oe) {
-      bool res;
-      res = (false);
       if (oe is OptNVarExpr) {
-        res = (true);
-        var other = (oe as OptNVarExpr);
-        return res && (other.id == this.id);
+        var other = oe as OptNVarExpr;
+        return other.id == this.id;
       }
       return false;
     }
@@ -215,12 +205,9 @@ namespace ExprParser {
     }
     
     public override bool IsSame(IOptExpr oe) {
-      bool res;
-      res = (false);
       if (oe is OptSVarExpr) {
-        res = (true);
-        var other = (oe as OptSVarExpr);
-        return res && (other.id == this.id);
+        var other = oe as OptSVarExpr;
+        return other.id == this.id;
       }
       return false;
     }
@@ -268,12 +255,9 @@ namespace ExprParser {
     }
     
     public override bool IsSame(IOptExpr oe) {
-      bool res;
-      res = (false);
       if (oe is OptOVarExpr) {
-        res = (true);
-        var other = (oe as OptOVarExpr);
-        return res && (other.id == this.id);
+        var other = oe as OptOVarExpr;
+        return other.id == this.id;
       }
       return false;
     }
@@ -379,10 +363,10 @@ namespace ExprParser {
       OptExprWrapper res;
       var scope = new ExprParser_implementation______.ScopeLookup(svn, nvn);
       var t = this.GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
-      if ((n_vars_names).Any(scope.ContainsStringVar)) {
+      if (n_vars_names.Any(scope.ContainsStringVar)) {
         throw new ConflictingExprTypesException(typeof(double), typeof(string));
       }
-      if ((s_vars_names).Any(scope.ContainsNumVar)) {
+      if (s_vars_names.Any(scope.ContainsNumVar)) {
         throw new ConflictingExprTypesException(typeof(string), typeof(double));
       }
       var temp_n_vars_names = new HashSet<string>();
@@ -416,7 +400,7 @@ namespace ExprParser {
       res.s_vars = temp_s_vars;
       res.o_vars = temp_o_vars;
       t.ClampLists();
-      res.MainCalcProc = ((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())) == null ? null : new CalcAction(((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
+      res.MainCalcProc = Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>()) == null ? null : new CalcAction(((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
       return res;
     }
     
@@ -424,16 +408,16 @@ namespace ExprParser {
       OptExprWrapper res;
       var scope = new ExprParser_implementation______.FullScopeLookup(svn, ovn, nvn);
       var t = this.GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
-      if ((n_vars_names).Any(scope.ContainsStringVar)) {
+      if (n_vars_names.Any(scope.ContainsStringVar)) {
         throw new ConflictingExprTypesException(typeof(double), typeof(string));
       }
-      if ((n_vars_names).Any(scope.ContainsObjVar)) {
+      if (n_vars_names.Any(scope.ContainsObjVar)) {
         throw new ConflictingExprTypesException(typeof(double), typeof(object));
       }
-      if ((s_vars_names).Any(scope.ContainsNumVar)) {
+      if (s_vars_names.Any(scope.ContainsNumVar)) {
         throw new ConflictingExprTypesException(typeof(string), typeof(double));
       }
-      if ((s_vars_names).Any(scope.IsObjVar)) {
+      if (s_vars_names.Any(scope.IsObjVar)) {
         throw new ConflictingExprTypesException(typeof(string), typeof(object));
       }
       var temp_n_vars_names = new HashSet<string>();
@@ -464,26 +448,24 @@ namespace ExprParser {
       res.n_vars = temp_n_vars;
       res.s_vars = temp_s_vars;
       res.o_vars = temp_o_vars;
-      res.MainCalcProc = ((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())) == null ? null : new CalcAction(((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
+      res.MainCalcProc = Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>()) == null ? null : new CalcAction(((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
       return res;
     }
     
     public bool DoesUseVar(string vn) {
-      bool temp;
-      temp = false;
-      return (n_vars_names).Contains(vn) || temp || (s_vars_names).Contains(vn) || temp || (o_vars_names).Contains(vn);
+      return n_vars_names.Contains(vn) || s_vars_names.Contains(vn) || o_vars_names.Contains(vn);
     }
     
     public void Save(System.IO.BinaryWriter bw) {
-      bw.Write((n_vars_names).Length);
+      bw.Write(n_vars_names.Length);
       foreach (string n_name in n_vars_names) {
         bw.Write(n_name);
       }
-      bw.Write((s_vars_names).Length);
+      bw.Write(s_vars_names.Length);
       foreach (string s_name in s_vars_names) {
         bw.Write(s_name);
       }
-      bw.Write((o_vars_names).Length);
+      bw.Write(o_vars_names.Length);
       foreach (string o_name in o_vars_names) {
         bw.Write(o_name);
       }
@@ -494,22 +476,22 @@ namespace ExprParser {
       OptExprWrapper res;
       var n_count = br.ReadInt32();
       var n_vars_names = new string[n_count];
-      for (var i = 0; i < (n_vars_names).Length; i++) {
+      for (var i = 0; i < n_vars_names.Length; i++) {
         n_vars_names[i] = br.ReadString();
       }
       var s_count = br.ReadInt32();
       var s_vars_names = new string[s_count];
-      for (var i = 0; i < (s_vars_names).Length; i++) {
+      for (var i = 0; i < s_vars_names.Length; i++) {
         s_vars_names[i] = br.ReadString();
       }
       var o_count = br.ReadInt32();
       var o_vars_names = new string[o_count];
-      for (var i = 0; i < (o_vars_names).Length; i++) {
+      for (var i = 0; i < o_vars_names.Length; i++) {
         o_vars_names[i] = br.ReadString();
       }
-      var n_vars = PABCSystem.PABCSystem.ArrFill<double>((n_vars_names).Length, 0);
-      var s_vars = PABCSystem.PABCSystem.ArrFill<string>((s_vars_names).Length, "");
-      var o_vars = PABCSystem.PABCSystem.ArrFill<object>((o_vars_names).Length, null);
+      var n_vars = PABCSystem.PABCSystem.ArrFill<double>(n_vars_names.Length, 0);
+      var s_vars = PABCSystem.PABCSystem.ArrFill<string>(s_vars_names.Length, "");
+      var o_vars = PABCSystem.PABCSystem.ArrFill<object>(o_vars_names.Length, null);
       var main = OptExprBase.Load(br, n_vars, s_vars, o_vars);
       if (main is OptNExprBase) {
         res = new OptNExprWrapper(main as OptNExprBase);
@@ -524,12 +506,12 @@ namespace ExprParser {
       res.n_vars = n_vars;
       res.s_vars = s_vars;
       res.o_vars = o_vars;
-      res.MainCalcProc = ((Action)Delegate.Combine(main.GetCalc().Cast<Delegate>().ToArray<Delegate>())) == null ? null : new CalcAction(((Action)Delegate.Combine(main.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
+      res.MainCalcProc = Delegate.Combine(main.GetCalc().Cast<Delegate>().ToArray<Delegate>()) == null ? null : new CalcAction(((Action)Delegate.Combine(main.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
       return res;
     }
     
     protected internal void StartCalc(Dictionary<string, double> n_vars, Dictionary<string, string> s_vars) {
-      for (var i = 0; i < (n_vars_names).Length; i++) {
+      for (var i = 0; i < n_vars_names.Length; i++) {
         var k = n_vars_names[i];
         if (n_vars.ContainsKey(k)) {
           this.n_vars[i] = n_vars[k];
@@ -537,7 +519,7 @@ namespace ExprParser {
           this.n_vars[i] = 0;
         }
       }
-      for (var i = 0; i < (s_vars_names).Length; i++) {
+      for (var i = 0; i < s_vars_names.Length; i++) {
         var k = s_vars_names[i];
         if (s_vars.ContainsKey(k)) {
           this.s_vars[i] = s_vars[k];
@@ -545,7 +527,7 @@ namespace ExprParser {
           this.s_vars[i] = "";
         }
       }
-      for (var i = 0; i < (o_vars_names).Length; i++) {
+      for (var i = 0; i < o_vars_names.Length; i++) {
         var k = o_vars_names[i];
         if (n_vars.ContainsKey(k)) {
           o_vars[i] = n_vars[k];
@@ -600,7 +582,7 @@ namespace ExprParser {
       res.s_vars = new_s_vars_arr;
       res.o_vars = new_o_vars_arr;
       t.ClampLists();
-      res.MainCalcProc = ((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())) == null ? null : new CalcAction(((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
+      res.MainCalcProc = Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>()) == null ? null : new CalcAction(((Action)Delegate.Combine(t.GetCalc().Cast<Delegate>().ToArray<Delegate>())).Invoke);
       return res;
     }
     
@@ -616,7 +598,6 @@ namespace ExprParser {
     
     public OptNExprWrapper(OptNExprBase Main) : base() {
       this.Main = Main;
-      return;
     }
     
     protected internal OptNExprWrapper() : base() {
@@ -640,7 +621,7 @@ namespace ExprParser {
     
     public override object Calc(Dictionary<string, double> n_vars, Dictionary<string, string> s_vars) {
       
-      return (this.CalcN(n_vars, s_vars) as object);
+      return this.CalcN(n_vars, s_vars);
     }
   }
   public sealed class OptSExprWrapper : OptExprWrapper {
@@ -648,7 +629,6 @@ namespace ExprParser {
     
     public OptSExprWrapper(OptSExprBase Main) : base() {
       this.Main = Main;
-      return;
     }
     
     protected internal OptSExprWrapper() : base() {
@@ -672,7 +652,7 @@ namespace ExprParser {
     
     public override object Calc(Dictionary<string, double> n_vars, Dictionary<string, string> s_vars) {
       
-      return (this.CalcS(n_vars, s_vars) as object);
+      return this.CalcS(n_vars, s_vars);
     }
   }
 }
