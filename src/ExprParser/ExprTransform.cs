@@ -1,7 +1,7 @@
 using System;
 namespace ExprParser
 {
-	#region TransformAllSubExprs class
+	#region ExprTransform class
 	public class ExprTransform
 	{
 		public Func<IOptExpr/*!*/, IOptExpr/*!*/>/*!*/ Transform;
@@ -20,9 +20,9 @@ namespace ExprParser
 	}
 	
 	
-	#endregion TransformAllSubExprs class
+	#endregion ExprTransform class
 	
-	#region TransformAllSubExprs class
+	#region TransformRunner class
 	public class TransformRunner
 	{
 		public ExprTransform/*!*/ Transformer;
@@ -53,6 +53,6 @@ namespace ExprParser
 	}
 	
 	
-	#endregion TransformAllSubExprs class
+	#endregion TransformRunner class
 	
 }
