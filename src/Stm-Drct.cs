@@ -63,7 +63,7 @@ namespace StmParser
                 case 1:
                     switch (t2)
                     {
-                        case 1:
+                        case (byte)OpDrctType.FileRef:
                             return DrctFRef.Load(br);
                         default:
                             throw new InvalidDrctTException(t1, t2);

@@ -99,22 +99,22 @@ namespace StmParser
                         case 1:
                             res = OperKey.Load(br);
                             break;
-                        case 2:
+                        case (byte)OperNum.KeyDown:
                             res = OperKeyDown.Load(br);
                             break;
-                        case 3:
+                        case (byte)OperNum.KeyUp:
                             res = OperKeyUp.Load(br);
                             break;
-                        case 4:
+                        case (byte)OperNum.KeyPress:
                             res = OperKeyPress.Load(br);
                             break;
-                        case 2 | 0x80:
+                        case (byte)OperNum.ConstKeyDown:
                             res = OperConstKeyDown.Load(br);
                             break;
-                        case 3  | 0x80:
+                        case (byte)OperNum.ConstKeyUp:
                             res = OperConstKeyUp.Load(br);
                             break;
-                        case 4  | 0x80:
+                        case (byte)OperNum.ConstKeyPress:
                             res = OperConstKeyPress.Load(br);
                             break;
                         default:
@@ -178,7 +178,7 @@ namespace StmParser
                             throw new InvalidOperTException(t1, t2);
                     }
                     break;
-                case 4://В блоке перехода и вызова есть слов с индексом блока
+                case (byte)OpType.call://В блоке перехода и вызова есть слов с индексом блока
                     switch (t2)
                     {
                         case 1:
@@ -190,7 +190,7 @@ namespace StmParser
                         case 3:
                             res = OperCall.Load(br, sbs);
                             break;
-                        case 4:
+                        case (byte)OpCallType.iftp:
                             res = OperCallIf.Load(br, sbs);
                             break;
                         case 3 | 0x80:
@@ -200,38 +200,38 @@ namespace StmParser
                             throw new InvalidOperTException(t1, t2);
                     }
                     break;
-                case 5:
+                case (byte)OpType.cont:
                     switch (t2)
                     {
-                        case 1:
+                        case (byte)OpContType.susp:
                             res = new OperSusp();
                             break;
-                        case 2:
+                        case (byte)OpContType.reta:
                             res = new OperReturn();
                             break;
-                        case 3:
+                        case (byte)OpContType.halt:
                             res = new OperHalt();
                             break;
                         default:
                             throw new InvalidOperTException(t1, t2);
                     }
                     break;
-                case 6:
+                case (byte)OpType.misc:
                     switch (t2)
                     {
-                        case 1:
+                        case (byte)OpMiscType.Sleep:
                             res = OperSleep.Load(br);
                             break;
-                        case 2:
+                        case (byte)OpMiscType.Random:
                             res = OperRandom.Load(br);
                             break;
-                        case 3:
+                        case (byte)OpMiscType.Output:
                             res = OperOutput.Load(br);
                             break;
-                        case 1 | 0x80:
+                        case (byte)OpMiscType.SleepC:
                             res = OperConstSleep.Load(br);
                             break;
-                        case 3 | 0x80:
+                        case (byte)OpMiscType.OutputC:
                             res = OperConstOutput.Load(br);
                             break;
                         default:
