@@ -54,7 +54,7 @@ namespace StmParser
 		/// <summary>
 		/// Варианты операторов ДИЗЪЮНКЦИЯ
 		/// </summary>
-		public enum DizuncMode
+		public enum DisjunctionMode
 		{
 			/// <summary>
 			/// Проект

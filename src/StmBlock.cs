@@ -31,8 +31,8 @@ namespace StmParser
 
       do
       {
-        foreach (var s_ in bl.Statements)
-          if (s_ is IFileRefStm fr)
+        foreach (var s in bl.Statements)
+          if (s is IFileRefStm fr)
             foreach (var r in fr.GetRefs())
               yield return r;
       } while ((bl = bl.next) != null && bl.Label == "");
@@ -95,9 +95,9 @@ namespace StmParser
       StartPos = br.ReadBoolean();
       ParentScript.start_pos_def |= StartPos;
 
-      var kol = br.ReadInt32();
-      Statements = new List<StmBase>(kol);
-      for (int i = 0; i < kol; i++)
+      var count = br.ReadInt32();
+      Statements = new List<StmBase>(count);
+      for (int i = 0; i < count; i++)
       {
         var s = StmBase.Load(br, sbs);
 

@@ -186,7 +186,7 @@ namespace StmParser
 			bool optIndependentOfLocalState = true;
 			bool optIndependentOfFilesMerge = false;
 			bool TryOpt;
-			List<StmBlockRef> t = new List<StmBlockRef>();
+			List<StmBlockRef> dyn_refs = new List<StmBlockRef>();
 			do
 			{
 				var visited = new HashSet<StmBlock>();
@@ -195,12 +195,12 @@ namespace StmParser
 					? Blocks.Values.Where(sb => sb.StartPos) : Blocks.Values);
 				var curr_start_pos_def = start_pos_def;
 
-				var new_t = to_do.SelectMany(sb => sb.GetAllFRefs()).Where(r => r is DynamicStmBlockRef).ToList();
-				TryOpt = new_t.Count != 0 && (!new_t.SequenceEqual(t));
-				t = new_t;
+				var new_dyn_refs = to_do.SelectMany(sb => sb.GetAllFRefs()).Where(r => r is DynamicStmBlockRef).ToList();
+				TryOpt = new_dyn_refs.Count != 0 && (!new_dyn_refs.SequenceEqual(dyn_refs));
+				dyn_refs = new_dyn_refs;
 
 				var contblocks = new List<StmBlock>();
-				if (t.Count == 0)
+				if (dyn_refs.Count == 0)
 				{
 					contblocks.AddRange(to_do);
 					foreach (var cb in to_do)
@@ -212,19 +212,19 @@ namespace StmParser
 				}
 				while (to_do.Count != 0)
 				{
-					var true_bl = to_do.First();
-					to_do.Remove(true_bl);
-					if (true_bl == null) continue;
-					if (!visited.Add(true_bl)) continue;
+					var bl = to_do.First();
+					to_do.Remove(bl);
+					if (bl == null) continue;
+					if (!visited.Add(bl)) continue;
 					var new_stms = new List<StmBase>();
-					var res = StmParser_implementation______.StmParser_implementation______.GetBlockChain(true_bl, new List<StmBlock>(), new_stms, new List<int>(), contblocks.Contains(true_bl));
+					var res = StmParser_implementation______.StmParser_implementation______.GetBlockChain(bl, new List<StmBlock>(), new_stms, new List<int>(), contblocks.Contains(bl));
 					switch (res)
 					{
 						case StmParser_implementation______.OutputState.OS_Good:
 						case StmParser_implementation______.OutputState.OS_Mergable:
 						case StmParser_implementation______.OutputState.OS_NotVisit:
 							{
-								true_bl.next = null;
+								bl.next = null;
 								break;
 							}
 						case StmParser_implementation______.OutputState.OS_Recall:
@@ -232,24 +232,24 @@ namespace StmParser
 								break;
 							}
 					}
-					true_bl.Statements = new_stms;
+					bl.Statements = new_stms;
 
 					if (curr_start_pos_def)
 					{
-						var fref_all = true_bl.GetAllFRefs().ToArray();
+						var fref_all = bl.GetAllFRefs().ToArray();
 						curr_start_pos_def = fref_all.All(r => r is StaticStmBlockRef);
 						if (!curr_start_pos_def)
 						{
 							continue;
 						}
-						to_do.Add(true_bl);
+						to_do.Add(bl);
 						foreach (var fref in fref_all.Select(r => (r as StaticStmBlockRef).Block))
 						{
 							to_do.Add(fref);
 
 						}
 
-						to_do.Add(true_bl.next);
+						to_do.Add(bl.next);
 					}
 				}
 				if (start_pos_def && !visited.Any(smb => smb.GetAllFRefs().Any(sb => sb is DynamicStmBlockRef)))
@@ -271,7 +271,7 @@ namespace StmParser
 						foreach (var stm in smb.Statements.SkipWhile(sb => sb != es).Skip(1))
 						{
 							all_uses.AddRange(stm.FindVarUsages(es.vname)
-								.Where(oets => !(oets == null)).Select(x => Tuple.Create(stm, x)));
+								.Where(x => !(x == null)).Select(x => Tuple.Create(stm, x)));
 							reassigned = WritesVar(stm, es.vname);
 							if (reassigned && optIndependentOfLocalState == true || deps.Any(d => WritesVar(stm, d)))
 								break;
@@ -279,7 +279,7 @@ namespace StmParser
 						bool visit = !reassigned;
 						if (smb.next != null && !reassigned)
 						{
-							var next_used_1 = new HashSet<StmBase>();
+							var next_seen = new HashSet<StmBase>();
 							foreach (var nstm in smb.next.EnumrNextStms())
 							{
 								if (
@@ -291,7 +291,7 @@ namespace StmParser
 									visit = true;
 									break;
 								}
-								if (!next_used_1.Add(nstm))
+								if (!next_seen.Add(nstm))
 									break;
 								if (nstm is ExprStm ns && optIndependentOfLocalState == true && ns.vname == es.vname)
 								{
@@ -324,9 +324,9 @@ namespace StmParser
 				}
 			} while (TryOpt);
 
-			var nesfi = Blocks.Values.SelectMany(smb => smb.GetAllFRefs())
+			var all_static = Blocks.Values.SelectMany(smb => smb.GetAllFRefs())
 				.All(r => r is StaticStmBlockRef);
-			if (nesfi)
+			if (all_static)
 				this.LoadedFiles = null;
 			foreach (var p in Blocks.Values)
 				p.Seal();
@@ -360,10 +360,10 @@ namespace StmParser
 				entry_point += "#";
 			if (!Blocks.ContainsKey(entry_point))
 				throw new EntryPointNotFoundException(null);
-			var es = new ExecutingContext(this, Blocks[entry_point], 10000);
-			if (start_pos_def && !es.curr.StartPos)
+			var ec = new ExecutingContext(this, Blocks[entry_point], 10000);
+			if (start_pos_def && !ec.curr.StartPos)
 				throw new CanOnlyStartFromStartPosException(null);
-			while (es.ExecuteNext()) ;
+			while (ec.ExecuteNext()) ;
 			stoped?.Invoke();
 		}
 
@@ -372,16 +372,16 @@ namespace StmParser
 			if (LoadedFiles != null)
 				while (true)
 				{
-					var stag = true;
+					var nothing_read = true;
 					var list = Blocks.Values.SelectMany(sb => sb.GetAllFRefs())
 						.OfType<DynamicStmBlockRef>().Where(x => !(x == null)).Select(x => x.Source).ToList();
 					foreach (var r in list)
 					{
 						var rx = r.Optimize(new HashSet<string>(), new HashSet<string>());
 						if (rx is SInputSValue && ReadFile(null, rx.res))
-							stag = false;
+							nothing_read = false;
 					}
-					if (stag == true) break;
+					if (nothing_read == true) break;
 				}
 			var sw = new StreamWriter(str);
 			sw.Write("!PreComp=");
@@ -389,19 +389,19 @@ namespace StmParser
 			var bw = new BinaryWriter(str);
 			var to_write = read_start_lbl_name.Substring(read_start_lbl_name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			bw.Write(!to_write.Contains("#") ? to_write : to_write.Remove(to_write.IndexOf('#')));
-			var a = Blocks.Select(p => { var p1 = p.Key.Split(new char[] { '#' }, 2); return Tuple.Create(p1, p.Value); })
+			var by_file = Blocks.Select(p => { var p1 = p.Key.Split(new char[] { '#' }, 2); return Tuple.Create(p1, p.Value); })
 				.GroupBy(p1 => p1.Item1[0], p2 => Tuple.Create(p2.Item1[1], p2.Item2)).ToList();
 			bw.Write(Blocks.Count);
-			bw.Write(a.Count);
-			foreach (var p in a)
+			bw.Write(by_file.Count);
+			foreach (var p in by_file)
 			{
 				bw.Write(GetRelativePath(main_path, p.Key));
-				var b = p.ToList();
-				bw.Write(b.Count);
-				foreach (var b1 in b)
+				var file_blocks = p.ToList();
+				bw.Write(file_blocks.Count);
+				foreach (var lbl_block in file_blocks)
 				{
-					bw.Write(b1.Item1);
-					b1.Item2.Save(bw);
+					bw.Write(lbl_block.Item1);
+					lbl_block.Item2.Save(bw);
 				}
 			}
 			str.Close();
@@ -420,19 +420,19 @@ namespace StmParser
 				var fn = br.ReadString();
 				if (fn == start_pos) fn = real_name;
 				fn = CombinePaths(main_path, fn);
-				var sbx = all.Skip(first).Take(br.ReadInt32()).ToArray();
-				first += sbx.Length;
-				for (int i = 0; i < sbx.Length; i++)
+				var file_blocks = all.Skip(first).Take(br.ReadInt32()).ToArray();
+				first += file_blocks.Length;
+				for (int i = 0; i < file_blocks.Length; i++)
 				{
-					sbx[i].fname = fn;
-					sbx[i].Label = "#" + br.ReadString();
-					sbx[i].Load(br, all);
+					file_blocks[i].fname = fn;
+					file_blocks[i].Label = "#" + br.ReadString();
+					file_blocks[i].Load(br, all);
 				}
-				for (int l = 0; l < sbx.Length; l++)
+				for (int l = 0; l < file_blocks.Length; l++)
 				{
-					var lbl = fn + sbx[l].Label;
+					var lbl = fn + file_blocks[l].Label;
 					if (!Blocks.ContainsKey(lbl))
-						Blocks.Add(lbl, sbx[l]);
+						Blocks.Add(lbl, file_blocks[l]);
 					else throw new DuplicateLabelNameException(null, lbl);
 				}
 			}
@@ -442,12 +442,12 @@ namespace StmParser
 		{
 			string res = "";
 			var sb = new StringBuilder();
-			var k = Blocks.Values.GroupBy(blk => blk.fname);
-			foreach (var ssk in k)
+			var by_file = Blocks.Values.GroupBy(blk => blk.fname);
+			foreach (var file_blocks in by_file)
 			{
-				sb.Append(string.Format(" (file {0})", GetRelativePath(main_path, ssk.Key)));
+				sb.Append(string.Format(" (file {0})", GetRelativePath(main_path, file_blocks.Key)));
 				sb.Append("\n");
-				foreach (var s in ssk)
+				foreach (var s in file_blocks)
 				{
 					sb.Append(s.Label);
 					sb.Append("\n");
