@@ -73,9 +73,8 @@ namespace StmParser
         public static IEnumerable<SimpleFileContextArea> GetAllSimpleAreas(FileContextArea a)
         {
             return a.GetSubAreas().SelectMany(x=> {
-                var xx = x;//Этот идиотский финт для того, чтобы делать неизменяемой обработку выражений в цикле. Только тогда но будет работать
-                if (xx is SimpleFileContextArea) return PABCSystem.PABCSystem.Seq(xx as SimpleFileContextArea);
-                else return GetAllSimpleAreas(xx);
+                if (x is SimpleFileContextArea) return PABCSystem.PABCSystem.Seq(x as SimpleFileContextArea);
+                else return GetAllSimpleAreas(x);
             });
         }
 
@@ -136,7 +135,7 @@ namespace StmParser
                 res.debug_name = debug_name;
             }
             else res = new ComplexFileContextArea { 
-                SubAreas = aas.ConvertAll<FileContextArea>(x=>x as FileContextArea),
+                SubAreas = aas.ConvertAll<FileContextArea>(x=>x),
                 debug_name = debug_name
             };
             return res;

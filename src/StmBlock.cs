@@ -91,7 +91,6 @@ namespace StmParser
 
     public void Load(BinaryReader br, StmBlock[] sbs)
     {
-      var bl = this;
       StartPos = br.ReadBoolean();
       ParentScript.start_pos_def |= StartPos;
 
@@ -123,7 +122,7 @@ namespace StmParser
           break;
       }
 
-      bl.Seal();
+      Seal();
     }
 
     public string GetBodyString()

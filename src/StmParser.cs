@@ -175,7 +175,7 @@ namespace StmParser
 				main_path = read_start_lbl_name.Remove(read_start_lbl_name.IndexOf('#'));
 			}
 			else main_path = read_start_lbl_name;
-			main_path = (main_path).Remove(main_path.LastIndexOf(Path.DirectorySeparatorChar));
+			main_path = main_path.Remove(main_path.LastIndexOf(Path.DirectorySeparatorChar));
 			ReadFile(null, read_start_lbl_name);
 			Optimize();
 		}
@@ -409,8 +409,7 @@ namespace StmParser
 		public void Load(string main_path, System.IO.BinaryReader br)
 		{
 			var start_pos = br.ReadString();
-			var sfpx = main_path;
-			var real_name = sfpx.Split(Path.DirectorySeparatorChar).Last();
+			var real_name = main_path.Split(Path.DirectorySeparatorChar).Last();
 			main_path = System.IO.Path.GetDirectoryName(main_path);
 			var all = new StmBlock[br.ReadInt32()];
 			for (int k = 0; k < all.Length; k++)
