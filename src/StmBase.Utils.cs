@@ -294,7 +294,7 @@ namespace StmParser
 		/// </summary>
 		/// <param name="snf">Позиция и имя файла с исходным текстом . Может быть null</param>
 		/// <param name="a">Значение с целочисленной формой</param>
-		/// <returns>Значение с womble формой</returns>
+		/// <returns>Значение с вещественной формой</returns>
 		public static double NumVToNum(ScriptFileNamePos snf,object a)
 		{
 			if (a is double) return (double)a;
@@ -321,7 +321,7 @@ namespace StmParser
 		/// </summary>
 		/// <param name="snf">Позиция и имя файла с исходным текстом . Может быть null</param>
 		/// <param name="a">Значение с целочисленной формой</param>
-		/// <returns>Значение с womble формой</returns>
+		/// <returns>Значение со строковой формой</returns>
 		public static string NumVToNumS(ScriptFileNamePos snf,object a)
 		{
 			if (a is double) return NumToNumS(snf,(double)a);
