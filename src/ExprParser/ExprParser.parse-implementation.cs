@@ -67,14 +67,14 @@ namespace ExprParser_implementation______
           throw new CanNotParseException(text, c.Start);
         return new SLiteralExpr(s.Substring(1, s.Length - 2));
       }
-      var br = s.IndexOfAny(new[] { '(', '[' });
-      if (br != -1 && s[br] == '(')
+      var bracket = s.IndexOfAny(new[] { '(', '[' });
+      if (bracket != -1 && s[bracket] == '(')
       {
-        if (text.FindNext(c.Start + br + 1, ')') != c.End)
+        if (text.FindNext(c.Start + bracket + 1, ')') != c.End)
           throw new CanNotParseException(text, c.Start);
-        if (br == 0)
+        if (bracket == 0)
           return Expr.FromString(text, c.Start + 1, c.End - 1);
-        return new FuncExpr(s.Remove(br), s.Substring(br + 1, s.Length - br - 2).SmartSplit(",", -1));
+        return new FuncExpr(s.Remove(bracket), s.Substring(bracket + 1, s.Length - bracket - 2).SmartSplit(",", -1));
       }
       if (PABCSystem_implementation______.PABCSystem_implementation______.IsDigit(s[0]))
       {

@@ -6,17 +6,17 @@ namespace ExprParser
     public sealed class OptOExprWrapper :OptExprWrapper
     {
         public OptExprBase Main;
-        public void Initialize3()
+        public void Initialize()
         {
         }
         public OptOExprWrapper(OptOExprBase Main)
         {
-            Initialize3();
+            Initialize();
             this.Main = Main;
         }
         protected internal OptOExprWrapper()
         {
-            Initialize3();
+            Initialize();
         }
         public override OptExprBase GetMain()
         {
@@ -78,10 +78,10 @@ namespace ExprParser_implementation______
     public class CharMatcher
     {
         public MatchContext State;
-        public string self_copy;
+        public string text;
         public void EnsureInput()
         {
-            if (System.String.IsNullOrEmpty(self_copy)) self_copy = "";
+            if (System.String.IsNullOrEmpty(text)) text = "";
         }
         public CharMatcher()
         {
@@ -91,7 +91,7 @@ namespace ExprParser_implementation______
         {
             int i = offset;
             {
-                return (self_copy[State.Position+i-1-1]==State.Source.str[i-1]);
+                return (text[State.Position+i-1-1]==State.Source.str[i-1]);
             }
         }
         static CharMatcher()
@@ -160,7 +160,7 @@ namespace ExprParser_implementation______
         public void ResetIndex()
         {
         }
-        public IndexCounter(System.Int32 _i1) { ResetIndex(); Index = _i1; }
+        public IndexCounter(System.Int32 _index) { ResetIndex(); Index = _index; }
         protected internal IndexCounter()
         {
             ResetIndex();
@@ -438,36 +438,36 @@ namespace ExprParser_implementation______
         public void Calc()
         {
             object o = par[0].GetRes();
-            string kk = "";
-            string k = "";
-            bool is_ = false;
-            if (PABCSystem.PABCSystem.__TypeCheckAndAssignForIsMatch<string>(o, ref kk))
+            string str = "";
+            string key = "";
+            bool is_str = false;
+            if (PABCSystem.PABCSystem.__TypeCheckAndAssignForIsMatch<string>(o, ref str))
             {
-                is_ = true;
-                PABCSystem_implementation______.PABCSystem_implementation______.Deconstruct<string>(kk, ref k);
+                is_str = true;
+                PABCSystem_implementation______.PABCSystem_implementation______.Deconstruct<string>(str, ref key);
             }
-            if (is_)
+            if (is_str)
             {
-                if (k.Length == 1)
+                if (key.Length == 1)
                 {
-                    switch ((uint)k[0])
+                    switch ((uint)key[0])
                     {
                         case 65: case 66: case 67: case 68: case 69: case 70: case 71: case 72: case 73: case 74: case 75: case 76: case 77: case 78: case 79: case 80: case 81: case 82: case 83: case 84: case 85: case 86: case 87: case 88: case 89: case 90: 
-                        res = (uint)k[0];
+                        res = (uint)key[0];
                         break;
                         case 48: case 49: case 50: case 51: case 52: case 53: case 54: case 55: case 56: case 57: 
-                        res = (uint)k[0];
+                        res = (uint)key[0];
                         break;
                         case 97: case 98: case 99: case 100: case 101: case 102: case 103: case 104: case 105: case 106: case 107: case 108: case 109: case 110: case 111: case 112: case 113: case 114: case 115: case 116: case 117: case 118: case 119: case 120: case 121: case 122: 
-                        res = k[0]-32;
+                        res = key[0]-32;
                         break;
                         default: 
-                        res = (uint)lang_spec_keys[PABCSystem_implementation______.PABCSystem_implementation______.ToLower(k[0])];
+                        res = (uint)lang_spec_keys[PABCSystem_implementation______.PABCSystem_implementation______.ToLower(key[0])];
                         break;
                     }
                 }
                 else
-                    res = (uint)named_keys[k.ToLower()];
+                    res = (uint)named_keys[key.ToLower()];
             }
             else
             {

@@ -50,33 +50,33 @@ namespace ExprParser
 			var
 			  need_copy = false;
 			var
-			  Positive_2 =
+			  new_positive =
 		
 			Positive.ConvertAll((OptNExprBase/*!*/ e) =>
 			{
 				var
-				  auto_expr = ((OptExprBase)f((OptNExprBase)e));
-				if (e !=(OptExprBase)auto_expr)
+				  new_expr = ((OptExprBase)f((OptNExprBase)e));
+				if (e !=(OptExprBase)new_expr)
 				need_copy = true;
-				return (OptNExprBase)auto_expr;
+				return (OptNExprBase)new_expr;
 			});
 			var
-			  Negative_2 =
+			  new_negative =
 		
 			Negative.ConvertAll((OptNExprBase/*!*/ e) =>
 			{
 				var
-				  auto_expr = ((OptExprBase)f((OptNExprBase)e));
-				if (e !=(OptExprBase)auto_expr)
+				  new_expr = ((OptExprBase)f((OptNExprBase)e));
+				if (e !=(OptExprBase)new_expr)
 				need_copy = true;
-				return (OptNExprBase)auto_expr;
+				return (OptNExprBase)new_expr;
 			});
 			if (need_copy)
 			{
 				var
 				  res = new OptNNMltExpr();
-				res.Positive = Positive_2;
-				res.Negative = Negative_2;
+				res.Positive = new_positive;
+				res.Negative = new_negative;
 				return res;
 			}
 			else return this;
@@ -92,12 +92,12 @@ namespace ExprParser
 		
 		public IEnumerable<OptExprBase/*!*/>/*!*/ GetPositive()
 		{
-			return Positive.Select(_val_1 => (OptExprBase)_val_1);
+			return Positive.Select(a => (OptExprBase)a);
 		}
 		
 		public IEnumerable<OptExprBase/*!*/>/*!*/ GetNegative()
 		{
-			return Negative.Select(_val_1 => (OptExprBase)_val_1);
+			return Negative.Select(a => (OptExprBase)a);
 		}
 		
 		#endregion
@@ -243,7 +243,7 @@ namespace ExprParser
 				
 				if (other.Positive.Count == Positive.Count)
 				if (other.Negative.Count == Negative.Count)
-				result = other.Positive.Zip(Positive, (x, y) => Tuple.Create(x, y)).All(_val => _val.Item1.IsSame(_val.Item2)) && other.Negative.Zip(Negative, (x, y) => Tuple.Create(x, y)).All(_val => _val.Item1.IsSame(_val.Item2));
+				result = other.Positive.Zip(Positive, (x, y) => Tuple.Create(x, y)).All(pair => pair.Item1.IsSame(pair.Item2)) && other.Negative.Zip(Negative, (x, y) => Tuple.Create(x, y)).All(pair => pair.Item1.IsSame(pair.Item2));
 			}
 			return result;
 		}
@@ -292,26 +292,26 @@ namespace ExprParser
 			var
 			  res = "";
 			var
-			  strb = new System.Text.StringBuilder();
-			strb.Append("(");
+			  sb = new System.Text.StringBuilder();
+			sb.Append("(");
 			if (Positive.Count > 0)
 			{
-				strb.Append(Positive[0].ToString(nvn, svn, ovn));
+				sb.Append(Positive[0].ToString(nvn, svn, ovn));
 				for (int i = (1), _to = ((Positive.Count) - 1); i <= _to; i++)
 				{
-					strb.Append("*");
-					strb.Append(Positive[i].ToString(nvn, svn, ovn));
+					sb.Append("*");
+					sb.Append(Positive[i].ToString(nvn, svn, ovn));
 				}
 			}
 			else
-			strb.Append("1");
+			sb.Append("1");
 			for (int i = 0, _to = ((Negative.Count) - 1); i <= _to; i++)
 			{
-				strb.Append("/");
-				strb.Append(Negative[i].ToString(nvn, svn, ovn));
+				sb.Append("/");
+				sb.Append(Negative[i].ToString(nvn, svn, ovn));
 			}
-			strb.Append(")");
-			res = strb.ToString();
+			sb.Append(")");
+			res = sb.ToString();
 			return res;
 		}
 	}
@@ -338,17 +338,17 @@ namespace ExprParser
 		protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr/*!*/, IOptExpr/*!*/>/*!*/ f)
 		{
 			var
-			  Base_2 = ((IOptExpr)f(Base)) as OptSExprBase;
+			  new_base = ((IOptExpr)f(Base)) as OptSExprBase;
 			var
-			  Positive_2 = ((IOptExpr)f(Positive)) as OptNExprBase;
-			if (((object)Base == (object)Base_2) && ((object)Positive == (object)Positive_2))
+			  new_positive = ((IOptExpr)f(Positive)) as OptNExprBase;
+			if (((object)Base == (object)new_base) && ((object)Positive == (object)new_positive))
 			return this;
 			else
 			{
 				var
 				  res = new OptSNMltExpr();
-				res.Base = Base_2;
-				res.Positive = Positive_2;
+				res.Base = new_base;
+				res.Positive = new_positive;
 				return res;
 			}
 		}
@@ -425,14 +425,14 @@ namespace ExprParser
 				if (strlen > int.MaxValue)
 				throw new TooBigStringException(this, strlen);
 				var
-				  strb = new System.Text.StringBuilder((int)strlen);
+				  sb = new System.Text.StringBuilder((int)strlen);
 				for (int
 				  i = (1),
-				  __to = strlen == 0 ? 0 : (int)c;
-				  i <= __to;
+				  _to = strlen == 0 ? 0 : (int)c;
+				  i <= _to;
 				 i += 1)
-				strb.Append(b);
-				return new OptSLiteralExpr(strb.ToString());
+				sb.Append(b);
+				return new OptSLiteralExpr(sb.ToString());
 			}
 			else
 			if (new_oe.Positive is IOptLiteralExpr && new_oe.Positive.res == 1)
@@ -502,10 +502,10 @@ namespace ExprParser
 			if (strlen > int.MaxValue)
 			throw new TooBigStringException(this, strlen);
 			var
-			  strb = new System.Text.StringBuilder((int)strlen);
+			  sb = new System.Text.StringBuilder((int)strlen);
 			for (int i = 1, _to = strlen == 0 ? 0 : (int)num; i <= _to; i++)
-				strb.Append(str);
-			res = strb.ToString();
+				sb.Append(str);
+			res = sb.ToString();
 		}
 		#endregion Calc
 		#region Save
@@ -524,13 +524,13 @@ namespace ExprParser
 			var
 			  res = "";
 			var
-			  strb = new System.Text.StringBuilder();
-			strb.Append("(");
-			strb.Append(Base.ToString(nvn, svn, ovn));
-			strb.Append("*");
-			strb.Append(Positive.ToString(nvn, svn, ovn));
-			strb.Append(")");
-			res = strb.ToString();
+			  sb = new System.Text.StringBuilder();
+			sb.Append("(");
+			sb.Append(Base.ToString(nvn, svn, ovn));
+			sb.Append("*");
+			sb.Append(Positive.ToString(nvn, svn, ovn));
+			sb.Append(")");
+			res = sb.ToString();
 			return res;
 		}
 	}
@@ -573,13 +573,13 @@ namespace ExprParser
 		{
 			var t = new NumExprTransformer();
 			t.NumMapper = new NumExprMapper(f);
-			var Positive_2 = Positive.ConvertAll(t.TransformNumPositive);
-			var Negative_2 = Negative.ConvertAll(t.TransformNumNegative);
+			var new_positive = Positive.ConvertAll(t.TransformNumPositive);
+			var new_negative = Negative.ConvertAll(t.TransformNumNegative);
 			if (!t.need_copy)
 				return this;
 			var res = new OptNNPlusExpr();
-			res.Positive = Positive_2;
-			res.Negative = Negative_2;
+			res.Positive = new_positive;
+			res.Negative = new_negative;
 			return res;
 		}
 		

@@ -73,10 +73,10 @@ namespace ExprParser
 		{
 			var this_pow = this.TransformAllSubExprs(OptimizeSub) as OptNPowExpr;
 			OptNPowExpr pow;
-			if (this_pow.Positive[0] is IOptPowExpr p2)
+			if (this_pow.Positive[0] is IOptPowExpr inner_pow)
 			{
 				pow = new OptNPowExpr();
-				foreach (var e in p2.GetPositive())
+				foreach (var e in inner_pow.GetPositive())
 				{
 					pow.Positive.Add(OptExprBase.AsDefinitelyNumExpr(e, null).Optimize() as OptNExprBase);
 				} //foreach
@@ -91,34 +91,34 @@ namespace ExprParser
 			var literal_count = pow.Positive.Count(IsLiteral);
 			if (literal_count == pow.Positive.Count)
 			{
-				var literal_mul = pow.Positive[0].res;
+				var literal_value = pow.Positive[0].res;
 				foreach (var a in pow.Positive.Skip(1))
 				{
-					literal_mul = System.Math.Pow(literal_mul, a.res);
+					literal_value = System.Math.Pow(literal_value, a.res);
 				} //foreach
-				return new OptNLiteralExpr(literal_mul);
+				return new OptNLiteralExpr(literal_value);
 			} //if
 			if (literal_count < 2)
 			return pow;
-			if (pow.Positive[0] is OptNLiteralExpr literal_pow2)
+			if (pow.Positive[0] is OptNLiteralExpr literal_base)
 			{
-				literal_pow2 = new OptNLiteralExpr(literal_pow2.res);
+				literal_base = new OptNLiteralExpr(literal_base.res);
 				var ret = new OptNPowExpr();
-				ret.Positive.Add(literal_pow2);
+				ret.Positive.Add(literal_base);
 				foreach (var a in pow.Positive.Skip(1))
 				{
 					if (a is IOptLiteralExpr)
 					{
-						literal_pow2.res = System.Math.Pow(literal_pow2.res, a.res);
+						literal_base.res = System.Math.Pow(literal_base.res, a.res);
 					} //if
 					else
 					ret.Positive.Add(a);
 				} //foreach
 				return ret;
 			} //if
-			var sum = new OptNPowExpr();
+			var merged = new OptNPowExpr();
 			var literal = 1.0;
-			sum.Positive.Add(pow.Positive[0]);
+			merged.Positive.Add(pow.Positive[0]);
 			foreach (var a in pow.Positive.Skip(1))
 			{
 				if (a is IOptLiteralExpr && !double.IsInfinity(a.res))
@@ -126,13 +126,13 @@ namespace ExprParser
 					literal *= a.res;
 				} //if
 				else
-				sum.Positive.Add(a);
+				merged.Positive.Add(a);
 			} //foreach
 			if (literal != 1.0)
-			sum.Positive.Add(new OptNLiteralExpr(literal));
-			if (sum.Positive.Count == 1)
-			return sum.Positive[0];
-			return sum;
+			merged.Positive.Add(new OptNLiteralExpr(literal));
+			if (merged.Positive.Count == 1)
+			return merged.Positive[0];
+			return merged;
 		}
 		
 		public override void ClampLists()

@@ -373,12 +373,12 @@ public sealed class OptOPlusExpr : OptOExprBase, IOptPlusExpr
         } 
         else 
         {
-            var cpv = 0.0;
+            var sum = 0.0;
             foreach (var k in Positive) 
-                cpv += OptExprBase.ObjToNumUnsafe(k.GetRes());
+                sum += OptExprBase.ObjToNumUnsafe(k.GetRes());
             foreach (var k in Negative) 
-                cpv -= OptExprBase.ObjToNumUnsafe(k.GetRes());
-            res = cpv;
+                sum -= OptExprBase.ObjToNumUnsafe(k.GetRes());
+            res = sum;
         }
     }
 }
@@ -486,7 +486,7 @@ public sealed class OptOMltExpr : OptOExprBase, IOptMltExpr
     internal void Calc() 
     {
         string str = null;
-        var cpv = 1.0;
+        var product = 1.0;
         foreach (var k in Positive) 
             if (k.GetRes() is string s) 
             {
@@ -495,20 +495,20 @@ public sealed class OptOMltExpr : OptOExprBase, IOptMltExpr
                 str = s;
             } 
             else 
-                cpv *= OptExprBase.ObjToNumUnsafe(k.GetRes());
+                product *= OptExprBase.ObjToNumUnsafe(k.GetRes());
         foreach (var k in Negative) 
             if (k.GetRes() is string) 
                 throw new CannotDivStringExprException(this, Negative);
             else 
-                cpv /= OptExprBase.ObjToNumUnsafe(k.GetRes());
+                product /= OptExprBase.ObjToNumUnsafe(k.GetRes());
         if (str == null) 
         {
-            res = cpv;
+            res = product;
             return;
         }
         var rep = new OptSNMltExpr();
         rep.Base = new OptSLiteralExpr(str);
-        rep.Positive = new OptNLiteralExpr(cpv);
+        rep.Positive = new OptNLiteralExpr(product);
         rep.Calc();
         res = rep.res;
     }
@@ -550,7 +550,7 @@ public class NumExprTransformer
 }
 public class VarTypeDeducer 
 {
-    public HashSet<string> anvn;
+    public HashSet<string> AnyNumVarNames;
     public HashSet<string> AnyStrVarNames;
     public HashSet<string> AnyObjVarNames;
     public HashSet<string> GlobalNumVarNames;
@@ -558,11 +558,11 @@ public class VarTypeDeducer
     public HashSet<string> GlobalObjVarNames;
     public HashSet<string> LocalNumVarNames;
     public HashSet<string> LocalStrVarNames;
-    public HashSet<string> lovn;
+    public HashSet<string> LocalObjVarNames;
 
     public VarTypeDeducer(HashSet<string> _anvn, HashSet<string> _asvn, HashSet<string> _aovn, HashSet<string> _gnvn, HashSet<string> _gsvn, HashSet<string> _govn, HashSet<string> _lnvn, HashSet<string> _lsvn, HashSet<string> _lovn) 
     {
-        anvn = _anvn;
+        AnyNumVarNames = _anvn;
         AnyStrVarNames = _asvn;
         AnyObjVarNames = _aovn;
         GlobalNumVarNames = _gnvn;
@@ -570,11 +570,11 @@ public class VarTypeDeducer
         GlobalObjVarNames = _govn;
         LocalNumVarNames = _lnvn;
         LocalStrVarNames = _lsvn;
-        lovn = _lovn;
+        LocalObjVarNames = _lovn;
     }
     public void DeduceSubExpr(IOptExpr a) 
     {
-        a.DeduseVarsTypes(anvn,AnyStrVarNames,AnyObjVarNames,GlobalNumVarNames,GlobalStrVarNames,GlobalObjVarNames,LocalNumVarNames,LocalStrVarNames,lovn,true,false);
+        a.DeduseVarsTypes(AnyNumVarNames,AnyStrVarNames,AnyObjVarNames,GlobalNumVarNames,GlobalStrVarNames,GlobalObjVarNames,LocalNumVarNames,LocalStrVarNames,LocalObjVarNames,true,false);
     }
     
     protected internal VarTypeDeducer() { }
