@@ -89,10 +89,7 @@ namespace ExprParser_implementation______
         }
         public Boolean MatchCharAt(int offset)
         {
-            int i = offset;
-            {
-                return (text[State.Position+i-1-1]==State.Source.str[i-1]);
-            }
+            return (text[State.Position+offset-1-1]==State.Source.str[offset-1]);
         }
         static CharMatcher()
         {
@@ -139,11 +136,7 @@ namespace ExprParser_implementation______
         public OperandSource(System.String _text) { EnsureText(); text = _text; }
         public System.Tuple<ArithOp, Expr> GetOperand(ExprCoord coord)
         {
-            ExprCoord v = default(ExprCoord);
-            
-            v.ResetFields();
-            v = coord;
-            return System.Tuple.Create<ArithOp, Expr>(v.Op, ExprParser_implementation______.GetSimpleExpr(text, v));
+            return System.Tuple.Create<ArithOp, Expr>(coord.Op, ExprParser_implementation______.GetSimpleExpr(text, coord));
         }
         protected internal OperandSource()
         {
@@ -182,12 +175,11 @@ namespace ExprParser_implementation______
         }
         public void AdvanceTo(ArithOp nextOp)
         {
-            ArithOp op = nextOp;
             curr.End = Counter.Index-1;
             Coords.Add(curr);
             Counter.Index+=1;
             curr.Start = Counter.Index;
-            curr.Op = op;
+            curr.Op = nextOp;
         }
         static CoordBuilder()
         {
@@ -214,8 +206,7 @@ namespace ExprParser_implementation______
         public override void CheckParams()
         {
 
-            OptFunc_Length t = this;
-            t.CheckParamsBase();
+            CheckParamsBase();
         }
         public override Type[] GetTps()
         {
@@ -256,8 +247,8 @@ namespace ExprParser_implementation______
         {
             Object o = par[0].GetRes();
             {
-                if (((object)o) is System.String)
-                    res = ((System.String)(((object)o))).Length;
+                if (o is System.String)
+                    res = ((System.String)o).Length;
                 else
                     throw new InvalidFuncParamTypesException(this, name, 0, typeof(string), o==null ? null : o.GetType());
             }
@@ -280,8 +271,8 @@ namespace ExprParser_implementation______
         }
         public override void CheckParams()
         {
-            if (((((System.Array)par).Length)!=1))
-                throw new InvalidFuncParamCountException(this, name, 1, ((System.Array)par).Length);
+            if (par.Length!=1)
+                throw new InvalidFuncParamCountException(this, name, 1, par.Length);
 
         }
         public override Type[] GetTps()
@@ -305,8 +296,8 @@ namespace ExprParser_implementation______
         {
             object o = par[0].GetRes();
             {
-                if (((object)o) is System.Double)
-                    res = (System.Double)((object)o);
+                if (o is System.Double)
+                    res = (System.Double)o;
                 else
                     if ((o==null))
                     res = 0;
@@ -397,8 +388,7 @@ namespace ExprParser_implementation______
         public override void CheckParams()
         {
 
-            OptFunc_KeyCode t = this;
-            t.CheckParamsBase();
+            CheckParamsBase();
         }
         public override Type[] GetTps()
         {
@@ -495,8 +485,8 @@ namespace ExprParser_implementation______
         }
         public override void CheckParams()
         {
-            if (((((System.Array)par).Length)!=1))
-                throw new InvalidFuncParamCountException(this, name, 1, ((System.Array)par).Length);
+            if (par.Length!=1)
+                throw new InvalidFuncParamCountException(this, name, 1, par.Length);
             if (par[0] is OptSExprBase)
                 ifnot();
         }
@@ -557,7 +547,7 @@ namespace ExprParser_implementation______
         public void Calc()
         {
             object o = par[0].GetRes();
-            if (((object)o) is System.String)
+            if (o is System.String)
                 ifnot();
             else
                 res = OptExprBase.ObjToNumUnsafe(o);
@@ -580,8 +570,8 @@ namespace ExprParser_implementation______
         }
         public override void CheckParams()
         {
-            if (((((System.Array)par).Length)!=1))
-                throw new InvalidFuncParamCountException(this, name, 1, ((System.Array)par).Length);
+            if (par.Length!=1)
+                throw new InvalidFuncParamCountException(this, name, 1, par.Length);
 
         }
         public OptFunc_Str(OptExprBase[] par)
@@ -659,8 +649,7 @@ namespace ExprParser_implementation______
         public override void CheckParams()
         {
 
-            OptFunc_CutStr t = this;
-            t.CheckParamsBase();
+            CheckParamsBase();
         }
         public OptFunc_CutStr(OptExprBase[] par)
         {
@@ -743,13 +732,11 @@ namespace ExprParser_implementation______
         }
         public Boolean ContainsStringVar(string name)
         {
-            string el1 = name;
-            return StringVarNames.Contains(el1);
+            return StringVarNames.Contains(name);
         }
         public Boolean ContainsNumVar(string name)
         {
-            string key = name;
-            return NumVarNames.Contains(key);
+            return NumVarNames.Contains(name);
         }
         protected internal ScopeLookup()
         {
@@ -780,23 +767,19 @@ namespace ExprParser_implementation______
         }
         public Boolean ContainsStringVar(string name)
         {
-            string el2 = name;
-            return StringVarNames.Contains(el2);
+            return StringVarNames.Contains(name);
         }
         public Boolean ContainsObjVar(string name)
         {
-            string el3 = name;
-            return ObjVarNames.Contains(el3);
+            return ObjVarNames.Contains(name);
         }
         public Boolean ContainsNumVar(string name)
         {
-            string key1 = name;
-            return NumVarNames.Contains(key1);
+            return NumVarNames.Contains(name);
         }
         public Boolean IsObjVar(string name)
         {
-            string key2 = name;
-            return ObjVarNames.Contains(key2);
+            return ObjVarNames.Contains(name);
         }
         protected internal FullScopeLookup()
         {

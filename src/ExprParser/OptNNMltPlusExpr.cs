@@ -55,8 +55,8 @@ namespace ExprParser
 			Positive.ConvertAll((OptNExprBase/*!*/ e) =>
 			{
 				var
-				  new_expr = ((OptExprBase)f((OptNExprBase)e));
-				if (e !=(OptExprBase)new_expr)
+				  new_expr = ((OptExprBase)f(e));
+				if (e != new_expr)
 				need_copy = true;
 				return (OptNExprBase)new_expr;
 			});
@@ -66,8 +66,8 @@ namespace ExprParser
 			Negative.ConvertAll((OptNExprBase/*!*/ e) =>
 			{
 				var
-				  new_expr = ((OptExprBase)f((OptNExprBase)e));
-				if (e !=(OptExprBase)new_expr)
+				  new_expr = ((OptExprBase)f(e));
+				if (e != new_expr)
 				need_copy = true;
 				return (OptNExprBase)new_expr;
 			});
@@ -227,7 +227,7 @@ namespace ExprParser
 		)
 		{
 			if (CB_N == false)
-			throw new ConflictingExprTypesException((Type/*!*/)null, (Type/*!*/)null);
+			throw new ConflictingExprTypesException(null, null);
 			ExecuteOnEverySubExpr(oe => oe.DeduseVarsTypes(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, true, false));
 		}
 		
@@ -338,10 +338,10 @@ namespace ExprParser
 		protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr/*!*/, IOptExpr/*!*/>/*!*/ f)
 		{
 			var
-			  new_base = ((IOptExpr)f(Base)) as OptSExprBase;
+			  new_base = f(Base) as OptSExprBase;
 			var
-			  new_positive = ((IOptExpr)f(Positive)) as OptNExprBase;
-			if (((object)Base == (object)new_base) && ((object)Positive == (object)new_positive))
+			  new_positive = f(Positive) as OptNExprBase;
+			if ((Base == new_base) && (Positive == new_positive))
 			return this;
 			else
 			{
@@ -392,10 +392,10 @@ namespace ExprParser
 					if (item is OptSExprBase)
 					{
 						if (new_oe.Base == null)
-						new_oe.Base = item as OptSExprBase; else throw new CannotMltALotStringsException((object)null, (object)new object[2]);
+						new_oe.Base = item as OptSExprBase; else throw new CannotMltALotStringsException(null, new object[2]);
 					}
 					else
-					new_positive.Positive.Add(OptExprBase.AsDefinitelyNumExpr(item, () => throw new CannotMltALotStringsException((object)null, (object)new object[2])
+					new_positive.Positive.Add(OptExprBase.AsDefinitelyNumExpr(item, () => throw new CannotMltALotStringsException(null, new object[2])
 					));
 				}
 				if (new_lists.Positive is OptNNMltExpr positive_mlt)
@@ -456,7 +456,7 @@ namespace ExprParser
 		)
 		{
 			if (CB_S == false)
-			throw new ConflictingExprTypesException((Type/*!*/)null, (Type/*!*/)null);
+			throw new ConflictingExprTypesException(null, null);
 			Base.DeduseVarsTypes(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, false, true);
 			Positive.DeduseVarsTypes(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, true, false);
 		}
@@ -633,7 +633,7 @@ namespace ExprParser
 		)
 		{
 			if (CB_N == false)
-			throw new ConflictingExprTypesException((Type/*!*/)null, (Type/*!*/)null);
+			throw new ConflictingExprTypesException(null, null);
 			ExecuteOnEverySubExpr(new VarTypeDeducer(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn).DeduceSubExpr);
 		}
 		

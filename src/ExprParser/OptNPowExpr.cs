@@ -42,8 +42,7 @@ namespace ExprParser
 		
 		protected internal OptExprBase AsOptExpr(OptNExprBase a)
 		{
-			var oe = ((OptNExprBase)a);
-			return oe as OptExprBase;
+			return a;
 		}
 		
 		public System.Collections.Generic.IEnumerable<OptExprBase> GetPositive()
@@ -53,20 +52,17 @@ namespace ExprParser
 		
 		protected internal IOptExpr OptimizeSub(IOptExpr a)
 		{
-			var oe = ((IOptExpr)a);
-			return oe.Optimize();
+			return a.Optimize();
 		}
 		
 		protected internal bool IsRedundantUnit(OptNExprBase a)
 		{
-			var oe = ((OptNExprBase)a);
-			return oe != Positive[0] && oe is OptNLiteralExpr && oe.res == 1.0;
+			return a != Positive[0] && a is OptNLiteralExpr && a.res == 1.0;
 		}
 		
 		protected internal bool IsLiteral(OptNExprBase a)
 		{
-			var oe = ((OptNExprBase)a);
-			return oe is IOptLiteralExpr;
+			return a is IOptLiteralExpr;
 		}
 		
 		public override IOptExpr Optimize()
@@ -146,13 +142,12 @@ namespace ExprParser
 		{
 			if (!CB_N)
 			throw new ConflictingExprTypesException(null, null);
-			this.ExecuteOnEverySubExpr(a=>{var oe=((IOptExpr)a);oe.DeduseVarsTypes(anvn,asvn,aovn,gnvn,gsvn,govn,lnvn,lsvn,lovn,true,false);});
+			this.ExecuteOnEverySubExpr(a=>a.DeduseVarsTypes(anvn,asvn,aovn,gnvn,gsvn,govn,lnvn,lsvn,lovn,true,false));
 		}
 		
 		protected internal bool IsSameElement(System.Tuple<OptNExprBase, OptNExprBase> a)
 		{
-			var tuple = ((System.Tuple<OptNExprBase, OptNExprBase>)a);
-			return tuple.Item1.IsSame(tuple.Item2);
+			return a.Item1.IsSame(a.Item2);
 		}
 		
 		public override bool IsSame(IOptExpr oe)

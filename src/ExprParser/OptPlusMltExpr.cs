@@ -86,7 +86,7 @@ public sealed class OptSSPlusExpr : OptSExprBase, IOptPlusExpr
         var tmpsb = new StringBuilder();
         var was = false;
         foreach (var x in _Result.Positive) 
-            if (x is IOptLiteralExpr tmpl) 
+            if (x is IOptLiteralExpr) 
             {
                 was = true;
                 tmpsb.Append((x as OptSLiteralExpr).res);

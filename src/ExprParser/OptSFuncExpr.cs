@@ -46,12 +46,11 @@ namespace ExprParser
 		
 		protected internal void CheckParamsBase()
 		{
-			bool check_types = true;
 			var tps = this.GetTps();
 			if (this.par.Length != tps.Length)
 			throw new InvalidFuncParamCountException(this, this.name, tps.Length, this.par.Length);
 			for (var i = 0; i <= tps.Length - 1; ++i)
-			if (this.par[i].GetResType() != tps[i] && check_types && this.par[i].GetResType() != typeof(object))
+			if (this.par[i].GetResType() != tps[i] && this.par[i].GetResType() != typeof(object))
 			throw new InvalidFuncParamTypesException(this, this.name, i, tps[i], this.par[i].GetResType());
 		}
 		
@@ -64,20 +63,17 @@ namespace ExprParser
 		
 		protected internal IOptExpr OptimizeParam(IOptExpr a)
 		{
-			var oe = ((IOptExpr)a);
-			return oe.Optimize();
+			return a.Optimize();
 		}
 		
 		protected internal bool IsLiteralParam(OptExprBase a)
 		{
-			var oe = ((OptExprBase)a);
-			return oe is IOptLiteralExpr;
+			return a is IOptLiteralExpr;
 		}
 		
 		protected internal System.Collections.Generic.IEnumerable<System.Action> GetSubCalcs(OptExprBase a)
 		{
-			var oe = ((OptExprBase)a);
-			return oe.GetCalc();
+			return a.GetCalc();
 		}
 		
 		public override System.Collections.Generic.IEnumerable<System.Action> GetCalc()
@@ -119,8 +115,7 @@ namespace ExprParser
 		
 		protected internal bool IsSameParam(Tuple<OptExprBase, OptExprBase> a)
 		{
-			var tuple = ((Tuple<OptExprBase, OptExprBase>)a);
-			return tuple.Item1.IsSame(tuple.Item2);
+			return a.Item1.IsSame(a.Item2);
 		}
 		
 		public override bool IsSame(IOptExpr oe)
