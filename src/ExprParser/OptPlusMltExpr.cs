@@ -8,17 +8,17 @@ using PABCSystem_implementation______;
 namespace ExprParser {
 
 /// <summary>
-/// &#1057;&#1091;&#1084;&#1084;&#1072;
-/// &#1089;&#1090;&#1088;&#1086;&#1082;&#1086;&#1074;&#1099;&#1093;
-/// &#1074;&#1099;&#1088;&#1072;&#1078;&#1077;&#1085;&#1080;&#1081;
+/// Сумма
+/// строковых
+/// выражений
 /// </summary>
 public sealed class OptSSPlusExpr : OptSExprBase, IOptPlusExpr
 {
     
     /// <summary>
-    /// &#1057;&#1083;&#1072;&#1075;&#1072;&#1077;&#1084;&#1099;&#1077;
-    /// &#1074;
-    /// &#1089;&#1091;&#1084;&#1084;&#1077;
+    /// Слагаемые
+    /// в
+    /// сумме
     /// </summary>
     public List<OptSExprBase> Positive;
     public OptSSPlusExpr(BinaryReader br, double[] nv, string[] sv, object[] ov) 
@@ -31,7 +31,7 @@ public sealed class OptSSPlusExpr : OptSExprBase, IOptPlusExpr
     }
     
     /// <summary>
-    /// &#1057;&#1051;&#1059;&#1046;&#1045;&#1041;&#1053;&#1054;&#1045;
+    /// СЛУЖЕБНОЕ
     /// </summary>
     protected internal OptSSPlusExpr() 
     {
@@ -208,23 +208,23 @@ public class ExprTransformState
 
 }
 /// <summary>
-/// &#1057;&#1091;&#1084;&#1084;&#1072;
-/// &#1074;&#1099;&#1088;&#1072;&#1078;&#1077;&#1085;&#1080;&#1081;
+/// Сумма
+/// выражений
 /// </summary>
 public sealed class OptOPlusExpr : OptOExprBase, IOptPlusExpr
 {
     
     /// <summary>
-    /// &#1057;&#1083;&#1072;&#1075;&#1072;&#1077;&#1084;&#1099;&#1077;
-    /// &#1074;
-    /// &#1089;&#1091;&#1084;&#1084;&#1077;
+    /// Слагаемые
+    /// в
+    /// сумме
     /// </summary>
     public List<OptExprBase> Positive;
     
     /// <summary>
-    /// &#1042;&#1099;&#1095;&#1080;&#1090;&#1072;&#1077;&#1084;&#1099;&#1077;
-    /// &#1079;
-    /// &#1089;&#1091;&#1084;&#1084;&#1099;
+    /// Вычитаемые
+    /// из
+    /// суммы
     /// </summary>
     public List<OptExprBase> Negative;
     public OptOPlusExpr(BinaryReader br, double[] nv, string[] sv, object[] ov) 
@@ -242,7 +242,7 @@ public sealed class OptOPlusExpr : OptOExprBase, IOptPlusExpr
     }
     
     /// <summary>
-    /// &#1057;&#1051;&#1059;&#1046;&#1045;&#1041;&#1053;&#1054;&#1045;
+    /// СЛУЖЕБНОЕ
     /// </summary>
     protected internal OptOPlusExpr() 
     {
