@@ -777,10 +777,6 @@ namespace ExprParser_implementation______
         {
             return NumVarNames.Contains(name);
         }
-        public Boolean IsObjVar(string name)
-        {
-            return ObjVarNames.Contains(name);
-        }
         protected internal FullScopeLookup()
         {
             InitScope();

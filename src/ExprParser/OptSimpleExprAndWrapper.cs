@@ -417,7 +417,7 @@ namespace ExprParser {
       if (s_vars_names.Any(scope.ContainsNumVar)) {
         throw new ConflictingExprTypesException(typeof(string), typeof(double));
       }
-      if (s_vars_names.Any(scope.IsObjVar)) {
+      if (s_vars_names.Any(scope.ContainsObjVar)) {
         throw new ConflictingExprTypesException(typeof(string), typeof(object));
       }
       var temp_n_vars_names = new HashSet<string>();
