@@ -112,7 +112,7 @@ InitJump();
 }
 }
 
-public class OptimizeContext2
+public class OptimizeContext
 {
 public HashSet<String> NumericVarNames;
 public HashSet<String> StringVarNames;
@@ -123,7 +123,7 @@ public void InitOptimizeContext()
 	
 }
 
-public OptimizeContext2(HashSet<String> _nvn, HashSet<String> _svn)
+public OptimizeContext(HashSet<String> _nvn, HashSet<String> _svn)
 {
 InitOptimizeContext();
 NumericVarNames = _nvn; StringVarNames = _svn;
@@ -135,13 +135,13 @@ StmBase val = a;
 return val.Optimize(NumericVarNames, StringVarNames);
 }
 
-protected internal OptimizeContext2() 
+protected internal OptimizeContext() 
 {
 InitOptimizeContext();
 }
 }
 
-public class FinalOptimizeContext2
+public class FinalOptimizeContext
 {
 public HashSet<String> NumericVarNames;
 public HashSet<String> StringVarNames;
@@ -153,7 +153,7 @@ public void InitFinalOptimizeContext()
 	
 }
 
-public FinalOptimizeContext2(HashSet<String> _nvn, HashSet<String> _svn, HashSet<String> _ovn)
+public FinalOptimizeContext(HashSet<String> _nvn, HashSet<String> _svn, HashSet<String> _ovn)
 {
 InitFinalOptimizeContext();
 NumericVarNames = _nvn; StringVarNames = _svn; ObjectVarNames = _ovn;
@@ -165,7 +165,7 @@ StmBase val = a;
 return val.FinalOptimize(NumericVarNames, StringVarNames, ObjectVarNames);
 }
 
-protected internal FinalOptimizeContext2() 
+protected internal FinalOptimizeContext() 
 {
 InitFinalOptimizeContext();
 }
@@ -288,15 +288,15 @@ else return new OperJumpIf(ne1, ne2, compr, nCalledBlock1, nCalledBlock2, Block)
 public override StmBase Optimize(HashSet<String> nvn, HashSet<String> svn)
 {
 var i = this;
-var fcts = new OptimizeContext2(nvn, svn);
-return i.Simplify(LeftExpr.Optimize(fcts.NumericVarNames, fcts.StringVarNames), RightExpr.Optimize(fcts.NumericVarNames, fcts.StringVarNames), CalledBlock1.Optimize(Block, fcts.NumericVarNames, fcts.StringVarNames), CalledBlock2.Optimize(Block, fcts.NumericVarNames, fcts.StringVarNames), fcts.OptimizeStmt);
+var context = new OptimizeContext(nvn, svn);
+return i.Simplify(LeftExpr.Optimize(context.NumericVarNames, context.StringVarNames), RightExpr.Optimize(context.NumericVarNames, context.StringVarNames), CalledBlock1.Optimize(Block, context.NumericVarNames, context.StringVarNames), CalledBlock2.Optimize(Block, context.NumericVarNames, context.StringVarNames), context.OptimizeStmt);
 }
 
 public override StmBase FinalOptimize(HashSet<String> nvn, HashSet<String> svn, HashSet<String> ovn)
 {
 var i = this;
-var fcts = new FinalOptimizeContext2(nvn, svn, ovn);
-return i.Simplify(LeftExpr.FinalOptimize(fcts.NumericVarNames, fcts.StringVarNames, fcts.ObjectVarNames), RightExpr.FinalOptimize(fcts.NumericVarNames, fcts.StringVarNames, fcts.ObjectVarNames), CalledBlock1.FinalOptimize(Block, fcts.NumericVarNames, fcts.StringVarNames, fcts.ObjectVarNames), CalledBlock2.FinalOptimize(Block, fcts.NumericVarNames, fcts.StringVarNames, fcts.ObjectVarNames), fcts.FinalOptimizeStmt);
+var context = new FinalOptimizeContext(nvn, svn, ovn);
+return i.Simplify(LeftExpr.FinalOptimize(context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), RightExpr.FinalOptimize(context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), CalledBlock1.FinalOptimize(Block, context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), CalledBlock2.FinalOptimize(Block, context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), context.FinalOptimizeStmt);
 }
 
 public override ExprParser.OptExprWrapper[] FindVarUsages(String vn)

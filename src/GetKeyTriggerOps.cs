@@ -25,20 +25,20 @@ public void InitKeyTrigger()
 #region SimplePC
 internal void Calc(ExecutingContext ec)
 {
-int kkv = NumToInt(null, KeyCode.res);
-if (kkv < 1 || kkv > 254) throw new InvalidKeyCodeException(ParentScript, kkv);
-BOOL ss = (GetKeyState((Byte)kkv) & 1) == 1;
-ec.SetVar(vname, ss ? 1.0 : 0.0);
+int keyCode = NumToInt(null, KeyCode.res);
+if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode);
+BOOL toggled = (GetKeyState((Byte)keyCode) & 1) == 1;
+ec.SetVar(vname, toggled ? 1.0 : 0.0);
 }
 #endregion
 
 #region SimpleVarSvn
 internal void CalcSuppr(ExecutingContext ec)
 {
-int kkv = NumToInt(null, KeyCode.res);
-if (kkv < 1 || kkv > 254) throw new InvalidKeyCodeException(ParentScript, kkv);
-BOOL ss = (ec.Script.SupprIO.KeyStates[kkv] & 1) == 1;
-ec.SetVar(vname, ss ? 1.0 : 0.0);
+int keyCode = NumToInt(null, KeyCode.res);
+if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode);
+BOOL toggled = (ec.Script.SupprIO.KeyStates[keyCode] & 1) == 1;
+ec.SetVar(vname, toggled ? 1.0 : 0.0);
 }
 #endregion
 
@@ -64,9 +64,9 @@ public StmBase Simplify(InputNValue nkk, HashSet<STR> nvn, HashSet<STR> svn, Has
 StmBase res;
 if (nkk is SInputNValue)
 {
-int kkv = NumToInt(null,nkk.res);
-if (kkv < 1 || kkv > 254) throw new InvalidKeyCodeException(ParentScript, kkv);
-res = new OperConstGetKeyTrigger((Byte)kkv, vname, Block);
+int keyCode = NumToInt(null,nkk.res);
+if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode);
+res = new OperConstGetKeyTrigger((Byte)keyCode, vname, Block);
 }
 else
 if (KeyCode == nkk)

@@ -493,18 +493,18 @@ namespace StmParser
 		
 		internal void Calc(ExecutingContext ec)
 		{
-			var otp=ec.Script.Output;
-			if (otp!=null) otp(Text);
+			var output=ec.Script.Output;
+			if (output!=null) output(Text);
 		}
 		
 		/// <summary>
 		/// Конструктор с указанием всех параметров
 		/// </summary>
-		/// <param name="otp">Выводимый объект</param>
+		/// <param name="text">Выводимый объект</param>
 		/// <param name="bl">Блок, которым владеет конструкция</param>
-		public OperConstOutput(string otp,StmBlock bl)
+		public OperConstOutput(string text,StmBlock bl)
 		{
-			Text=otp;
+			Text=text;
 			Block=bl;
 			ParentScript=bl.ParentScript;
 		}
@@ -615,12 +615,12 @@ namespace StmParser
 		/// <returns>Итоговая конструкция</returns>
 		public StmBase Simplify(InputNValue nl)
 		{
-			int tmp;
+			int milliseconds;
 			if (nl is SInputNValue)
 			{
-				tmp=StmBase.NumToInt(null,nl.res);
-				if (tmp<0) throw new InvalidSleepLengthException(null,tmp);
-				return new OperConstSleep(tmp,Block);
+				milliseconds=StmBase.NumToInt(null,nl.res);
+				if (milliseconds<0) throw new InvalidSleepLengthException(null,milliseconds);
+				return new OperConstSleep(milliseconds,Block);
 			}
 			else if (nl==Duration) return this;
 			return new OperSleep(nl,Block);
@@ -837,8 +837,8 @@ namespace StmParser
 		
 		internal void Calc(ExecutingContext ec)
 		{
-			var otp=ec.Script.Output;
-			if (otp!=null) otp(OutputValue.res);
+			var output=ec.Script.Output;
+			if (output!=null) output(OutputValue.res);
 		}
 		
 		/// <summary>
@@ -855,11 +855,11 @@ namespace StmParser
 		/// <summary>
 		/// Конструктор с указанием всех параметров
 		/// </summary>
-		/// <param name="otp">Выводимый объект</param>
+		/// <param name="value">Выводимый объект</param>
 		/// <param name="bl">Блок, которым владеет конструкция</param>
-		public OperOutput(InputSValue otp,StmBlock bl)
+		public OperOutput(InputSValue value,StmBlock bl)
 		{
-			OutputValue=otp;
+			OutputValue=value;
 			Block=bl;
 			ParentScript=bl.ParentScript;
 		}
@@ -874,13 +874,13 @@ namespace StmParser
 		/// <summary>
 		/// Функция оптимизации. Использует дополнительную функцию
 		/// </summary>
-		/// <param name="notp">Выводимый объект</param>
+		/// <param name="nvalue">Выводимый объект</param>
 		/// <returns>Итоговая конструкция</returns>
-		public StmBase Simplify(InputSValue notp)
+		public StmBase Simplify(InputSValue nvalue)
 		{
-			if (notp is SInputSValue) return new OperConstOutput(notp.res,Block);
-			else if (OutputValue==notp) return this;
-			return new OperOutput(notp,Block);
+			if (nvalue is SInputSValue) return new OperConstOutput(nvalue.res,Block);
+			else if (OutputValue==nvalue) return this;
+			return new OperOutput(nvalue,Block);
 		}
 		
 		/// <summary>

@@ -72,7 +72,7 @@ namespace StmParser
 	{
 		public InputSValue Source;
 		public override System.Action<ExecutingContext> GetCalc() { return Source.GetCalc(); }
-		public override StmBlock GetBlock(StmBlock curr) { StmBlock ss = null; var ns = Source.res; if (ns != "") { if (ns.StartsWith("#")) ns = curr.fname + ns; else ns = Script.CombinePaths(System.IO.Path.GetDirectoryName(curr.fname), ns); if (!ns.Contains("#")) ns += "#"; if (!curr.ParentScript.Blocks.ContainsKey(ns)) { curr.ParentScript.ReadFile(null, ns); if (!curr.ParentScript.Blocks.ContainsKey(ns)) throw new LabelNotFoundException(null, ns); } ss = curr.ParentScript.Blocks[ns]; } return ss; }
+		public override StmBlock GetBlock(StmBlock curr) { StmBlock res = null; var ns = Source.res; if (ns != "") { if (ns.StartsWith("#")) ns = curr.fname + ns; else ns = Script.CombinePaths(System.IO.Path.GetDirectoryName(curr.fname), ns); if (!ns.Contains("#")) ns += "#"; if (!curr.ParentScript.Blocks.ContainsKey(ns)) { curr.ParentScript.ReadFile(null, ns); if (!curr.ParentScript.Blocks.ContainsKey(ns)) throw new LabelNotFoundException(null, ns); } res = curr.ParentScript.Blocks[ns]; } return res; }
 		public DynamicStmBlockRef(InputSValue s) { this.Source = s; }
 		protected internal DynamicStmBlockRef() { }
 		public StmBlockRef Simplify(StmBlock bl, InputSValue ns) { if (ns is SInputSValue) { Source = ns; return new StaticStmBlockRef(GetBlock(bl)); } else if (Source == ns) return this; else return new DynamicStmBlockRef(ns); }
@@ -93,7 +93,7 @@ namespace StmParser
 		public OperConstKeyDown(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyDown() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyDown); bw.Write(KeyCode); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstKeyDown(); oo.KeyCode = br.ReadByte(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstKeyDown(); op.KeyCode = br.ReadByte(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyDown {KeyCode} //Const"; return res; }
 	}
@@ -107,7 +107,7 @@ namespace StmParser
 		public OperConstKeyUp(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyUp() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyUp); bw.Write(KeyCode); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstKeyUp(); oo.KeyCode = br.ReadByte(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstKeyUp(); op.KeyCode = br.ReadByte(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyUp {KeyCode} //Const"; return res; }
 	}
@@ -121,7 +121,7 @@ namespace StmParser
 		public OperConstKeyPress(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstKeyPress() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.ConstKeyPress); bw.Write(KeyCode); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstKeyPress(); oo.KeyCode = br.ReadByte(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstKeyPress(); op.KeyCode = br.ReadByte(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyPress {KeyCode} //Const"; return res; }
 	}
@@ -130,17 +130,17 @@ namespace StmParser
 		public InputNValue KeyValue;
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
-		internal void Calc(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); keybd_event((byte)ikk, 0x00, 0, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.KeyStates[ikk] = (byte)(0x80 | (1 & ~ec.Script.SupprIO.KeyStates[ikk])); }
+		internal void Calc(ExecutingContext ec) { var keyCode = StmBase.NumToInt(null, KeyValue.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); keybd_event((byte)keyCode, 0x00, 0, 0); }
+		internal void CalcSuppr(ExecutingContext ec) { var keyCode = StmBase.NumToInt(null, KeyValue.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); ec.Script.SupprIO.KeyStates[keyCode] = (byte)(0x80 | (1 & ~ec.Script.SupprIO.KeyStates[keyCode])); }
 		public OperKeyDown(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperKeyDown(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperKeyDown() { }
-		public StmBase Simplify(InputNValue nkk) { if (nkk is SInputNValue) { var ikk = StmBase.NumToInt(null, nkk.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); return new OperConstKeyDown((byte)ikk, Block); } else if (KeyValue == nkk) return this; else return new OperKeyDown(nkk, Block); }
+		public StmBase Simplify(InputNValue nkk) { if (nkk is SInputNValue) { var keyCode = StmBase.NumToInt(null, nkk.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); return new OperConstKeyDown((byte)keyCode, Block); } else if (KeyValue == nkk) return this; else return new OperKeyDown(nkk, Block); }
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { return this.Simplify(KeyValue.Optimize(nvn, svn)); }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.KeyDown); KeyValue.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperKeyDown(); oo.KeyValue = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperKeyDown(); op.KeyValue = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyDown {KeyValue}"; return res; }
 	}
@@ -149,17 +149,17 @@ namespace StmParser
 		public InputNValue KeyValue;
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
-		internal void Calc(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); keybd_event((byte)ikk, 0x00, 2, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.KeyStates[ikk] = (byte)~(0x80 | ~ec.Script.SupprIO.KeyStates[ikk]); }
+		internal void Calc(ExecutingContext ec) { var keyCode = StmBase.NumToInt(null, KeyValue.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); keybd_event((byte)keyCode, 0x00, 2, 0); }
+		internal void CalcSuppr(ExecutingContext ec) { var keyCode = StmBase.NumToInt(null, KeyValue.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); ec.Script.SupprIO.KeyStates[keyCode] = (byte)~(0x80 | ~ec.Script.SupprIO.KeyStates[keyCode]); }
 		public OperKeyUp(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperKeyUp(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperKeyUp() { }
-		public StmBase Simplify(InputNValue nkk) { if (nkk is SInputNValue) { var ikk = StmBase.NumToInt(null, nkk.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); return new OperConstKeyUp((byte)ikk, Block); } else if (KeyValue == nkk) return this; else return new OperKeyUp(nkk, Block); }
+		public StmBase Simplify(InputNValue nkk) { if (nkk is SInputNValue) { var keyCode = StmBase.NumToInt(null, nkk.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); return new OperConstKeyUp((byte)keyCode, Block); } else if (KeyValue == nkk) return this; else return new OperKeyUp(nkk, Block); }
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { return this.Simplify(KeyValue.Optimize(nvn, svn)); }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.KeyUp); KeyValue.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperKeyUp(); oo.KeyValue = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperKeyUp(); op.KeyValue = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyUp {KeyValue}"; return res; }
 	}
@@ -168,17 +168,17 @@ namespace StmParser
 		public InputNValue KeyValue;
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
-		internal void Calc(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); keybd_event((byte)ikk, 0x00, 0, 0); keybd_event((byte)ikk, 0x00, 2, 0); }
-		internal void CalcSuppr(ExecutingContext ec) { var ikk = StmBase.NumToInt(null, KeyValue.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); ec.Script.SupprIO.KeyStates[ikk] = (byte)(1 & ~ec.Script.SupprIO.KeyStates[ikk]); }
+		internal void Calc(ExecutingContext ec) { var keyCode = StmBase.NumToInt(null, KeyValue.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); keybd_event((byte)keyCode, 0x00, 0, 0); keybd_event((byte)keyCode, 0x00, 2, 0); }
+		internal void CalcSuppr(ExecutingContext ec) { var keyCode = StmBase.NumToInt(null, KeyValue.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); ec.Script.SupprIO.KeyStates[keyCode] = (byte)(1 & ~ec.Script.SupprIO.KeyStates[keyCode]); }
 		public OperKeyPress(StmBlock sb, string[] par) { if (par.Length < 2) throw new InsufficientOperParamCount(ParentScript, 2, par); KeyValue = new DInputNValue(par[1]); }
 		public OperKeyPress(InputNValue kk, StmBlock bl) { this.KeyValue = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperKeyPress() { }
-		public StmBase Simplify(InputNValue nkk) { if (nkk is SInputNValue) { var ikk = StmBase.NumToInt(null, nkk.res); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(ParentScript, ikk); return new OperConstKeyPress((byte)ikk, Block); } else if (KeyValue == nkk) return this; else return new OperKeyPress(nkk, Block); }
+		public StmBase Simplify(InputNValue nkk) { if (nkk is SInputNValue) { var keyCode = StmBase.NumToInt(null, nkk.res); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode); return new OperConstKeyPress((byte)keyCode, Block); } else if (KeyValue == nkk) return this; else return new OperKeyPress(nkk, Block); }
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { return this.Simplify(KeyValue.Optimize(nvn, svn)); }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)OperNum.KeyPress); KeyValue.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperKeyPress(); oo.KeyValue = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperKeyPress(); op.KeyValue = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"KeyPress {KeyValue}"; return res; }
 	}

@@ -7,7 +7,7 @@ namespace StmParser
 	{
 		[System.Runtime.InteropServices.DllImport("User32.dll")]
 		public static extern void mouse_event(uint dwFlags, uint dx, uint dy, uint dwData, System.UIntPtr dwExtraInfo);
-		public static byte CheckKey(Script scr, double k) { var ikk = StmBase.NumToInt(null, k); if (ikk < 1 || ikk > 254) throw new InvalidKeyCodeException(scr, ikk); return (byte)ikk; }
+		public static byte CheckKey(Script scr, double k) { var keyCode = StmBase.NumToInt(null, k); if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(scr, keyCode); return (byte)keyCode; }
 		public static byte Check(Script scr, double b) { var ib = StmBase.NumToInt(null, b); if (ib != 1 && ib != 2 && ib != 4 && ib != 5 && ib != 6) throw new InvalidMouseKeyCodeException(scr, ib); return (byte)ib; }
 		public static void Send(byte b, bool down) { uint f = b == 1 ? 0x02u : b == 2 ? 0x08u : b == 4 ? 0x20u : 0x80u; mouse_event(down ? f : f * 2, 0, 0, b == 5 ? 1u : b == 6 ? 2u : 0u, System.UIntPtr.Zero); }
 		public static void Down(byte[] ks, byte k) { ks[k] = (byte)(0x80 | (1 & ~ks[k])); }
@@ -29,7 +29,7 @@ namespace StmParser
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn), Down.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn), Down.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)1); bw.Write((byte)1); KeyValue.Save(bw); Down.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperKey(); oo.KeyValue = InputNValue.Load(br); oo.Down = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperKey(); op.KeyValue = InputNValue.Load(br); op.Down = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), Down.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"Key {KeyValue} {Down}"; return res; }
 	}
@@ -46,7 +46,7 @@ namespace StmParser
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn), Down.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn), Down.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)1); KeyValue.Save(bw); Down.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperMouse(); oo.KeyValue = InputNValue.Load(br); oo.Down = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperMouse(); op.KeyValue = InputNValue.Load(br); op.Down = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), Down.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"Mouse {KeyValue} {Down}"; return res; }
 	}
@@ -58,7 +58,7 @@ namespace StmParser
 		public OperConstMouseDown(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstMouseDown() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)0x82); bw.Write(KeyCode); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstMouseDown(); oo.KeyCode = br.ReadByte(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstMouseDown(); op.KeyCode = br.ReadByte(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"MouseDown {KeyCode} //Const"; return res; }
 	}
@@ -70,7 +70,7 @@ namespace StmParser
 		public OperConstMouseUp(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstMouseUp() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)0x83); bw.Write(KeyCode); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstMouseUp(); oo.KeyCode = br.ReadByte(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstMouseUp(); op.KeyCode = br.ReadByte(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"MouseUp {KeyCode} //Const"; return res; }
 	}
@@ -82,7 +82,7 @@ namespace StmParser
 		public OperConstMousePress(byte kk, StmBlock bl) { this.KeyCode = kk; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstMousePress() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)0x84); bw.Write(KeyCode); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstMousePress(); oo.KeyCode = br.ReadByte(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstMousePress(); op.KeyCode = br.ReadByte(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"MousePress {KeyCode} //Const"; return res; }
 	}
@@ -99,7 +99,7 @@ namespace StmParser
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)2); KeyValue.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperMouseDown(); oo.KeyValue = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperMouseDown(); op.KeyValue = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"MouseDown {KeyValue}"; return res; }
 	}
@@ -116,7 +116,7 @@ namespace StmParser
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)3); KeyValue.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperMouseUp(); oo.KeyValue = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperMouseUp(); op.KeyValue = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"MouseUp {KeyValue}"; return res; }
 	}
@@ -133,7 +133,7 @@ namespace StmParser
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyValue.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyValue.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)2); bw.Write((byte)4); KeyValue.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperMousePress(); oo.KeyValue = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperMousePress(); op.KeyValue = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyValue.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"MousePress {KeyValue}"; return res; }
 	}
@@ -147,7 +147,7 @@ namespace StmParser
 		public OperConstMousePos(int x, int y, StmBlock bl) { this.X = x; this.Y = y; this.Block = bl; this.ParentScript = bl.ParentScript; }
 		protected internal OperConstMousePos() { }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)3); bw.Write((byte)0x81); bw.Write(X); bw.Write(Y); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstMousePos(); oo.X = br.ReadInt32(); oo.Y = br.ReadInt32(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstMousePos(); op.X = br.ReadInt32(); op.Y = br.ReadInt32(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"MousePos {X} {Y} //Const"; return res; }
 	}
@@ -164,7 +164,7 @@ namespace StmParser
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(X.FinalOptimize(nvn, svn, ovn), Y.FinalOptimize(nvn, svn, ovn)); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { X.FindVarUsages(vn), Y.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)3); bw.Write((byte)1); X.Save(bw); Y.Save(bw); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperMousePos(); oo.X = InputNValue.Load(br); oo.Y = InputNValue.Load(br); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperMousePos(); op.X = InputNValue.Load(br); op.Y = InputNValue.Load(br); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { X.GetCalc(), Y.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"MousePos {X} {Y}"; return res; }
 	}
@@ -179,7 +179,7 @@ namespace StmParser
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { nvn.Add(vname); svn.Remove(vname); return this; }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { ovn.Remove(vname); return Optimize(nvn, svn); }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)3); bw.Write((byte)0x82); bw.Write(KeyCode); bw.Write(vname); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstGetKey(); oo.KeyCode = br.ReadByte(); oo.vname = br.ReadString(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstGetKey(); op.KeyCode = br.ReadByte(); op.vname = br.ReadString(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"GetKey {KeyCode} {vname} //Const"; return res; }
 	}
@@ -194,7 +194,7 @@ namespace StmParser
 		public override StmBase Optimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn) { nvn.Add(vname); svn.Remove(vname); return this; }
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { ovn.Remove(vname); return Optimize(nvn, svn); }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)3); bw.Write((byte)0x83); bw.Write(KeyCode); bw.Write(vname); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperConstGetKeyTrigger(); oo.KeyCode = br.ReadByte(); oo.vname = br.ReadString(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperConstGetKeyTrigger(); op.KeyCode = br.ReadByte(); op.vname = br.ReadString(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"GetKeyTrigger {KeyCode} {vname} //Const"; return res; }
 	}
@@ -212,7 +212,7 @@ namespace StmParser
 		public override StmBase FinalOptimize(System.Collections.Generic.HashSet<string> nvn, System.Collections.Generic.HashSet<string> svn, System.Collections.Generic.HashSet<string> ovn) { return this.Simplify(KeyCode.FinalOptimize(nvn, svn, ovn), nvn, svn, ovn); }
 		public override ExprParser.OptExprWrapper[] FindVarUsages(string vn) { return new[] { KeyCode.FindVarUsages(vn) }; }
 		public override void Save(System.IO.BinaryWriter bw) { base.Save(bw); bw.Write((byte)3); bw.Write((byte)2); KeyCode.Save(bw); bw.Write(vname); }
-		public static OperStmBase Load(System.IO.BinaryReader br) { var oo = new OperGetKey(); oo.KeyCode = InputNValue.Load(br); oo.vname = br.ReadString(); return oo; }
+		public static OperStmBase Load(System.IO.BinaryReader br) { var op = new OperGetKey(); op.KeyCode = InputNValue.Load(br); op.vname = br.ReadString(); return op; }
 		public override System.Collections.Generic.IEnumerable<System.Action<ExecutingContext>> GetCalc() { return new System.Action<ExecutingContext>[] { KeyCode.GetCalc(), ParentScript.SupprIO != null ? CalcSuppr : (System.Action<ExecutingContext>)Calc }; }
 		public override string ToString() { var res = ""; res = $"GetKey {KeyCode} {vname}"; return res; }
 	}
