@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using NUM = System.Double;
-
 namespace StmParser
 {
 public sealed class OperJump:OperStmBase, IJumpCallOper, IContextJumpOper, IFileRefStm
@@ -61,14 +59,12 @@ return res;
 
 public override StmBase Optimize(HashSet<String> nvn, HashSet<String> svn)
 {
-var _this = this;
-return _this.Simplify(CalledBlock.Optimize(Block, nvn, svn));
+return Simplify(CalledBlock.Optimize(Block, nvn, svn));
 }
 
 public override StmBase FinalOptimize(HashSet<String> nvn, HashSet<String> svn, HashSet<String> ovn)
 {
-var _this = this;
-return _this.Simplify(CalledBlock.FinalOptimize(Block, nvn, svn, ovn));
+return Simplify(CalledBlock.FinalOptimize(Block, nvn, svn, ovn));
 }
 
 public override ExprParser.OptExprWrapper[] FindVarUsages(String vn)
@@ -131,8 +127,7 @@ NumericVarNames = _nvn; StringVarNames = _svn;
 
 public StmBase OptimizeStmt(StmBase a)
 {
-StmBase val = a;
-return val.Optimize(NumericVarNames, StringVarNames);
+return a.Optimize(NumericVarNames, StringVarNames);
 }
 
 protected internal OptimizeContext() 
@@ -161,8 +156,7 @@ NumericVarNames = _nvn; StringVarNames = _svn; ObjectVarNames = _ovn;
 
 public StmBase FinalOptimizeStmt(StmBase a)
 {
-StmBase val = a;
-return val.FinalOptimize(NumericVarNames, StringVarNames, ObjectVarNames);
+return a.FinalOptimize(NumericVarNames, StringVarNames, ObjectVarNames);
 }
 
 protected internal FinalOptimizeContext() 
@@ -188,12 +182,10 @@ public void InitJumpIf()
 #region SimpleStm
 internal void Calc(ExecutingContext ec)
 {
-OperJumpIf i=this;
-
 var v1=LeftExpr.Calc(ec.NumericVars, ec.StringVars);
 var v2=RightExpr.Calc(ec.NumericVars, ec.StringVars);
 
-ec.next = i.comp_obj(v1, v2)?CalledBlock1.GetBlock(ec.curr):CalledBlock2.GetBlock(ec.curr);
+ec.next = comp_obj(v1, v2)?CalledBlock1.GetBlock(ec.curr):CalledBlock2.GetBlock(ec.curr);
 }
 #endregion //End SimpleStm
 
@@ -232,17 +224,17 @@ CalledBlock2 = new DynamicStmBlockRef(new DInputSValue(par[5]));
 internal bool comp_obj(Object o1, Object o2)
 {
 	bool res = false;
-if (o1 is NUM && o2 is NUM)
+if (o1 is double && o2 is double)
 switch(compr)
 {
 case comprT.equ :
-		res = ((NUM) o1 == (NUM) o2 || Double.IsNaN((NUM) o1) && Double.IsNaN((NUM)o2));
+		res = ((double) o1 == (double) o2 || Double.IsNaN((double) o1) && Double.IsNaN((double)o2));
 		break;
 	case comprT.less :
-		res = ((NUM) o1 < (NUM) o2);
+		res = ((double) o1 < (double) o2);
 		break;
 	case comprT.more :
-		res = ((NUM) o1 > (NUM) o2);
+		res = ((double) o1 > (double) o2);
 		break;
 }
 else
@@ -275,28 +267,25 @@ ParentScript = bl.ParentScript;
 
 public StmBase Simplify(ExprParser.OptExprWrapper ne1, ExprParser.OptExprWrapper ne2, StmBlockRef nCalledBlock1, StmBlockRef nCalledBlock2, Func<StmBase, StmBase> optf)
 {
-var i = this;
 
 
 if (ne1.GetMain() is ExprParser.IOptLiteralExpr && ne2.GetMain() is ExprParser.IOptLiteralExpr)
 
-	return optf(new OperJump(i.comp_obj(ne1.GetMain().GetRes(), ne2.GetMain().GetRes())?nCalledBlock1:nCalledBlock2, Block));
+	return optf(new OperJump(comp_obj(ne1.GetMain().GetRes(), ne2.GetMain().GetRes())?nCalledBlock1:nCalledBlock2, Block));
 else if (LeftExpr == ne1 && RightExpr == ne2 && CalledBlock1 == nCalledBlock1 && CalledBlock2 == nCalledBlock2) return this;
 else return new OperJumpIf(ne1, ne2, compr, nCalledBlock1, nCalledBlock2, Block);
 }
 
 public override StmBase Optimize(HashSet<String> nvn, HashSet<String> svn)
 {
-var i = this;
 var context = new OptimizeContext(nvn, svn);
-return i.Simplify(LeftExpr.Optimize(context.NumericVarNames, context.StringVarNames), RightExpr.Optimize(context.NumericVarNames, context.StringVarNames), CalledBlock1.Optimize(Block, context.NumericVarNames, context.StringVarNames), CalledBlock2.Optimize(Block, context.NumericVarNames, context.StringVarNames), context.OptimizeStmt);
+return Simplify(LeftExpr.Optimize(context.NumericVarNames, context.StringVarNames), RightExpr.Optimize(context.NumericVarNames, context.StringVarNames), CalledBlock1.Optimize(Block, context.NumericVarNames, context.StringVarNames), CalledBlock2.Optimize(Block, context.NumericVarNames, context.StringVarNames), context.OptimizeStmt);
 }
 
 public override StmBase FinalOptimize(HashSet<String> nvn, HashSet<String> svn, HashSet<String> ovn)
 {
-var i = this;
 var context = new FinalOptimizeContext(nvn, svn, ovn);
-return i.Simplify(LeftExpr.FinalOptimize(context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), RightExpr.FinalOptimize(context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), CalledBlock1.FinalOptimize(Block, context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), CalledBlock2.FinalOptimize(Block, context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), context.FinalOptimizeStmt);
+return Simplify(LeftExpr.FinalOptimize(context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), RightExpr.FinalOptimize(context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), CalledBlock1.FinalOptimize(Block, context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), CalledBlock2.FinalOptimize(Block, context.NumericVarNames, context.StringVarNames, context.ObjectVarNames), context.FinalOptimizeStmt);
 }
 
 public override ExprParser.OptExprWrapper[] FindVarUsages(String vn)
@@ -495,14 +484,12 @@ return res;
 
 public override StmBase Optimize(HashSet<String> nvn, HashSet<String> svn)
 {
-var _this = this;
-return _this.Simplify(CalledBlock.Optimize(Block, nvn, svn));
+return Simplify(CalledBlock.Optimize(Block, nvn, svn));
 }
 
 public override StmBase FinalOptimize(HashSet<String> nvn, HashSet<String> svn, HashSet<String> ovn)
 {
-var _this = this;
-return _this.Simplify(CalledBlock.FinalOptimize(Block, nvn, svn, ovn));
+return Simplify(CalledBlock.FinalOptimize(Block, nvn, svn, ovn));
 }
 
 public override ExprParser.OptExprWrapper[] FindVarUsages(String vn)
@@ -565,8 +552,7 @@ NumericVarNames = _nvn; StringVarNames = _svn;
 
 public StmBase OptimizeCallStmt(StmBase a)
 {
-StmBase val = a;
-return val.Optimize(NumericVarNames, StringVarNames);
+return a.Optimize(NumericVarNames, StringVarNames);
 }
 
 protected internal CallOptimizeContext() 
@@ -595,8 +581,7 @@ NumericVarNames = _nvn; StringVarNames = _svn; ObjectVarNames = _ovn;
 
 public StmBase FinalOptimizeCallStmt(StmBase a)
 {
-StmBase val = a;
-return val.FinalOptimize(NumericVarNames, StringVarNames, ObjectVarNames);
+return a.FinalOptimize(NumericVarNames, StringVarNames, ObjectVarNames);
 }
 
 protected internal CallFinalOptimizeContext() 

@@ -2,17 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-using OBJ = System.Object;
-using NUM = System.Double;
-using BOOL = System.Boolean;
-using STR = System.String;
-
 namespace StmParser
 {
 public sealed class OperGetKeyTrigger : OperStmBase
 {
 public InputNValue KeyCode;
-public STR vname;
+public string vname;
 
 [DllImport("User32.dll")]
 public static extern Byte GetKeyState(Byte nVirtKey);
@@ -27,7 +22,7 @@ internal void Calc(ExecutingContext ec)
 {
 int keyCode = NumToInt(null, KeyCode.res);
 if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode);
-BOOL toggled = (GetKeyState((Byte)keyCode) & 1) == 1;
+bool toggled = (GetKeyState((Byte)keyCode) & 1) == 1;
 ec.SetVar(vname, toggled ? 1.0 : 0.0);
 }
 #endregion
@@ -37,12 +32,12 @@ internal void CalcSuppr(ExecutingContext ec)
 {
 int keyCode = NumToInt(null, KeyCode.res);
 if (keyCode < 1 || keyCode > 254) throw new InvalidKeyCodeException(ParentScript, keyCode);
-BOOL toggled = (ec.Script.SupprIO.KeyStates[keyCode] & 1) == 1;
+bool toggled = (ec.Script.SupprIO.KeyStates[keyCode] & 1) == 1;
 ec.SetVar(vname, toggled ? 1.0 : 0.0);
 }
 #endregion
 
-public OperGetKeyTrigger(StmBlock sb, STR[] par)
+public OperGetKeyTrigger(StmBlock sb, string[] par)
 {
 InitKeyTrigger();
 if (par.Length < 3) throw new InsufficientOperParamCount(ParentScript, 3, par);
@@ -59,7 +54,7 @@ this.Block = bl;
 ParentScript = bl.ParentScript;
 }
 
-public StmBase Simplify(InputNValue nkk, HashSet<STR> nvn, HashSet<STR> svn, HashSet<STR> ovn)
+public StmBase Simplify(InputNValue nkk, HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn)
 {
 StmBase res;
 if (nkk is SInputNValue)
@@ -80,19 +75,17 @@ if (ovn != null) ovn.Remove(vname);
 return res;
 }
 
-public override StmBase Optimize(HashSet<STR> nvn, HashSet<STR> svn)
+public override StmBase Optimize(HashSet<string> nvn, HashSet<string> svn)
 {
-var _this = this;
-return _this.Simplify(KeyCode.Optimize(nvn, svn), nvn, svn, null);
+return Simplify(KeyCode.Optimize(nvn, svn), nvn, svn, null);
 }
 
-public override StmBase FinalOptimize(HashSet<STR> nvn, HashSet<STR> svn, HashSet<STR> ovn)
+public override StmBase FinalOptimize(HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn)
 {
-var _this = this;
-return _this.Simplify(KeyCode.FinalOptimize(nvn, svn, ovn), nvn, svn, ovn);
+return Simplify(KeyCode.FinalOptimize(nvn, svn, ovn), nvn, svn, ovn);
 }
 
-public override ExprParser.OptExprWrapper[] FindVarUsages(STR vn)
+public override ExprParser.OptExprWrapper[] FindVarUsages(string vn)
 {
 return new ExprParser.OptExprWrapper[] { KeyCode.FindVarUsages(vn) };
 }
@@ -123,9 +116,9 @@ return new Action<ExecutingContext>[]
 	};
 }
 
-public override STR ToString()
+public override string ToString()
 {
-STR s = "";
+string s = "";
 s = string.Format("GetKeyTrigger {0} {1}",KeyCode,vname);
 return s;
 }
@@ -138,7 +131,7 @@ InitKeyTrigger();
 
 public sealed partial class OperGetMousePos : OperStmBase
 {
-public STR XVarName,YVarName;
+public string XVarName,YVarName;
 
 [DllImport("User32.dll")]
 public unsafe static extern void GetCursorPos(MiscData.Point* p);
@@ -157,7 +150,7 @@ ec.SetVar(YVarName, ec.Script.SupprIO.MouseY);
 }
 #endregion
 
-public OperGetMousePos(StmBlock sb, STR[] par)
+public OperGetMousePos(StmBlock sb, string[] par)
 {
 InitMousePos();
 if (par.Length < 3) throw new InsufficientOperParamCount(ParentScript, 3, par);
@@ -166,7 +159,7 @@ XVarName = par[1];
 YVarName = par[2];
 }
 
-public StmBase Simplify(HashSet<STR> nvn, HashSet<STR> svn, HashSet<STR> ovn)
+public StmBase Simplify(HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn)
 {
 StmBase res = this;
 nvn.Add(XVarName); svn.Remove(XVarName);
@@ -181,16 +174,14 @@ if (ovn != null)	ovn.Remove(YVarName);
 return res;
 }
 
-public override StmBase Optimize(HashSet<STR> nvn, HashSet<STR> svn)
+public override StmBase Optimize(HashSet<string> nvn, HashSet<string> svn)
 {
-var _this = this;
-return _this.Simplify(nvn, svn, null);
+return Simplify(nvn, svn, null);
 }
 
-public override StmBase FinalOptimize(HashSet<STR> nvn, HashSet<STR> svn, HashSet<STR> ovn)
+public override StmBase FinalOptimize(HashSet<string> nvn, HashSet<string> svn, HashSet<string> ovn)
 {
-var _this = this;
-return _this.Simplify(nvn, svn, ovn);
+return Simplify(nvn, svn, ovn);
 }
 
 public override void Save(System.IO.BinaryWriter bw)
@@ -218,9 +209,9 @@ return new Action<ExecutingContext>[]
 	};
 }
 
-public override STR ToString()
+public override string ToString()
 {
-STR s = "";
+string s = "";
 s = string.Format("GetMousePos {0} {1} //Const",XVarName,YVarName);
 return s;
 }

@@ -38,11 +38,10 @@ namespace StmParser
 		
 		internal void Calc(ExecutingContext ec)
 		{
-			var t=this;
 			ec.Push(Block.next);
 			var l=LeftExpr.Calc(ec.NumericVars,ec.StringVars);
 			var r=RightExpr.Calc(ec.NumericVars,ec.StringVars);
-			ec.next=t.comp_obj(l,r)?t.CalledBlock1.GetBlock(ec.curr):t.CalledBlock2.GetBlock(ec.curr);
+			ec.next=comp_obj(l,r)?CalledBlock1.GetBlock(ec.curr):CalledBlock2.GetBlock(ec.curr);
 		}
 		
 		/// <summary>
@@ -135,9 +134,8 @@ namespace StmParser
 		/// <returns>Итоговая конструкция</returns>
 		public StmBase Simplify(OptExprWrapper ne1, OptExprWrapper ne2,StmBlockRef nCalledBlock1,StmBlockRef nCalledBlock2,Func<StmBase,StmBase> optf)
 		{
-			var i=this;
 			if ((ne1.GetMain() is IOptLiteralExpr)&&(ne2.GetMain() is IOptLiteralExpr))
-			    return optf(new OperCall(i.comp_obj(ne1.GetMain().GetRes(),ne2.GetMain().GetRes())?nCalledBlock1:nCalledBlock2, Block));
+			    return optf(new OperCall(comp_obj(ne1.GetMain().GetRes(),ne2.GetMain().GetRes())?nCalledBlock1:nCalledBlock2, Block));
 			if ((LeftExpr==ne1)&&(RightExpr==ne2)&&(CalledBlock1==nCalledBlock1)&&(CalledBlock2==nCalledBlock2)) return this;
 			return new OperCallIf(ne1,ne2,compr,nCalledBlock1,nCalledBlock2,Block);
 		}
@@ -150,8 +148,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase Optimize(HashSet<string> nvn,HashSet<string> svn)
 		{
-			var t=this;
-			return t.Simplify(LeftExpr.Optimize(nvn,svn),RightExpr.Optimize(nvn,svn),CalledBlock1.Optimize(Block,nvn,svn),CalledBlock2.Optimize(Block,nvn,svn),a=>
+			return Simplify(LeftExpr.Optimize(nvn,svn),RightExpr.Optimize(nvn,svn),CalledBlock1.Optimize(Block,nvn,svn),CalledBlock2.Optimize(Block,nvn,svn),a=>
 			              {
 			                  return a;
 			              });
@@ -166,8 +163,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase FinalOptimize(HashSet<string> nvn,HashSet<string> svn,HashSet<string> ovn)
 		{
-			var t=this;
-			return t.Simplify(LeftExpr.FinalOptimize(nvn,svn,ovn),RightExpr.FinalOptimize(nvn,svn,ovn),CalledBlock1.FinalOptimize(Block,nvn,svn,ovn),CalledBlock2.FinalOptimize(Block,nvn,svn,ovn),
+			return Simplify(LeftExpr.FinalOptimize(nvn,svn,ovn),RightExpr.FinalOptimize(nvn,svn,ovn),CalledBlock1.FinalOptimize(Block,nvn,svn,ovn),CalledBlock2.FinalOptimize(Block,nvn,svn,ovn),
 			                  new CallFinalOptimizeContext(nvn,svn,ovn).FinalOptimizeCallStmt);
 		}
 		
@@ -634,8 +630,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase Optimize(HashSet<string> nvn,HashSet<string> svn)
 		{
-			var t=this;
-			return t.Simplify(Duration.Optimize(nvn,svn));
+			return Simplify(Duration.Optimize(nvn,svn));
 		}
 		
 		/// <summary>
@@ -647,8 +642,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase FinalOptimize(HashSet<string> nvn,HashSet<string> svn,HashSet<string> ovn)
 		{
-			var t=this;
-			return t.Simplify(Duration.FinalOptimize(nvn,svn,ovn));
+			return Simplify(Duration.FinalOptimize(nvn,svn,ovn));
 		}
 		
 		/// <summary>
@@ -763,8 +757,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase Optimize(HashSet<string> nvn,HashSet<string> svn)
 		{
-			var t=this;
-			return t.Simplify(nvn,svn,null);
+			return Simplify(nvn,svn,null);
 		}
 		
 		/// <summary>
@@ -776,8 +769,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase FinalOptimize(HashSet<string> nvn,HashSet<string> svn,HashSet<string> ovn)
 		{
-			var t=this;
-			return t.Simplify(nvn,svn,ovn);
+			return Simplify(nvn,svn,ovn);
 		}
 		
 		/// <summary>
@@ -891,8 +883,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase Optimize(HashSet<string> nvn,HashSet<string> svn)
 		{
-			var t=this;
-			return t.Simplify(OutputValue.Optimize(nvn,svn));
+			return Simplify(OutputValue.Optimize(nvn,svn));
 		}
 		
 		/// <summary>
@@ -904,8 +895,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase FinalOptimize(HashSet<string> nvn,HashSet<string> svn,HashSet<string> ovn)
 		{
-			var t=this;
-			return t.Simplify(OutputValue.FinalOptimize(nvn,svn,ovn));
+			return Simplify(OutputValue.FinalOptimize(nvn,svn,ovn));
 		}
 		
 		/// <summary>
@@ -975,10 +965,9 @@ namespace StmParser
 		
 		internal void Calc(ExecutingContext ec)
 		{
-			string dir="";
 			foreach (var fn in FileNames)
 			{
-				ParentScript.ReadFile(null,dir=Script.CombinePaths(Path.GetDirectoryName(Block.fname),fn));
+				ParentScript.ReadFile(null,Script.CombinePaths(Path.GetDirectoryName(Block.fname),fn));
 			}
 		}
 		
@@ -1021,8 +1010,7 @@ namespace StmParser
 		/// <returns>Оптимизированный оператор</returns>
 		public override StmBase Optimize(HashSet<string> nvn,HashSet<string> svn)
 		{
-			var t=this;
-			t.Calc(null);
+			Calc(null);
 			return null;
 		}
 		
@@ -1045,8 +1033,7 @@ namespace StmParser
 			bw.Write((byte)OpDrctType.FileRef);
 			bw.Write((byte)1);
 			bw.Write(FileNames.Length);
-			var dir="";
-			foreach (var fn in FileNames) bw.Write(dir=fn);
+			foreach (var fn in FileNames) bw.Write(fn);
 		}
 		
 		/// <summary>
