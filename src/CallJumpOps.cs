@@ -75,7 +75,7 @@ return new ExprParser.OptExprWrapper[] { CalledBlock.FindVarUsages(vn) };
 public override void Save(System.IO.BinaryWriter bw)
 {
 base.Save(bw);
-bw.Write((Byte)4);
+bw.Write((Byte)OpType.call);
 bw.Write((Byte)1);
 CalledBlock.Save(bw);
 }
@@ -296,7 +296,7 @@ return new ExprParser.OptExprWrapper[] { LeftExpr.DoesUseVar(vn) ? LeftExpr : nu
 public override void Save(System.IO.BinaryWriter bw)
 {
 base.Save(bw);
-bw.Write((Byte)4);
+bw.Write((Byte)OpType.call);
 bw.Write((Byte)2);
 LeftExpr.Save(bw);
 bw.Write((byte)compr);
@@ -312,13 +312,13 @@ op.LeftExpr = ExprParser.OptExprWrapper.Load(br);
 var cr = br.ReadByte();
 switch (cr)
 	{
-	case 1:
+	case (byte)comprT.equ:
 		op.compr = comprT.equ;
 		break;
-	case 2:
+	case (byte)comprT.less:
 		op.compr = comprT.less;
 		break;
-	case 3:
+	case (byte)comprT.more:
 		op.compr = comprT.more;
 		break;
 	default:
@@ -390,7 +390,7 @@ ParentScript = bl.ParentScript;
 public override void Save(System.IO.BinaryWriter bw)
 {
 base.Save(bw);
-bw.Write((Byte)4);
+bw.Write((Byte)OpType.call);
 bw.Write((Byte)131);
 CalledBlock.SaveId(bw);
 }
@@ -500,7 +500,7 @@ return new ExprParser.OptExprWrapper[] { CalledBlock.FindVarUsages(vn) };
 public override void Save(System.IO.BinaryWriter bw)
 {
 base.Save(bw);
-bw.Write((Byte)4);
+bw.Write((Byte)OpType.call);
 bw.Write((Byte)3);
 CalledBlock.Save(bw);
 }

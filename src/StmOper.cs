@@ -206,9 +206,9 @@ namespace StmParser
 			var b=br.ReadByte();
 			switch (b)
 			{
-				case 1:t.compr=comprT.equ;break;
-				case 2:t.compr=comprT.less;break;
-				case 3:t.compr=comprT.more;break;
+				case (byte)comprT.equ:t.compr=comprT.equ;break;
+				case (byte)comprT.less:t.compr=comprT.less;break;
+				case (byte)comprT.more:t.compr=comprT.more;break;
 				default:throw new InvalidComprTException(b);
 			}
 			t.RightExpr=OptExprWrapper.Load(br);
@@ -1030,8 +1030,8 @@ namespace StmParser
 		public override void Save(BinaryWriter bw)
 		{
 			base.Save(bw);
-			bw.Write((byte)OpDrctType.FileRef);
 			bw.Write((byte)1);
+			bw.Write((byte)OpDrctType.FileRef);
 			bw.Write(FileNames.Length);
 			foreach (var fn in FileNames) bw.Write(fn);
 		}
