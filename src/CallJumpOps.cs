@@ -14,12 +14,12 @@ public void InitJump()
 }
 
 
-#region SimpleStm
+#region Calc
 internal void Calc(ExecutingContext ec)
 {
 ec.next = CalledBlock.GetBlock(ec.curr);
 }
-#endregion //End SimpleStm
+#endregion //End Calc
 
 public IEnumerable<StmBlockRef> GetRefs()
 {
@@ -179,7 +179,7 @@ public void InitJumpIf()
 }
 
 
-#region SimpleStm
+#region Calc
 internal void Calc(ExecutingContext ec)
 {
 var v1=LeftExpr.Calc(ec.NumericVars, ec.StringVars);
@@ -187,7 +187,7 @@ var v2=RightExpr.Calc(ec.NumericVars, ec.StringVars);
 
 ec.next = comp_obj(v1, v2)?CalledBlock1.GetBlock(ec.curr):CalledBlock2.GetBlock(ec.curr);
 }
-#endregion //End SimpleStm
+#endregion //End Calc
 
 public IEnumerable<StmBlockRef> GetRefs()
 {
@@ -363,13 +363,13 @@ public void InitConstCall()
 }
 
 
-#region SimpleStm
+#region Calc
 internal void Calc(ExecutingContext ec)
 {
 ec.Push(Block.next);
 ec.next = CalledBlock;
 }
-#endregion //End SimpleStm
+#endregion //End Calc
 
 public IEnumerable<StmBlockRef> GetRefs()
 {
@@ -438,13 +438,13 @@ public void InitCall()
 }
 
 
-#region SimpleStm
+#region Calc
 internal void Calc(ExecutingContext ec)
 {
 ec.Push(Block.next);
 ec.next = CalledBlock.GetBlock(ec.curr);
 }
-#endregion //End SimpleStm
+#endregion //End Calc
 
 public IEnumerable<StmBlockRef> GetRefs()
 {

@@ -17,7 +17,7 @@ public void InitKeyTrigger()
     if (vname == null) vname = "";
 }
 
-#region SimplePC
+#region Calc
 internal void Calc(ExecutingContext ec)
 {
 int keyCode = NumToInt(null, KeyCode.res);
@@ -27,7 +27,7 @@ ec.SetVar(vname, toggled ? 1.0 : 0.0);
 }
 #endregion
 
-#region SimpleVarSvn
+#region CalcSuppr
 internal void CalcSuppr(ExecutingContext ec)
 {
 int keyCode = NumToInt(null, KeyCode.res);
@@ -142,7 +142,7 @@ public void InitMousePos()
     if (YVarName == null)	YVarName = "";
 }
 
-#region SimpleVarSvn
+#region CalcSuppr
 internal void CalcSuppr(ExecutingContext ec)
 {
 ec.SetVar(XVarName, ec.Script.SupprIO.MouseX);
